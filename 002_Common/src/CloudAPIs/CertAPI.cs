@@ -3,7 +3,6 @@ using Common.Configurations;
 using Common.Exceptions;
 using Common.Models.APIResult;
 using Common.Models.Request;
-using Common.Models.Responses;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using System.Linq;

@@ -12,7 +12,6 @@ using System.Threading;
 using MQTTnet.Server;
 using Common.Mqtt.Handlers;
 using Common.Utils;
-using Common.Models.Authentication;
 using Common.Models;
 using Common.Exceptions;
 using System.Linq;

@@ -21,7 +21,7 @@ namespace Common.Utils
         public static CancellationToken CreateDelayToken(TimeSpan? delay = default) 
             => CreateDelay(delay).Token;
 
-        public static CancellationToken CreateDelayToken(CancellationToken token, TimeSpan? delay = default) 
+        public static CancellationToken CreateDelayToken(this CancellationToken token, TimeSpan? delay = default) 
             => CreateDelay(token, delay).Token;
 
         /// <summary>

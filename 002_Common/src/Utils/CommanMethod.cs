@@ -6,14 +6,14 @@ using System.Text.RegularExpressions;
 
 namespace Common.Utils
 {
-    public class CommanMethod
+    public static class CommanMethod
     {
         /// <summary>
         /// Spaces are removed first. An odd digit count is padded with a space, so the last pair
         /// becomes one digit. For example, "ABC" gives {0xAB, 0x0C}. A non-hex character throws
         /// FormatException.
         /// </summary>
-        public static byte[] HexStrTobyte(string hexString)
+        public static byte[] HexStrTobyte(this string hexString)
         {
             hexString = hexString.Replace(" ", "");
             if ((hexString.Length % 2) != 0)

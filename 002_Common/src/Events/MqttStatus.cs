@@ -1,0 +1,14 @@
+namespace Common.Events
+{
+    public enum MqttConnectedStatus
+    {
+        Disconnected,
+        Connected
+    }
+
+    public enum DeviceMqttMessageStatus
+    {
+        Offline,
+        Online
+    }
+}

@@ -1,0 +1,11 @@
+namespace Common.Models.ATCommands
+{
+    public enum ATCommandResultType
+    {
+        OK,
+        ERR,
+        Query,
+        Raw,
+        All
+    }
+}

@@ -1,0 +1,150 @@
+// Small stand-in for the MaterialDesignThemes library, written for this project.
+// DialogHost: a ContentControl that can lay a dialog over its content. Hosts register themselves
+// while loaded; Show(content, identifier) opens the content in the loaded host with that Identifier
+// and returns a task that completes with the close parameter when the dialog closes.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://materialdesigninxaml.net/winfx/xaml/themes", "MaterialDesignThemes.Wpf")]
+[assembly: XmlnsDefinition("http://materialdesigninxaml.net/winfx/xaml/themes", "MaterialDesignThemes.Wpf.Converters")]
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+
+namespace MaterialDesignThemes.Wpf
+{
+    public class DialogHost : ContentControl
+    {
+        private static readonly HashSet<DialogHost> LoadedHosts = new HashSet<DialogHost>();
+
+        /// <summary>Closes the dialog of the nearest open host above the command target; the
+        /// parameter becomes the result of the task returned by Show.</summary>
+        public static readonly RoutedCommand CloseDialogCommand = new RoutedCommand(nameof(CloseDialogCommand), typeof(DialogHost));
+
+        public static readonly DependencyProperty IdentifierProperty = DependencyProperty.Register(
+            nameof(Identifier), typeof(object), typeof(DialogHost), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(
+            nameof(IsOpen), typeof(bool), typeof(DialogHost),
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsOpenChanged));
+
+        public static readonly DependencyProperty DialogContentProperty = DependencyProperty.Register(
+            nameof(DialogContent), typeof(object), typeof(DialogHost), new PropertyMetadata(null, OnDialogContentChanged));
+
+        private TaskCompletionSource<object> pending;
+        private object closeParameter;
+
+        static DialogHost()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DialogHost), new FrameworkPropertyMetadata(typeof(DialogHost)));
+            CommandManager.RegisterClassCommandBinding(typeof(DialogHost), new CommandBinding(CloseDialogCommand,
+                (s, e) => ((DialogHost)s).CloseCore(e.Parameter),
+                (s, e) => e.CanExecute = ((DialogHost)s).IsOpen));
+        }
+
+        public DialogHost()
+        {
+            Loaded += (s, e) => LoadedHosts.Add(this);
+            Unloaded += (s, e) => LoadedHosts.Remove(this);
+        }
+
+        public object Identifier
+        {
+            get => GetValue(IdentifierProperty);
+            set => SetValue(IdentifierProperty, value);
+        }
+
+        public bool IsOpen
+        {
+            get => (bool)GetValue(IsOpenProperty);
+            set => SetValue(IsOpenProperty, value);
+        }
+
+        /// <summary>What is shown over the content while IsOpen is true.</summary>
+        public object DialogContent
+        {
+            get => GetValue(DialogContentProperty);
+            set => SetValue(DialogContentProperty, value);
+        }
+
+        /// <summary>
+        /// Shows content in the loaded host whose Identifier equals dialogIdentifier (a null identifier
+        /// needs exactly one loaded host). Call on the UI thread. The task completes with the close
+        /// parameter when the dialog closes. Errors (no such host, several, already open) fault the
+        /// task rather than throw.
+        /// </summary>
+        public static Task<object> Show(object content, object dialogIdentifier)
+        {
+            try
+            {
+                var hosts = LoadedHosts.Where(h => dialogIdentifier == null || Equals(h.Identifier, dialogIdentifier)).ToList();
+                if (hosts.Count == 0)
+                    throw new InvalidOperationException($"No loaded DialogHost has the Identifier '{dialogIdentifier}'.");
+                if (hosts.Count > 1)
+                    throw new InvalidOperationException($"{hosts.Count} loaded DialogHosts match the Identifier '{dialogIdentifier}'.");
+                return hosts[0].Open(content);
+            }
+            catch (Exception ex)
+            {
+                return Task.FromException<object>(ex);
+            }
+        }
+
+        private Task<object> Open(object content)
+        {
+            if (IsOpen)
+                throw new InvalidOperationException($"The DialogHost '{Identifier}' is already open.");
+            pending = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var task = pending.Task;
+            DialogContent = content;
+            IsOpen = true;
+            return task;
+        }
+
+        private void CloseCore(object parameter)
+        {
+            closeParameter = parameter;
+            IsOpen = false;
+        }
+
+        private static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var host = (DialogHost)d;
+            if ((bool)e.NewValue) return;
+            var done = host.pending;
+            var result = host.closeParameter;
+            host.pending = null;
+            host.closeParameter = null;
+            if (done != null) host.DialogContent = null;
+            done?.TrySetResult(result);
+        }
+
+        // The dialog content is a logical child of the host, so CloseDialogCommand raised on it
+        // routes to the host even before the overlay has been laid out.
+        private static void OnDialogContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var host = (DialogHost)d;
+            if (e.OldValue != null) host.RemoveLogicalChild(e.OldValue);
+            if (e.NewValue != null && !(e.NewValue is DependencyObject dep && LogicalTreeHelper.GetParent(dep) != null))
+                host.AddLogicalChild(e.NewValue);
+        }
+
+        protected override IEnumerator LogicalChildren
+        {
+            get
+            {
+                var list = new List<object>();
+                var baseChildren = base.LogicalChildren;
+                while (baseChildren != null && baseChildren.MoveNext()) list.Add(baseChildren.Current);
+                var dialog = DialogContent;
+                if (dialog != null && (!(dialog is DependencyObject dep) || LogicalTreeHelper.GetParent(dep) == this)) list.Add(dialog);
+                return list.GetEnumerator();
+            }
+        }
+    }
+}
