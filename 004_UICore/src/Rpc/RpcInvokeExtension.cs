@@ -1,5 +1,6 @@
 using Common.Exceptions;
 using Common.Rpc.Grpc.Command;
+using Google.Protobuf;
 using Grpc.Core;
 using System;
 using System.Threading.Tasks;
@@ -80,6 +81,21 @@ namespace UICore.Rpc
                     throw t.Exception;
                 }
             });
+        }
+
+        /// <summary>
+        /// The typed reply the service packed into Data (an empty T when it packed none); a
+        /// nonzero State throws RpcInvokeExtensionException and a transport fault its RpcException.
+        /// </summary>
+        internal static async Task<T> Payload<T>(this AsyncUnaryCall<CommandResult> invokeTask) where T : IMessage, new()
+        {
+            var result = await invokeTask.ResponseAsync.ConfigureAwait(false);
+            if (result.State != 0)
+            {
+                throw new RpcInvokeExtensionException(result.State, result.Error);
+            }
+
+            return result.Data == null ? new T() : result.Data.Unpack<T>();
         }
 
         /// <summary>
