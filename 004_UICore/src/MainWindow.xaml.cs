@@ -13,13 +13,9 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using UICore.Views;
 using UICore.ViewModels;
-using UICore.Models;
 using UICore.Events;
 using UICore.Wpf;
 using UICore.Utils;
-using UICore.ViewModels.BaseViewModels;
-using UICore.Views.Core;
-using UICore.Helpers;
 
 namespace UICore
 {

@@ -223,7 +223,7 @@ namespace UICore
                 var tcpServerParams = new TcpServer2VsPortChannelRequest()
                 {
                     BindPort = 22222,
-                    KeepAlive = KeepAliveType.Keepalive15,
+                    KeepAlive = KeepAliveType.Enable,
                 };
 
                 var request = new VsPortChannelRequest()
@@ -233,7 +233,7 @@ namespace UICore
                 };
                 request.SocketParams.Add(0, new VsPortChannelParams
                 {
-                    Type = TerminalType.TcpServer2,
+                    Type = TerminalType.TcpServer,
                     Param = Any.Pack(tcpServerParams),
                 });
 
@@ -258,7 +258,7 @@ namespace UICore
                 };
                 request.SocketParams.Add(0, new VsPortChannelParams
                 {
-                    Type = TerminalType.TcpClient2,
+                    Type = TerminalType.TcpClient,
                     Param = Any.Pack(tcpClientParams),
                 });
 
@@ -288,7 +288,7 @@ namespace UICore
                         var tcpServerParams = new TcpServer2VsPortChannelRequest()
                         {
                             BindPort = 20000 + (int)i,
-                            KeepAlive = KeepAliveType.Keepalive15,
+                            KeepAlive = KeepAliveType.Enable,
                         };
 
                         var request = new VsPortChannelRequest()
@@ -298,7 +298,7 @@ namespace UICore
                         };
                         request.SocketParams.Add(0, new VsPortChannelParams
                         {
-                            Type = TerminalType.TcpServer2,
+                            Type = TerminalType.TcpServer,
                             Param = Any.Pack(tcpServerParams),
                         });
 
@@ -336,7 +336,7 @@ namespace UICore
                         };
                         request.SocketParams.Add(0, new VsPortChannelParams
                         {
-                            Type = TerminalType.TcpClient2,
+                            Type = TerminalType.TcpClient,
                             Param = Any.Pack(tcpClientParams),
                         });
 
@@ -408,7 +408,7 @@ namespace UICore
                         var tcpServerParams = new TcpServer2VsPortChannelRequest()
                         {
                             BindPort = 20000 + (int)i,
-                            KeepAlive = KeepAliveType.Keepalive15,
+                            KeepAlive = KeepAliveType.Enable,
                         };
 
                         var request = new VsPortChannelRequest()
@@ -418,7 +418,7 @@ namespace UICore
                         };
                         request.SocketParams.Add(0, new VsPortChannelParams
                         {
-                            Type = TerminalType.TcpServer2,
+                            Type = TerminalType.TcpServer,
                             Param = Any.Pack(tcpServerParams),
                         });
 
@@ -456,7 +456,7 @@ namespace UICore
                         };
                         request.SocketParams.Add(0, new VsPortChannelParams
                         {
-                            Type = TerminalType.TcpClient2,
+                            Type = TerminalType.TcpClient,
                             Param = Any.Pack(tcpClientParams),
                         });
 
@@ -533,11 +533,11 @@ namespace UICore
                         };
                         request.SocketParams.Add(0, new VsPortChannelParams
                         {
-                            Type = TerminalType.Mqtt4,
+                            Type = TerminalType.MqttClient,
                             Param = Any.Pack(new MqttClient2VsPortChannelRequest
                             {
                                 Sn = sn,
-                                RemoteType = RemoteType.Auto,
+                                RemoteType = RemoteType.UnSerialDevice,
                             }),
                         });
 

@@ -40,7 +40,7 @@ namespace UICore.Abstractions
         /// <param name="pageIndex"></param>
         /// <param name="pageSize"></param>
         /// <returns></returns>
-        Task<(AutoSpPortViewModel[], long)> GetVsPortsByPage(int pageIndex, int pageSize);
+        Task<(AutoSpPortViewModel[] portViewModels, long totalCount)> GetVsPortsByPage(int pageIndex, int pageSize);
 
 
         /// <summary>

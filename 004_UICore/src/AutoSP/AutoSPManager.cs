@@ -16,7 +16,7 @@ using UICore.Configurations;
 using UICore.Rpc;
 using UICore.ViewModels;
 using UICore.Abstractions;
-using UICore.NetATCommands;
+using Common.Models.ATCommands;
 using UICore.NetProtocol;
 
 namespace UICore.AutoSP
@@ -1220,7 +1220,7 @@ namespace UICore.AutoSP
                                             {
                                                 RemoteHost = item.IP.ToString(),
                                                 RemotePort = localPort,
-                                                KeepAlive = KeepAliveType.Disabled
+                                                KeepAlive = KeepAliveType.Disable
                                             };
                                             req.Mac = item.MAC;
                                             req.Remark = $"{data.DevName.ToString()}-{devName}";
@@ -1241,7 +1241,7 @@ namespace UICore.AutoSP
                                             var tcpServerReq = new TcpServer2VsPortChannelRequest
                                             {
                                                 BindPort = remotePort,
-                                                KeepAlive = KeepAliveType.Disabled
+                                                KeepAlive = KeepAliveType.Disable
                                             };
                                             req.SocketParams.Add(0, new VsPortChannelParams()
                                             {
@@ -1258,7 +1258,7 @@ namespace UICore.AutoSP
                                         // the remote port and sends to the device IP on its local
                                         // port.
                                         case TerminalType.UdpServer:
-                                        case TerminalType.UdpClient:
+                                        case TerminalType.UpdClient:
                                             var udpClientReq = new UdpServer2VsPortChannelRequest
                                             {
                                                 BindPort = remotePort,

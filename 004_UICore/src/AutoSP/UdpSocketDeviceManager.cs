@@ -11,7 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using UICore.Abstractions;
 using UICore.AutoSP.Devices;
-using UICore.NetATCommands;
+using Common.Models.ATCommands;
 using UICore.NetProtocol;
 
 namespace UICore.AutoSP
@@ -330,19 +330,19 @@ namespace UICore.AutoSP
                     str = str.Slice(start + indexSplit + 1);
                 }
                 messageList.Add(str.ToString());
-                return new ATCommandResult(ATCommandResultType.Query, cmd: cmdName, context: messageList?.ToArray(), rawResult: result);
+                return new ATCommandResult(ATCommandResultType.Query, null, cmdName, messageList?.ToArray(), result);
             }
             else if (cleared.StartsWith("+ok".AsSpan(), StringComparison.OrdinalIgnoreCase))
             {
-                return new ATCommandResult(ATCommandResultType.OK, cmd: cmdName, rawResult: result);
+                return new ATCommandResult(ATCommandResultType.OK, null, cmdName, null, result);
             }
             else if (cleared.StartsWith("ERR".AsSpan(), StringComparison.OrdinalIgnoreCase))
             {
-                return new ATCommandResult(ATCommandResultType.ERR, cleared.ToString(), cmd: cmdName, rawResult: result);
+                return new ATCommandResult(ATCommandResultType.ERR, cleared.ToString(), cmdName, null, result);
             }
             else
             {
-                return new ATCommandResult(ATCommandResultType.Raw, cleared.ToString(), cmd: cmdName, rawResult: result);
+                return new ATCommandResult(ATCommandResultType.Raw, cleared.ToString(), cmdName, null, result);
             }
         }
 

@@ -8,7 +8,7 @@ using UICore.Authorization;
 using UICore.CloudAPIs;
 using UICore.DevicesIO;
 using UICore.Location;
-using UICore.Logging;
+using UICore.Wpf.Internals;
 using UICore.Rpc;
 using UICore.Utils;
 using UICore.VsPortIO;

@@ -167,7 +167,7 @@ namespace UICore.ViewModels
 					type = TerminalType.TcpServer;
 					break;
 				case "UDPC":
-					type = TerminalType.UdpClient;
+					type = TerminalType.UpdClient;
 					break;
 				case "UDPS":
 					type = TerminalType.UdpServer;

@@ -1,5 +1,4 @@
 using Common.Abstractions;
-using Common.Configurations.Logging;
 using Common.Models.APIResult;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using UICore.Wpf.Domain;
 using UICore.Wpf.Internals;
 using UICore.Wpf.Mvvm;
 using UICore.Wpf.Mvvm.Models;
-using UICore.Wpf.Shell.Views;
 
 namespace UICore.ViewModels
 {

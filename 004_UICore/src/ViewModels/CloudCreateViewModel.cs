@@ -243,11 +243,11 @@ namespace UICore.ViewModels
                                     // path always uses channel 0.
                                     if (isOldDevice == 1)
                                     {
-                                        (request[0], respone[0], cmdReader[0]) = await rpcVsPortCloudManager.AddSerialDeviceChannel(serial2DeviceSelectedSerialPort, Serial2DeviceList[Serial2DeviceSelectedIndex].DeviceId, 0, RemoteType.TransparentTwoProt);
+                                        (request[0], respone[0], cmdReader[0]) = await rpcVsPortCloudManager.AddSerialDeviceChannel(serial2DeviceSelectedSerialPort, Serial2DeviceList[Serial2DeviceSelectedIndex].DeviceId, 0, RemoteType.TcpSerialDevice);
                                     }
                                     else
                                     {
-                                        (request[0], respone[0], cmdReader[0]) = await rpcVsPortCloudManager.AddSerialDeviceChannel(serial2DeviceSelectedSerialPort, Serial2DeviceList[Serial2DeviceSelectedIndex].DeviceId, 0, RemoteType.Normal);
+                                        (request[0], respone[0], cmdReader[0]) = await rpcVsPortCloudManager.AddSerialDeviceChannel(serial2DeviceSelectedSerialPort, Serial2DeviceList[Serial2DeviceSelectedIndex].DeviceId, 0, RemoteType.SerialDevice);
                                     }
                                     // Slot 0 of each array and the index list are filled so that
                                     // the transparent window can find channel 0.
@@ -370,7 +370,7 @@ namespace UICore.ViewModels
                                                 // numbers.
                                                 var _portName = coms[portIndex++];
 
-                                                (request[i], respone[i], cmdReader[i]) = await rpcVsPortCloudManager.AddSerialDeviceChannel(_portName, Serial2DeviceList[Serial2DeviceSelectedIndex].DeviceId, index, RemoteType.Normal);
+                                                (request[i], respone[i], cmdReader[i]) = await rpcVsPortCloudManager.AddSerialDeviceChannel(_portName, Serial2DeviceList[Serial2DeviceSelectedIndex].DeviceId, index, RemoteType.SerialDevice);
                                                 vsPortRpc[index] = await rpcVsPortCloudManager.GetSingelVsPort(index);
                                                 this.defaultPortName = serial2DeviceSelectedSerialPort;
                                                 lisSerialPortIndex.Add(index);
@@ -826,7 +826,7 @@ namespace UICore.ViewModels
                     DeviceId = d.Sn,
                     DeviceName = d.Name,
                     PortName = gj.Any() ? (string.Join(",", gj.Select(p => p.PortName))) : DEFAULT_PLACE_HOLDER,
-                    DeviceStatus = (DeviceStatus)d.OnlineStatus,
+                    DeviceStatus = (Common.Models.DeviceStatus)d.OnlineStatus,
                     IsOldDevice = d.IsOldDevice
                 }).ToList();
 

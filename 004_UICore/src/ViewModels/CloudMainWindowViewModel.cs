@@ -13,7 +13,6 @@ using System.Threading;
 using Common.Rpc.Grpc.Device;
 using Common.Rpc.Grpc.Event;
 using UICore.Rpc;
-using UICore.Controls;
 using UICore.ViewModels;
 using UICore.Views;
 using static UICore.Wpf.ApplicationExtensions;
@@ -26,9 +25,7 @@ using Autofac;
 using Autofac.Core;
 using Common.Events;
 using Common.Models;
-using UICore.Wpf.Helper;
 using System.Windows.Threading;
-using UICore.Helper;
 using Prism.Events;
 using UICore.Location;
 
@@ -350,7 +347,7 @@ namespace UICore.ViewModels
         {
             Application.Current.ShowProgressDialogTask(async () =>
             {
-                var request = new SetGlobalChannelParamsRequest { Type = GlobalChannelParamsType.SyncBaudRate, SyncBaudRate = SynchronizeBaudRateMenuChecked };
+                var request = new SetGlobalChannelParamsRequest { Type = GlobalChannelParamsType.Syncbaudrate, SyncBaudRate = SynchronizeBaudRateMenuChecked };
                 // The same request goes to the LAN service first and then to the cloud service.
                 // Params are then reloaded so new rows pick up the value.
                 await rpcClientManager.GetLanDeviceCommandClient().SetGlobalChannelParams(request).Ok();

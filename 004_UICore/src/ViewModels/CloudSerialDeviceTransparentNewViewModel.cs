@@ -25,14 +25,11 @@ using System.Windows;
 using System.Windows.Input;
 using UICore.Abstractions;
 using UICore.Rpc;
-using UICore.ServiceData.Models;
 using UICore.VsPortIO;
 using UICore.Wpf;
 using UICore.Wpf.Domain;
 using UICore.Wpf.Mvvm;
-using UICore.Wpf.UserControls;
 using UICore.Wpf.Utils;
-using UICore.Wpf.Views;
 using UICore.Views;
 using Any = Google.Protobuf.WellKnownTypes.Any;
 
@@ -172,7 +169,7 @@ namespace UICore.ViewModels
                     var res = await cmdReader[serialPortIndex].ReadAsync();
                     // A failed start faults linkTask. The await in the dialog task then throws,
                     // the error is logged, and the loop moves on to the next port.
-                    if (res.Type == (int)AddSingleVsPortChannelRequestType.FailedInvoked)
+                    if (res.Type == SingleChannelRequest.Types.Type.Error)
                     {
                         EngrossStatus = ApplicationExtensions.FindResourceSafe<string>(Application.Current,
                             "Cloud_Device_Serial_Transparent_Channel_Interrupted");
@@ -191,7 +188,7 @@ namespace UICore.ViewModels
                             CloudSerialDevice.IsChannaled = false;
                             linkTask.TrySetException(new Exception("Start failed!"));
                         }
-                        else if (res.Type == (int)AddSingleVsPortChannelRequestType.StartInvoked)
+                        else if (res.Type == SingleChannelRequest.Types.Type.Start)
                         {
                             // The lease check starts only on the first successful start while
                             // polling is paused. The flag is cleared just after, so later starts
@@ -208,16 +205,16 @@ namespace UICore.ViewModels
                             CloudSerialDevice.UpdateDengross(EngrossStatus);
 
                             CloudSerialDevice.IsChannaled = true;
-                            linkTask.TrySetResult((int)AddSingleVsPortChannelRequestType.StartInvoked);
+                            linkTask.TrySetResult(SingleChannelRequest.Types.Type.Start);
                         }
                     }
-                    else if (res.Type == (int)AddSingleVsPortChannelRequestType.StartInvoked)
+                    else if (res.Type == SingleChannelRequest.Types.Type.Start)
                     {
                         EngrossStatus = ApplicationExtensions.FindResourceSafe<string>(Application.Current,
                             "Cloud_Device_Serial_Transparent_Channel_Transmitted");
                         CloudSerialDevice.UpdateDengross(EngrossStatus);
                         CloudSerialDevice.IsChannaled = true;
-                        linkTask.TrySetResult((int)AddSingleVsPortChannelRequestType.StartInvoked);
+                        linkTask.TrySetResult(SingleChannelRequest.Types.Type.Start);
                     }
 
                     // A new binding list is assigned so that SetProperty raises a change
@@ -241,10 +238,10 @@ namespace UICore.ViewModels
                         {
                             serialPortIndex = lisSerialPortIndex[i];
                             CloudSerialDevice = list.Find((tx) => tx.SerialPortIndex == serialPortIndex);
-                            RemoteType remoteType = RemoteType.MqttClient;
+                            RemoteType remoteType = RemoteType.SerialDevice;
                             if (deviceViewModel.IsOldDevice == 1)
                             {
-                                remoteType = RemoteType.Client;
+                                remoteType = RemoteType.TcpSerialDevice;
                             }
 
                             // This must be created before the request is written. Otherwise a fast
@@ -261,7 +258,7 @@ namespace UICore.ViewModels
 
                             await channelRequest[serialPortIndex].WriteAsync(new AddSingleVsPortChannelRequest
                             {
-                                Type = AddSingleVsPortChannelRequestType.StartInvoked,
+                                Type = AddSingleVsPortChannelRequestType.LinkRemote,
                                 Param = Any.Pack(new MqttClient2VsPortChannelRequest
                                 {
                                     Sn = DeviceViewModel.DeviceId,
@@ -302,7 +299,7 @@ namespace UICore.ViewModels
                 {
                     if (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - timeTick >= renewal_period)
                     {
-                        DevicePollingStatus polling = await rpcDeviceManager.GetDevicePollingStatus(deviceViewModel.DeviceId);
+                        var polling = await rpcDeviceManager.GetDevicePollingStatus(deviceViewModel.DeviceId);
                         // A polling status of 1 means the lease has paused. Only port 0 is stopped
                         // here, and the timer's own token is cancelled.
                         if (polling.PollingStatus == 1)// 设备租户暂停 未续租时
@@ -339,10 +336,10 @@ namespace UICore.ViewModels
                 if (!isClosed)
                 {
                     i.Cancel = true;
-                    RemoteType remoteType = RemoteType.MqttClient;
+                    RemoteType remoteType = RemoteType.SerialDevice;
                     if (deviceViewModel.IsOldDevice == 1)
                     {
-                        remoteType = RemoteType.Client;
+                        remoteType = RemoteType.TcpSerialDevice;
                     }
                     Application.Current.ShowNotMainProgressDialogTask(async () =>
                     {
@@ -356,7 +353,7 @@ namespace UICore.ViewModels
                                 await Task.Delay(1000);
                                 await channelRequest[SerialPortIndex].WriteAsync(new AddSingleVsPortChannelRequest
                                 {
-                                    Type = AddSingleVsPortChannelRequestType.StopInvoked,
+                                    Type = AddSingleVsPortChannelRequestType.UnlinkRemote,
                                     Param = Any.Pack(new MqttClient2VsPortChannelRequest
                                     {
                                         Sn = DeviceViewModel.DeviceId,
@@ -392,16 +389,16 @@ namespace UICore.ViewModels
         /// </summary>
         private void Stop(int serialPortIndex)
         {
-            RemoteType remoteType = RemoteType.MqttClient;
+            RemoteType remoteType = RemoteType.SerialDevice;
             if (deviceViewModel.IsOldDevice == 1)
             {
-                remoteType = RemoteType.Client;
+                remoteType = RemoteType.TcpSerialDevice;
             }
             Application.Current.ShowNotMainProgressDialogTask(async () =>
             {
                 await channelRequest[serialPortIndex].WriteAsync(new AddSingleVsPortChannelRequest
                 {
-                    Type = AddSingleVsPortChannelRequestType.StopInvoked,
+                    Type = AddSingleVsPortChannelRequestType.UnlinkRemote,
                     Param = Any.Pack(new MqttClient2VsPortChannelRequest
                     {
                         Sn = DeviceViewModel.DeviceId,
@@ -444,7 +441,7 @@ namespace UICore.ViewModels
                 {
                     var res = await cmdReader[serialPortIndex].ReadAsync();
                     var CloudSerialDevice = list.Find((tx) => tx.SerialPortIndex == serialPortIndex);
-                    if (res.Type == (int)AddSingleVsPortChannelRequestType.FailedInvoked)
+                    if (res.Type == SingleChannelRequest.Types.Type.Error)
                     {
                         CloudSerialDevice.IsChannaled = false;
                         EngrossStatus = ApplicationExtensions.FindResourceSafe<string>(Application.Current,
@@ -460,7 +457,7 @@ namespace UICore.ViewModels
                             CloudSerialDevice.IsChannaled = false;
                             linkTask.TrySetException(new Exception("Start failed!"));
                         }
-                        else if (res.Type == (int)AddSingleVsPortChannelRequestType.StartInvoked)
+                        else if (res.Type == SingleChannelRequest.Types.Type.Start)
                         {
                             if (isPausePollingStatus)
                             {
@@ -472,15 +469,15 @@ namespace UICore.ViewModels
                             EngrossStatus = ApplicationExtensions.FindResourceSafe<string>(Application.Current,
                                 "Cloud_Device_Serial_Transparent_Channel_Transmitted");
                             CloudSerialDevice.IsChannaled = true;
-                            linkTask.TrySetResult((int)AddSingleVsPortChannelRequestType.StartInvoked);
+                            linkTask.TrySetResult(SingleChannelRequest.Types.Type.Start);
                         }
                     }
-                    else if (res.Type == (int)AddSingleVsPortChannelRequestType.StartInvoked)
+                    else if (res.Type == SingleChannelRequest.Types.Type.Start)
                     {
                         EngrossStatus = ApplicationExtensions.FindResourceSafe<string>(Application.Current,
                             "Cloud_Device_Serial_Transparent_Channel_Transmitted");
                         CloudSerialDevice.IsChannaled = true;
-                        linkTask.TrySetResult((int)AddSingleVsPortChannelRequestType.StartInvoked);
+                        linkTask.TrySetResult(SingleChannelRequest.Types.Type.Start);
                     }
 
                     CloudSerialDevice.UpdateDengross(EngrossStatus);
@@ -570,10 +567,10 @@ namespace UICore.ViewModels
                 {
                     return;
                 }
-                RemoteType remoteType = RemoteType.MqttClient;
+                RemoteType remoteType = RemoteType.SerialDevice;
                 if (deviceViewModel.IsOldDevice == 1)
                 {
-                    remoteType = RemoteType.Client;
+                    remoteType = RemoteType.TcpSerialDevice;
                 }
                 Application.Current.ShowNotMainProgressDialogTask(async () =>
                 {
@@ -589,7 +586,7 @@ namespace UICore.ViewModels
                             CloudSerialDevice.IsChannaled = false;
                             await channelRequest[SerialPortIndex].WriteAsync(new AddSingleVsPortChannelRequest
                             {
-                                Type = AddSingleVsPortChannelRequestType.StopInvoked,
+                                Type = AddSingleVsPortChannelRequestType.UnlinkRemote,
                                 Param = Any.Pack(new MqttClient2VsPortChannelRequest
                                 {
                                     Sn = DeviceViewModel.DeviceId,
@@ -619,10 +616,10 @@ namespace UICore.ViewModels
         /// </summary>
         void ReLinkCore(int serialPortIndex = 0)
         {
-            RemoteType remoteType = RemoteType.MqttClient;
+            RemoteType remoteType = RemoteType.SerialDevice;
             if (deviceViewModel.IsOldDevice == 1)
             {
-                remoteType = RemoteType.Client;
+                remoteType = RemoteType.TcpSerialDevice;
             }
             Application.Current.ShowNotMainProgressDialogTask(async () =>
             {
@@ -636,7 +633,7 @@ namespace UICore.ViewModels
 
                 await channelRequest[serialPortIndex].WriteAsync(new AddSingleVsPortChannelRequest
                 {
-                    Type = AddSingleVsPortChannelRequestType.StartInvoked,
+                    Type = AddSingleVsPortChannelRequestType.LinkRemote,
                     Param = Any.Pack(new MqttClient2VsPortChannelRequest
                     {
                         Sn = DeviceViewModel.DeviceId,
@@ -722,7 +719,7 @@ namespace UICore.ViewModels
                         // response is cancelled. This runs even for ports already stopped.
                         channelRequest[SerialPortIndex].WriteAsync(new AddSingleVsPortChannelRequest
                         {
-                            Type = AddSingleVsPortChannelRequestType.CloseInvoked,
+                            Type = AddSingleVsPortChannelRequestType.DeletePort,
                             Index = SerialPortIndex
                         }).GetAwaiter().GetResult();
                         respone[SerialPortIndex].TrySetCanceled();

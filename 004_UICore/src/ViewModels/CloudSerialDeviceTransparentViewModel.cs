@@ -244,18 +244,18 @@ namespace UICore.ViewModels
                 if (restartVisibility == false)
                 {
                     closing.Cancel = true;
-                    RemoteType remoteType = RemoteType.Tcp;
+                    RemoteType remoteType = RemoteType.SerialDevice;
                     // Old devices link via CloudServe and others via Tcp. Stop must use the same
                     // RemoteType that Link used.
                     if (deviceViewModel.IsOldDevice == 1)
                     {
-                        remoteType = RemoteType.CloudServe;
+                        remoteType = RemoteType.TcpSerialDevice;
                     }
                     Application.Current.ShowNotMainProgressDialogTask(async () =>
                     {
                         await channelRequest.WriteAsync(new AddSingleVsPortChannelRequest()
                         {
-                            Type = AddSingleVsPortChannelRequestType.Stop,
+                            Type = AddSingleVsPortChannelRequestType.UnlinkRemote,
                             Param = Google.Protobuf.WellKnownTypes.Any.Pack(new MqttClient2VsPortChannelRequest()
                             {
                                 Sn = DeviceViewModel.DeviceId,
@@ -290,16 +290,16 @@ namespace UICore.ViewModels
         /// </summary>
         private void Stop(object obj)
         {
-            RemoteType remoteType = RemoteType.Tcp;
+            RemoteType remoteType = RemoteType.SerialDevice;
             if (deviceViewModel.IsOldDevice == 1)
             {
-                remoteType = RemoteType.CloudServe;
+                remoteType = RemoteType.TcpSerialDevice;
             }
             Application.Current.ShowNotMainProgressDialogTask(async () =>
             {
                 await channelRequest.WriteAsync(new AddSingleVsPortChannelRequest()
                 {
-                    Type = AddSingleVsPortChannelRequestType.Stop,
+                    Type = AddSingleVsPortChannelRequestType.UnlinkRemote,
                     Param = Google.Protobuf.WellKnownTypes.Any.Pack(new MqttClient2VsPortChannelRequest()
                     {
                         Sn = DeviceViewModel.DeviceId,
@@ -448,10 +448,10 @@ namespace UICore.ViewModels
         {
             // Hidden while linking. Failures and Stop set it back to true.
             RestartVisibility = false;
-            RemoteType remoteType = RemoteType.Tcp;
+            RemoteType remoteType = RemoteType.SerialDevice;
             if (deviceViewModel.IsOldDevice == 1)
             {
-                remoteType = RemoteType.CloudServe;
+                remoteType = RemoteType.TcpSerialDevice;
             }
 
 
@@ -470,7 +470,7 @@ namespace UICore.ViewModels
                 }
                 await channelRequest.WriteAsync(new AddSingleVsPortChannelRequest()
                 {
-                    Type = AddSingleVsPortChannelRequestType.Link,
+                    Type = AddSingleVsPortChannelRequestType.LinkRemote,
                     Param = Google.Protobuf.WellKnownTypes.Any.Pack(new MqttClient2VsPortChannelRequest()
                     {
                         Sn = DeviceViewModel.DeviceId,
@@ -487,10 +487,10 @@ namespace UICore.ViewModels
         private void LinkCore()
         {
             RestartVisibility = false;
-            RemoteType remoteType = RemoteType.Tcp;
+            RemoteType remoteType = RemoteType.SerialDevice;
             if (deviceViewModel.IsOldDevice == 1)
             {
-                remoteType = RemoteType.CloudServe;
+                remoteType = RemoteType.TcpSerialDevice;
             }
 
             Application.Current.ShowNotMainProgressDialogTask(async () =>
@@ -505,7 +505,7 @@ namespace UICore.ViewModels
 
                 await channelRequest.WriteAsync(new AddSingleVsPortChannelRequest()
                 {
-                    Type = AddSingleVsPortChannelRequestType.Link,
+                    Type = AddSingleVsPortChannelRequestType.LinkRemote,
                     Param = Google.Protobuf.WellKnownTypes.Any.Pack(new MqttClient2VsPortChannelRequest()
                     {
                         Sn = DeviceViewModel.DeviceId,
@@ -538,7 +538,7 @@ namespace UICore.ViewModels
                     // Blocks until the Complete request is accepted by the writer.
                     channelRequest.WriteAsync(new AddSingleVsPortChannelRequest()
                         {
-                            Type=AddSingleVsPortChannelRequestType.Complete
+                            Type=AddSingleVsPortChannelRequestType.DeletePort
                         }).GetAwaiter().GetResult();
                     // Releases whoever awaits respone without a result.
                     respone.TrySetCanceled();

@@ -184,11 +184,11 @@ namespace UICore.ViewModels
                 {
                     switch (this.socketParams.First().RemoteType)
                     {
-                        case RemoteType.Com:
+                        case RemoteType.Group:
                             return "";
-                        case RemoteType.Tcp:
-                        case RemoteType.UdpMulticast:
-                        case RemoteType.CloudServe:
+                        case RemoteType.SerialDevice:
+                        case RemoteType.UnSerialDevice:
+                        case RemoteType.TcpSerialDevice:
                             {
                                 switch (this.deviceStatus)
                                 {
@@ -241,11 +241,11 @@ namespace UICore.ViewModels
                 {
                     switch (this.socketParams.First().RemoteType)
                     {
-                        case RemoteType.Com:
+                        case RemoteType.Group:
                             return null;
-                        case RemoteType.Tcp:
-                        case RemoteType.UdpMulticast:
-                        case RemoteType.CloudServe:
+                        case RemoteType.SerialDevice:
+                        case RemoteType.UnSerialDevice:
+                        case RemoteType.TcpSerialDevice:
                             return deviceStatus;
                         default:
                             return null;

@@ -19,7 +19,6 @@ using Newtonsoft.Json;
 
 using Prism.Events;
 
-using UICore.Core;
 using UICore.Location;
 using UICore.Rpc;
 using UICore.Views;
@@ -494,7 +493,7 @@ namespace UICore.ViewModels
                 async () =>
                 {
                     SetGlobalChannelParamsRequest request = new SetGlobalChannelParamsRequest();
-                    request.Type = GlobalChannelParamsType.SimulateBayud;
+                    request.Type = GlobalChannelParamsType.Simbaudrate;
                     request.SimBaudRate = simulateBaudRateMenuChecked;
                     await rpcClientManager.GetLanDeviceCommandClient().SetGlobalChannelParams(request).Ok();
 
@@ -515,7 +514,7 @@ namespace UICore.ViewModels
                 async () =>
                 {
                     SetGlobalChannelParamsRequest request = new SetGlobalChannelParamsRequest();
-                    request.Type = GlobalChannelParamsType.SynchronizeBayud;
+                    request.Type = GlobalChannelParamsType.Syncbaudrate;
                     request.SyncBaudRate = synchronizeBaudRateMenuChecked;
                     await rpcClientManager.GetLanDeviceCommandClient().SetGlobalChannelParams(request).Ok();
 
@@ -534,7 +533,7 @@ namespace UICore.ViewModels
                 async () =>
                 {
                     SetGlobalChannelParamsRequest request = new SetGlobalChannelParamsRequest();
-                    request.Type = GlobalChannelParamsType.KeepAlive;
+                    request.Type = GlobalChannelParamsType.Keepalive;
                     request.KeepAlive = keepAliveMenuChecked;
                     await rpcClientManager.GetLanDeviceCommandClient().SetGlobalChannelParams(request).Ok();
 
@@ -610,7 +609,7 @@ namespace UICore.ViewModels
         /// Global parameters are loaded first because each VsPortViewModel is constructed with
         /// globalParams. The query then returns one page plus the total count.
         /// </summary>
-        protected Task<(List<VsPortViewModel> dataList, long totalCount)> GetDataByPage(int pageIndex,
+        protected Task<(List<VsPortViewModel> List, long Total)> GetDataByPage(int pageIndex,
             int pageSize)
         {
             return Task.Run(async () =>

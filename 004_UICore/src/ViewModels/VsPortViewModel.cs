@@ -207,9 +207,9 @@ namespace UICore.ViewModels
             {
                 return socketParams.First().Type switch
                 {
-                    TerminalType.Tcps => "TCP SERVER",
-                    TerminalType.Tcpc => "TCP CLIENT",
-                    TerminalType.Udp => "UDP",
+                    TerminalType.TcpServer => "TCP SERVER",
+                    TerminalType.TcpClient => "TCP CLIENT",
+                    TerminalType.UdpServer => "UDP",
                     _ => "Unknown",
                 };
             }
@@ -219,20 +219,20 @@ namespace UICore.ViewModels
         public int? LocalPort => socketParams.First().LocalPort.PositiveInt32ToNullable();
         /// <summary>
         /// Only the first TCP server handler is checked; with no such handler the global KeepAlive
-        /// setting is used. Force and NotMuch both turn it off.
+        /// setting is used. Enable turns it on and Disable off.
         /// </summary>
         public bool KeepAlive
         {
             get
             {
-                var handlerParams = socketParams.FirstOrDefault(i => i.Type == TerminalType.Tcps);
-                var keepAlive = handlerParams?.KeepAlive ?? KeepAliveType.Auto;
+                var handlerParams = socketParams.FirstOrDefault(i => i.Type == TerminalType.TcpServer);
+                var keepAlive = handlerParams?.KeepAlive ?? KeepAliveType.UseGlobal;
 
                 return keepAlive switch
                 {
-                    KeepAliveType.Force => false,
-                    KeepAliveType.NotMuch => false,
-                    KeepAliveType.Auto => globalParams.KeepAlive,
+                    KeepAliveType.Enable => true,
+                    KeepAliveType.Disable => false,
+                    KeepAliveType.UseGlobal => globalParams.KeepAlive,
                     _ => globalParams.KeepAlive,
                 };
             }
@@ -283,7 +283,7 @@ namespace UICore.ViewModels
 
         private string GetListeningStatus()
         {
-            if (socketParams.First().Type == TerminalType.Udp)
+            if (socketParams.First().Type == TerminalType.UdpServer)
             {
                 return $"{Application.Current.FindResourceSafe<string>("Dict_Listening")}";
             }

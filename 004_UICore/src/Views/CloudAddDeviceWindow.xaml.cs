@@ -9,7 +9,6 @@ using System.Windows.Input;
 using UICore.Abstractions;
 using UICore.Rpc;
 using UICore.Wpf;
-using UICore.Internals.Wpf;
 using Common.Exceptions;
 using Common.Abstractions;
 

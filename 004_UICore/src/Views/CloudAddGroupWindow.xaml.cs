@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using UICore.Abstractions;
 using UICore.Rpc;
 using UICore.Wpf;
-using UICore.Internals.Wpf;
 using Common.Exceptions;
 
 namespace UICore.Views

@@ -2,6 +2,7 @@ using Common.Abstractions;
 using Common.Rpc.Grpc.Device;
 using Google.Protobuf.WellKnownTypes;
 using UICore.Rpc;
+using UICore.Wpf;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
@@ -51,10 +52,10 @@ namespace UICore.Views
                         var tcpChannelParam = new TcpServer2VsPortChannelRequest()
                         {
                             BindPort = int.Parse(App.Current.Invoke(() => this.tbLocalPort.Text)),
-                            KeepAlive = KeepAliveType.KatYes
+                            KeepAlive = KeepAliveType.Enable
                         };
                         // Key 0 holds the single socket endpoint of this channel.
-                        vsportChannelRequst.SocketParams.Add(0, new VsPortChannelParams() { Type = TerminalType.TerminalTcps, Param = Any.Pack(tcpChannelParam) });
+                        vsportChannelRequst.SocketParams.Add(0, new VsPortChannelParams() { Type = TerminalType.TcpServer, Param = Any.Pack(tcpChannelParam) });
                     }
                     else if (App.Current.Invoke(() => this.tbTcpClient.IsChecked) == true)
                     {
@@ -62,9 +63,9 @@ namespace UICore.Views
                         {
                             RemoteHost = App.Current.Invoke(() => this.tbRemoteEp.Text),
                             RemotePort = int.Parse(App.Current.Invoke(() => this.tbRemotePort.Text)),
-                            KeepAlive = KeepAliveType.KatYes
+                            KeepAlive = KeepAliveType.Enable
                         };
-                        vsportChannelRequst.SocketParams.Add(0, new VsPortChannelParams() { Type = TerminalType.TerminalTcpc, Param = Any.Pack(tcpChannelParam) });
+                        vsportChannelRequst.SocketParams.Add(0, new VsPortChannelParams() { Type = TerminalType.TcpClient, Param = Any.Pack(tcpChannelParam) });
                     }
                     else if (App.Current.Invoke(() => this.tbUdp.IsChecked) == true)
                     {
@@ -74,7 +75,7 @@ namespace UICore.Views
                             RemoteHost = App.Current.Invoke(() => this.tbRemoteEp.Text),
                             RemotePort = int.Parse(App.Current.Invoke(() => this.tbRemotePort.Text)),
                         };
-                        vsportChannelRequst.SocketParams.Add(0, new VsPortChannelParams() { Type = TerminalType.TerminalUdps, Param = Any.Pack(udpServer2VsPortChannelRequest) });
+                        vsportChannelRequst.SocketParams.Add(0, new VsPortChannelParams() { Type = TerminalType.UdpServer, Param = Any.Pack(udpServer2VsPortChannelRequest) });
                     }
                     else
                     {

@@ -52,13 +52,13 @@ namespace UICore.Views
 			txtSerial.Text = vsPort.PortName;
 			switch (vsPort.NetProtocol)
 			{
-				case Common.Rpc.Grpc.Device.TerminalType.Tcpserver:
+				case Common.Rpc.Grpc.Device.TerminalType.TcpServer:
 					tbTcpServer.IsChecked = true;
 					break;
-				case Common.Rpc.Grpc.Device.TerminalType.Tcpclient:
+				case Common.Rpc.Grpc.Device.TerminalType.TcpClient:
 					tbTcpClient.IsChecked = true;
 					break;
-				case Common.Rpc.Grpc.Device.TerminalType.Udpserver:
+				case Common.Rpc.Grpc.Device.TerminalType.UdpServer:
 					tbUdp.IsChecked = true;
 					break;
 			}
@@ -98,10 +98,10 @@ namespace UICore.Views
 					var para = new TcpServer2VsPortChannelRequest()
 					{
 						BindPort = int.Parse(Application.Current.Invoke(() => tbLocalPort.Text)),
-						KeepAlive = KeepAliveType.Auto,
+						KeepAlive = KeepAliveType.UseGlobal,
 					};
 					// Key 0 is the only channel entry this dialog ever sends.
-					request.SocketParams.Add(0, new VsPortChannelParams() { Type = Common.Rpc.Grpc.Device.TerminalType.Tcpserver, Param = Any.Pack(para) });
+					request.SocketParams.Add(0, new VsPortChannelParams() { Type = Common.Rpc.Grpc.Device.TerminalType.TcpServer, Param = Any.Pack(para) });
 				}
 				else if (Application.Current.Invoke(() => tbTcpClient.IsChecked) == true)
 				{
@@ -109,9 +109,9 @@ namespace UICore.Views
 					{
 						RemoteHost = Application.Current.Invoke(() => tbRemoteEp.Text),
 						RemotePort = int.Parse(Application.Current.Invoke(() => tbRemotePort.Text)),
-						KeepAlive = KeepAliveType.Auto,
+						KeepAlive = KeepAliveType.UseGlobal,
 					};
-					request.SocketParams.Add(0, new VsPortChannelParams() { Type = Common.Rpc.Grpc.Device.TerminalType.Tcpclient, Param = Any.Pack(para) });
+					request.SocketParams.Add(0, new VsPortChannelParams() { Type = Common.Rpc.Grpc.Device.TerminalType.TcpClient, Param = Any.Pack(para) });
 				}
 				else if (Application.Current.Invoke(() => tbUdp.IsChecked) == true)
 				{
@@ -121,7 +121,7 @@ namespace UICore.Views
 						RemoteHost = Application.Current.Invoke(() => tbRemoteEp.Text),
 						RemotePort = int.Parse(Application.Current.Invoke(() => tbRemotePort.Text)),
 					};
-					request.SocketParams.Add(0, new VsPortChannelParams() { Type = Common.Rpc.Grpc.Device.TerminalType.Udpserver, Param = Any.Pack(para) });
+					request.SocketParams.Add(0, new VsPortChannelParams() { Type = Common.Rpc.Grpc.Device.TerminalType.UdpServer, Param = Any.Pack(para) });
 				}
 				else
 				{

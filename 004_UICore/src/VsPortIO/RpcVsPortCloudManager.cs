@@ -11,7 +11,6 @@ using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using UICore.Rpc;
-using UICore.VsPortIO.Tcp;
 
 namespace UICore.VsPortIO
 {
@@ -184,7 +183,7 @@ namespace UICore.VsPortIO
             // is missed.
             await requestWriter.WriteAsync(new AddSingleVsPortChannelRequest()
             {
-                Type = AddSingleVsPortChannelRequestType.Open,
+                Type = AddSingleVsPortChannelRequestType.CreatePort,
                 Param = Google.Protobuf.WellKnownTypes.Any.Pack(new MqttClient2VsPortChannelRequest()
                 {
 
@@ -210,7 +209,7 @@ namespace UICore.VsPortIO
                                logger.Verbose($"channel client timeout", LOG_GROUP);
                                await requestWriter.WriteAsync(new AddSingleVsPortChannelRequest()
                                {
-                                   Type = AddSingleVsPortChannelRequestType.Closed,
+                                   Type = AddSingleVsPortChannelRequestType.DeletePort,
                                    VsPortParams = Google.Protobuf.WellKnownTypes.Any.Pack(new Empty()),
                                    Param = Google.Protobuf.WellKnownTypes.Any.Pack(new Empty())
                                });
@@ -275,12 +274,12 @@ namespace UICore.VsPortIO
             // remote type and whether an index is sent.
             request.SocketParams.Add(0, new VsPortChannelParams()
             {
-                Type = TerminalType.Network,
+                Type = TerminalType.MqttClient,
                 Param = Google.Protobuf.WellKnownTypes.Any.Pack(new MqttClient2VsPortChannelRequest()
                 {
 
                     Sn = sn,
-                    RemoteType = RemoteType.Mqtt
+                    RemoteType = RemoteType.UnSerialDevice
                 }),
             });
             await rpcClientManager.GetCloudDeviceCommandClient().AddVsPortChannelAsync(request).Ok();
@@ -298,7 +297,7 @@ namespace UICore.VsPortIO
             };
             request.SocketParams.Add(0, new VsPortChannelParams()
             {
-                Type = TerminalType.Network,
+                Type = TerminalType.MqttClient,
                 Param = Google.Protobuf.WellKnownTypes.Any.Pack(new MqttClient2VsPortChannelRequest()
                 {
 

@@ -2,6 +2,7 @@ using Autofac.Core;
 using Common.Exceptions;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Linq;
@@ -10,11 +11,9 @@ using System.Windows.Threading;
 using UICore.Wpf.Controls.Dialogs;
 using UICore.Wpf.Internals;
 using UICore.Utils;
-using UICore.Wpf.Controls.Windows;
 using System.Windows.Controls;
 using UICore.Wpf.Abstractions;
 using MaterialDesignThemes.Wpf;
-using UICore.Wpf.MvvmProvider;
 using UICore.Wpf.Mvvm;
 using UICore;
 using Autofac;
@@ -117,7 +116,7 @@ namespace UICore.Wpf
         /// <summary>
         /// Show runs on the calling thread, so call this from the UI thread.
         /// </summary>
-        public static (TWindow result,TViewModel vm) OpenNewWindow<TWindow, TViewModel>(this Application app, Parameter[] winParameters = null,Parameter[] vmParameters = null
+        public static (TWindow result,TViewModel vm) OpenNewWindow<TWindow, TViewModel>(this Application app, Parameter[] winParameters = null,params Parameter[] vmParameters
             ) where TWindow : Window where TViewModel : BaseViewModel
         {
             var item = app.CreateWindowAndVM<TWindow, TViewModel>(winParameters, vmParameters);
@@ -154,7 +153,7 @@ namespace UICore.Wpf
         /// isCancel is false and both tuple items are null.
         /// </summary>
         public static (TWindow result, TViewModel vm) OpenNewWindowDialog<TWindow, TViewModel>(this Application app,string dialogSwitch, out bool? isCancel,
-            Window owner = null, Parameter[] winParameters = null, Parameter[] vmParameters = null) where TWindow : Window where TViewModel : BaseViewModel
+            Window owner = null, Parameter[] winParameters = null, params Parameter[] vmParameters) where TWindow : Window where TViewModel : BaseViewModel
         {
             if (GlobalHelper.Default.SetSwitch(dialogSwitch))
             {
@@ -348,12 +347,12 @@ namespace UICore.Wpf
 
         /// <summary>
         /// Order: beforeFunc, confirmation, the "load" switch, progress dialog, a 1000 ms delay,
-        /// then func. Returns false only when one of the first three steps stops it. Once func has
-        /// started it returns true, whether func succeeded or threw.
+        /// then task. Returns false only when one of the first three steps stops it. Once task has
+        /// started it returns true, whether task succeeded or threw.
         /// </summary>
-        public static async Task<bool> ShowProgressDialogTask(this Application app,Func<Task> func,
-            Func<Task<bool>> beforeFunc = null, object dialogIdentifier = null, Action timeOut = null, Func<Exception,string> otherException = null, Action<Exception,string> exception = null,
-            bool showError = true,bool showProgress = true,bool useConfirm = false,string confirmInfo = null)
+        public static async Task<bool> ShowProgressDialogTask(this Application app,Func<Task> task,
+            Func<Task<bool>> beforeFunc = null, object dialogIdentifier = null, Action timeOut = null, Func<Exception,string> otherException = null, Action<Exception,string> errAction = null,
+            bool showError = true,bool showProgress = true,bool showConfirm = false,string confirmTask = null)
         {
             ProgressDialog pd = null;
             string errorMessage = null;
@@ -368,12 +367,12 @@ namespace UICore.Wpf
                     if (!await beforeFunc().ConfigureAwait(false)) return false;
                 }
 
-                if (useConfirm)
+                if (showConfirm)
                 {
                     // Caught by the general catch below and reported as a message, not thrown to
                     // the caller.
-                    if (string.IsNullOrEmpty(confirmInfo)) throw new ArgumentNullException(nameof(confirmInfo));
-                    if (MessageBoxResult.Cancel == app.ShowWindowsConfirm(confirmInfo)) return false;
+                    if (string.IsNullOrEmpty(confirmTask)) throw new ArgumentNullException(nameof(confirmTask));
+                    if (MessageBoxResult.Cancel == app.ShowWindowsConfirm(confirmTask)) return false;
                 }
 
                 // Only one task holding "load" runs at a time; a second call returns false without
@@ -384,7 +383,7 @@ namespace UICore.Wpf
                 // The delay applies even when showProgress is false.
                 await Task.Delay(1000).ConfigureAwait(false);
 
-                await func().ConfigureAwait(false);
+                await task().ConfigureAwait(false);
                 return true;
             }
             catch (TaskCanceledException e)
@@ -418,7 +417,7 @@ namespace UICore.Wpf
 
                 if (!string.IsNullOrEmpty(errorMessage) && showError)
                 {
-                    if (exception != null) exception?.Invoke(_exception, errorMessage);
+                    if (errAction != null) errAction?.Invoke(_exception, errorMessage);
                     app.ShowMainWindowsMessageBox(errorMessage);
                 }
 
@@ -561,6 +560,25 @@ namespace UICore.Wpf
                 }
             }
         }
+
+        /// <summary>
+        /// ShowNotMainProgressDialogTask under the names the cloud views pass: uniqueKey is the
+        /// dialog identifier, exCallback the exception callback, canClose showError,
+        /// isCheckSocketConn showProgress and completeCallback success. The progress dialog has no
+        /// buttons, so saveButtonKey and failureButtonKey name none.
+        /// </summary>
+        public static Task<bool> ShowNotMainProgressDialogTask(this Application app, Func<Task> func, Window owner, Func<Task<bool>> beforeFunc, object uniqueKey,
+            Action<Exception, string> exCallback, bool canClose, string saveButtonKey = null, string failureButtonKey = null, bool isCheckSocketConn = true, Action completeCallback = null)
+            => app.ShowNotMainProgressDialogTask(func, owner, beforeFunc, uniqueKey, exception: exCallback, showError: canClose, showProgress: isCheckSocketConn, success: completeCallback);
+
+        /// <summary>
+        /// ShowNotMainProgressDialogTask with verification as beforeFunc, title as the dialog
+        /// identifier and exceptionhandling as the exception callback. A cancelled token stops
+        /// func before it starts and reads as a timeout.
+        /// </summary>
+        public static Task<bool> ShowNotMainProgressDialogTask(this Application app, Func<Task> func, Window owner, Func<Task<bool>> verification, object title,
+            CancellationToken? cancellationToken, Action<Exception, string> exceptionhandling)
+            => app.ShowNotMainProgressDialogTask(cancellationToken is null ? func : () => Task.Run(func, cancellationToken.Value), owner, verification, title, exception: exceptionhandling);
 
         /// <summary>
         /// Re-enables the main window on the UI thread regardless of who disabled it.

@@ -3,7 +3,6 @@ using MahApps.Metro.Controls.Dialogs;
 using System;
 using System.Net;
 using System.Windows;
-using UICore.Wpf.Services;
 
 namespace UICore.Wpf.Internals
 {
@@ -13,7 +12,7 @@ namespace UICore.Wpf.Internals
     /// </summary>
     static class ExceptionsHelper
     {
-        public static string GetFriendlyError(Exception exception)
+        public static string GetFriendlyError(this Exception exception)
         {
             switch (exception)
             {

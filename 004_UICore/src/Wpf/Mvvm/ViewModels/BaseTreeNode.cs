@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Media;
 using UICore.Wpf.Domain;
 using UICore.Wpf.Mvvm.ViewModels;
-using UICore.Wpf.Prism.Events;
 
 namespace UICore.Wpf.Mvvm.ViewModels
 {
