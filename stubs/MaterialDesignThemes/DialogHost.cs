@@ -1,7 +1,7 @@
 // Small stand-in for the MaterialDesignThemes library, written for this project.
-// DialogHost: a ContentControl that can lay a dialog over its content. Hosts register themselves
-// while loaded; Show(content, identifier) opens the content in the loaded host with that Identifier
-// and returns a task that completes with the close parameter when the dialog closes.
+// DialogHost: a ContentControl that can lay a dialog over its content. Show(content, identifier)
+// opens the content in the host with that Identifier that is shown in a window, and returns a task
+// that completes with the close parameter when the dialog closes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,14 +13,16 @@ using System.Windows.Input;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://materialdesigninxaml.net/winfx/xaml/themes", "MaterialDesignThemes.Wpf")]
-[assembly: XmlnsDefinition("http://materialdesigninxaml.net/winfx/xaml/themes", "MaterialDesignThemes.Wpf.Converters")]
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 
 namespace MaterialDesignThemes.Wpf
 {
     public class DialogHost : ContentControl
     {
-        private static readonly HashSet<DialogHost> LoadedHosts = new HashSet<DialogHost>();
+        // Every host created, held weakly. A host counts as "loaded" for Show while it is connected
+        // to a PresentationSource: a window's own Loaded event fires before its children's, and
+        // view models open dialogs from it.
+        private static readonly List<WeakReference<DialogHost>> AllHosts = new List<WeakReference<DialogHost>>();
 
         /// <summary>Closes the dialog of the nearest open host above the command target; the
         /// parameter becomes the result of the task returned by Show.</summary>
@@ -49,8 +51,25 @@ namespace MaterialDesignThemes.Wpf
 
         public DialogHost()
         {
-            Loaded += (s, e) => LoadedHosts.Add(this);
-            Unloaded += (s, e) => LoadedHosts.Remove(this);
+            lock (AllHosts)
+            {
+                AllHosts.RemoveAll(w => !w.TryGetTarget(out _));
+                AllHosts.Add(new WeakReference<DialogHost>(this));
+            }
+        }
+
+        private static List<DialogHost> ShownHosts()
+        {
+            var result = new List<DialogHost>();
+            lock (AllHosts)
+            {
+                foreach (var w in AllHosts)
+                {
+                    if (w.TryGetTarget(out var h) && h.Dispatcher.CheckAccess() && PresentationSource.FromVisual(h) != null)
+                        result.Add(h);
+                }
+            }
+            return result;
         }
 
         public object Identifier
@@ -73,8 +92,8 @@ namespace MaterialDesignThemes.Wpf
         }
 
         /// <summary>
-        /// Shows content in the loaded host whose Identifier equals dialogIdentifier (a null identifier
-        /// needs exactly one loaded host). Call on the UI thread. The task completes with the close
+        /// Shows content in the host, shown in a window, whose Identifier equals dialogIdentifier (a null
+        /// identifier needs exactly one such host). Call on the UI thread. The task completes with the close
         /// parameter when the dialog closes. Errors (no such host, several, already open) fault the
         /// task rather than throw.
         /// </summary>
@@ -82,11 +101,11 @@ namespace MaterialDesignThemes.Wpf
         {
             try
             {
-                var hosts = LoadedHosts.Where(h => dialogIdentifier == null || Equals(h.Identifier, dialogIdentifier)).ToList();
+                var hosts = ShownHosts().Where(h => dialogIdentifier == null || Equals(h.Identifier, dialogIdentifier)).ToList();
                 if (hosts.Count == 0)
-                    throw new InvalidOperationException($"No loaded DialogHost has the Identifier '{dialogIdentifier}'.");
+                    throw new InvalidOperationException($"No DialogHost shown in a window has the Identifier '{dialogIdentifier}'.");
                 if (hosts.Count > 1)
-                    throw new InvalidOperationException($"{hosts.Count} loaded DialogHosts match the Identifier '{dialogIdentifier}'.");
+                    throw new InvalidOperationException($"{hosts.Count} DialogHosts shown in windows match the Identifier '{dialogIdentifier}'.");
                 return hosts[0].Open(content);
             }
             catch (Exception ex)

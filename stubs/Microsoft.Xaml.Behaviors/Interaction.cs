@@ -49,6 +49,8 @@ namespace Microsoft.Xaml.Behaviors
 
         private static void OnCollectionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            // A change inside the collection (a Freezable) is reported with the same old and new value.
+            if (ReferenceEquals(e.OldValue, e.NewValue)) return;
             (e.OldValue as IAttachable)?.Detach();
             (e.NewValue as IAttachable)?.Attach(d);
         }
