@@ -39,30 +39,30 @@ namespace ServiceCore.DataStoreage
 		{
 			return type switch
 			{
-				TerminalType.TCPServer => new HandlerParamsModel()
+				TerminalType.TcpServer => new HandlerParamsModel()
 				{
-					Type = TerminalType.TCPServer,
+					Type = TerminalType.TcpServer,
 					LocalPort = BindPort,
 					KeepAlive = this.KeepAlive
 				},
-				TerminalType.TCPClient => new HandlerParamsModel()
+				TerminalType.TcpClient => new HandlerParamsModel()
 				{
-					Type = TerminalType.TCPClient,
+					Type = TerminalType.TcpClient,
 					RemoteHost = this.RemoteHost,
 					RemotePort = this.RemotePort,
 					KeepAlive = this.KeepAlive
 				},
-				TerminalType.UDPServer => new HandlerParamsModel()
+				TerminalType.UdpServer => new HandlerParamsModel()
 				{
-					Type = TerminalType.UDPServer,
+					Type = TerminalType.UdpServer,
 					LocalPort = BindPort,
 					RemoteHost = this.RemoteHost,
 					RemotePort = this.RemotePort
 				},
-				TerminalType.UDPClient => null,
-				TerminalType.MQTTClient => new HandlerParamsModel()
+				TerminalType.UpdClient => null,
+				TerminalType.MqttClient => new HandlerParamsModel()
 				{
-					Type = TerminalType.MQTTClient,
+					Type = TerminalType.MqttClient,
 					DeviceId = this.DeviceId,
 					RemoteType = this.RemoteType
 				},

@@ -49,23 +49,23 @@ namespace ServiceCore.VsPortIO
             // the thread pool, and concurrent calls are not ordered.
             return Task.Run(async () =>
             {
-                if (@params.Type.HasFlag(GlobalChannelParamsType.PackageTime))
+                if (@params.Type.HasFlag(GlobalChannelParamsType.Packagetime))
                 {
                     this.globalChannelParams.PackageTime = @params.PackageTime;
                 }
-                if (@params.Type.HasFlag(GlobalChannelParamsType.PackageLength))
+                if (@params.Type.HasFlag(GlobalChannelParamsType.Packagelength))
                 {
                     this.globalChannelParams.PackageLength = @params.PackageLength;
                 }
-                if (@params.Type.HasFlag(GlobalChannelParamsType.SimBaudRate))
+                if (@params.Type.HasFlag(GlobalChannelParamsType.Simbaudrate))
                 {
                     this.globalChannelParams.SimBaudRate = @params.SimBaudRate;
                 }
-                if (@params.Type.HasFlag(GlobalChannelParamsType.SyncBaudRate))
+                if (@params.Type.HasFlag(GlobalChannelParamsType.Syncbaudrate))
                 {
                     this.globalChannelParams.SyncBaudRate = @params.SyncBaudRate;
                 }
-                if (@params.Type.HasFlag(GlobalChannelParamsType.KeepAlive))
+                if (@params.Type.HasFlag(GlobalChannelParamsType.Keepalive))
                 {
                     this.globalChannelParams.KeepAlive = @params.KeepAlive;
                 }

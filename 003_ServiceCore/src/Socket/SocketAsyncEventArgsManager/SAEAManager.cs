@@ -109,6 +109,7 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager
         public struct UdpServerOption
         {
             public EndPoint bindEp;
+            public EndPoint remoteEp;
         }
 
         /// <summary>

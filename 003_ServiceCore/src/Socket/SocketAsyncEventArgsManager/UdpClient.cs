@@ -1,4 +1,5 @@
 using Common.Abstractions;
+using ServiceCore.Socket.SocketAsyncEventArgsManager.Internal;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;

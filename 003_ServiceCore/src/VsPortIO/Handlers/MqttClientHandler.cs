@@ -4,6 +4,7 @@ using Common.Abstractions;
 using Common.Events;
 using Common.Exceptions;
 using Common.Models.APIResult;
+using Common.Rpc.Grpc.Device;
 using Common.Rpc.Grpc.Event;
 using Common.Sync;
 using Common.Utils;

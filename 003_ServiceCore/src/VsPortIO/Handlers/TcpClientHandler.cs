@@ -11,7 +11,7 @@ using ServiceCore.Events;
 using ServiceCore.Socket.SocketAsyncEventArgsManager;
 using ServiceCore.Socket.SocketAsyncEventArgsManager.Internal;
 using ServiceCore.Utils;
-using TcpClientStatus = ServiceCore.Socket.SocketAsyncEventArgsManager.Internal.TcpClientStatusChanged.TcpClientStatus;
+using TcpClientStatus = ServiceCore.Socket.SocketAsyncEventArgsManager.TcpClientStatusChanged.TcpClientStatus;
 
 namespace ServiceCore.VsPortIO.Handlers
 {
@@ -161,7 +161,7 @@ namespace ServiceCore.VsPortIO.Handlers
                     return false;
                 case KeepAliveType.Enable:
                     return true;
-                case KeepAliveType.Default:
+                case KeepAliveType.UseGlobal:
                     return this.globalChannelParams.KeepAlive;
                 default:
                     return this.globalChannelParams.KeepAlive;

@@ -28,8 +28,8 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager.Internal
         public SocketAsyncEventArgs Get(
             EventHandler<SocketAsyncEventArgs> completed,
             SaeaGetFlag saeaFlag,
-            AsyncUserToken userToken,
-            EndPoint remoteEp)
+            AsyncUserToken userToken = null,
+            EndPoint remoteEp = null)
         {
             if (SaeaGetFlag.SendTo == saeaFlag)
             {

@@ -1,0 +1,61 @@
+using Autofac.Features.AttributeFilters;
+using Common.Abstractions;
+using Common.Models;
+using Prism.Events;
+using ServiceCore.Abstractions;
+using ServiceCore.DataStoreage;
+using ServiceCore.VsPortIO.Handlers;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace ServiceCore.VsPortIO
+{
+    /// <summary>
+    /// The cloud ports of the signed-in user, kept in {uid}.db, each bridged to its device over
+    /// MQTT.
+    /// </summary>
+    public class VsPortCloudManager : BaseVsPortManager
+    {
+        private readonly IDeviceManager deviceManager;
+        private readonly IMqttManager mqttManager;
+
+        internal VsPortCloudManager(ISimpleLogger logger, [KeyFilter("cloud")] IDBStoreage store, GlobalSettingManager globalSettingManager, HandlerContextPool hcPool, IoChannelStatusManager ioChannelStatusManager, BytesCounterManager bytesCounterManager, IEventAggregator eventAggregator, IDispatcher dispatcher, IDeviceManager deviceManager, IMqttManager mqttManager)
+            : base(logger, store, globalSettingManager, hcPool, ioChannelStatusManager, bytesCounterManager, eventAggregator, dispatcher)
+        {
+            this.deviceManager = deviceManager ?? throw new ArgumentNullException(nameof(deviceManager));
+            this.mqttManager = mqttManager ?? throw new ArgumentNullException(nameof(mqttManager));
+        }
+
+        private protected override IHandler CreateNetHandler(VsPortModel model, ChannelParams globalParams)
+        {
+            return new MqttClientHandler(model.Params, logger, hcPool, ioChannelStatusManager, deviceManager, mqttManager, eventAggregator, model.Index);
+        }
+
+        /// <summary>
+        /// Stops every port but keeps them listed, so that Recover starts them again.
+        /// </summary>
+        public void PauseStop()
+        {
+            foreach (var port in ports.Values.Where(p => p.Running))
+            {
+                port.Running = false;
+                port.Channel.Stop().GetAwaiter().GetResult();
+            }
+        }
+
+        /// <summary>
+        /// Asks the cloud which devices of the ports are online and reports each port's device
+        /// status.
+        /// </summary>
+        public async Task LoadAllDeviceStatus()
+        {
+            var sns = ports.Values.Select(p => p.Model.Params.DeviceId).Distinct().ToList();
+            var online = await deviceManager.GetDeviceNosForOnline(sns);
+            foreach (var port in ports.Values)
+            {
+                ioChannelStatusManager.SetDeviceStatus(port.Model.PortName, online.Contains(port.Model.Params.DeviceId) ? DeviceStatus.Online : DeviceStatus.Offline);
+            }
+        }
+    }
+}
