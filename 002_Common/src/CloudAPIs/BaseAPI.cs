@@ -36,7 +36,7 @@ namespace Common.CloudAPIs
             var _url = new Uri(url);
             var options = new RestClientOptions(_url)
             {
-                ThrowOnAnyError = true,
+                ThrowOnAnyError = false,
                 Timeout = TimeSpan.FromMilliseconds(TIMEOUT),
                 Proxy = await GetProxy(),
                 UserAgent = "LANRABEX/" + GlobalConstant.GetEnvironmentVariable("CURRENT_LANRABEX_VERSION", "") + " " + GlobalConstant.GetEnvironmentVariable("CURRENT_LANRABEX_APPTAG", "")
@@ -63,7 +63,7 @@ namespace Common.CloudAPIs
                 sb.AppendLine();
                 try
                 {
-                    if (response.ErrorException != null)
+                    if (response.ErrorException != null && response.StatusCode == 0)
                     {
                         sb.AppendLine("Respone Error");
                         sb.AppendLine(response.ErrorException.Message ?? "");
@@ -138,7 +138,7 @@ namespace Common.CloudAPIs
             var _url = new Uri(url);
             var options = new RestClientOptions(_url)
             {
-                ThrowOnAnyError = true,
+                ThrowOnAnyError = false,
                 Timeout = TimeSpan.FromMilliseconds(TIMEOUT),
                 Proxy = await GetProxy(),
                 UserAgent = "LANRABEX/" + GlobalConstant.GetEnvironmentVariable("CURRENT_LANRABEX_VERSION", "") + " " + GlobalConstant.GetEnvironmentVariable("CURRENT_LANRABEX_APPTAG", "")
@@ -165,7 +165,7 @@ namespace Common.CloudAPIs
                 sb.AppendLine();
                 try
                 {
-                    if (response.ErrorException != null)
+                    if (response.ErrorException != null && response.StatusCode == 0)
                     {
                         sb.AppendLine("Respone Error");
                         sb.AppendLine(response.ErrorException.Message ?? "");
