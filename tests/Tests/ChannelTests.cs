@@ -71,7 +71,7 @@ namespace Tests
         [Fact]
         public async Task TcpServerChannelReportsClientsAndBridges()
         {
-            var port = ServiceTestKit.FreePort();
+            var port = TestHost.FreePort();
             var param = new ChannelParamsModel { BindPort = port, KeepAlive = KeepAliveType.Disable };
             var chain = await StartChain("COM22", new TcpServerHandler(param, global, kit.Logger, kit.SaeaManager, kit.HcPool, kit.IoStatus));
 
@@ -94,7 +94,7 @@ namespace Tests
         public async Task UdpChannelSendsToRemoteAndReceivesOnBindPort()
         {
             using var remote = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-            var bindPort = ServiceTestKit.FreePort();
+            var bindPort = TestHost.FreePort();
             var param = new ChannelParamsModel { BindPort = bindPort, RemoteHost = "127.0.0.1", RemotePort = ((IPEndPoint)remote.Client.LocalEndPoint).Port };
             var chain = await StartChain("COM23", new UdpServerHandler(param, kit.Logger, kit.SaeaManager, kit.HcPool, kit.IoStatus));
 
