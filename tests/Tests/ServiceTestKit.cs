@@ -86,5 +86,16 @@ namespace Tests
     {
         private readonly InternalOption option = new InternalOption();
         public InternalOption Get() => option;
+
+        /// <summary>
+        /// Deletes the service's database files (LiteDB keeps a -log.db beside each).
+        /// </summary>
+        public void ClearData()
+        {
+            foreach (var db in System.IO.Directory.GetFiles(option.DataBaseDir, "*.db"))
+            {
+                System.IO.File.Delete(db);
+            }
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager
         /// </summary>
         private long connectionsHandle;
         ConcurrentDictionary<long, ISaeaConnection> connections;
-        ConcurrentDictionary<long, Channel<TcpServerData>> dataChannels;
+        ConcurrentDictionary<long, Channel<ISocketData>> dataChannels;
 
         readonly SaeaPool saeaPool;
         readonly BufferManager bufferManager;
@@ -35,7 +35,7 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager
         {
             cts = new CancellationTokenSource();
             connections = new ConcurrentDictionary<long, ISaeaConnection>();
-            dataChannels = new ConcurrentDictionary<long, Channel<TcpServerData>>();
+            dataChannels = new ConcurrentDictionary<long, Channel<ISocketData>>();
 
             bufferManager = new BufferManager();
             sendDispatcher = new SendDispatcher();
@@ -175,7 +175,7 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager
                 conn.Stop();
 
                 // Only channels found in dataChannels are drained here.
-                if (dataChannels.TryRemove(handle, out Channel<TcpServerData> channel))
+                if (dataChannels.TryRemove(handle, out Channel<ISocketData> channel))
                 {
                     if (channel.Writer.TryComplete())
                     {
@@ -217,6 +217,7 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager
         private Channel<ISocketData> CreateChannel(long handle, Action<ISocketData> OnRecv)
         {
             var channel = Channel.CreateUnbounded<ISocketData>();
+            dataChannels[handle] = channel;
 
             _ = RunReadData(channel.Reader, OnRecv);
             return channel;

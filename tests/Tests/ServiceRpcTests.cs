@@ -1,0 +1,105 @@
+using Common.Models;
+using Common.Rpc;
+using Common.Rpc.Grpc.Command;
+using Common.Rpc.Grpc.Device;
+using Common.Rpc.Grpc.Event;
+using Google.Protobuf.WellKnownTypes;
+using Grpc.Core;
+using ServiceCore.Abstractions;
+using ServiceCore.DataStoreage;
+using ServiceCore.VsPortIO;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The service's gRPC answers, called with the generated clients on 127.0.0.1.
+    /// </summary>
+    public class ServiceRpcTests
+    {
+        private readonly LanDeviceCommand.LanDeviceCommandClient lan = new LanDeviceCommand.LanDeviceCommandClient(Service.Channel);
+        private readonly Operation.OperationClient operation = new Operation.OperationClient(Service.Channel);
+
+        private static async Task StorePorts(params string[] names)
+        {
+            var store = (LiteDbStoreage)Service.Host.ResolveNamed<IDBStoreage>("local");
+            foreach (var name in names)
+            {
+                await store.AddVsPort(new VsPortModel { PortName = name, Type = TerminalType.UdpServer, Params = new ChannelParamsModel { BindPort = TestHost.FreePort(), RemoteHost = "127.0.0.1", RemotePort = 9 } });
+            }
+            await Service.Host.Resolve<VsPortManager>().Start();
+        }
+
+        [Fact]
+        public async Task GlobalParamsAreSetAndReadBack()
+        {
+            var set = await lan.SetGlobalChannelParamsAsync(new SetGlobalChannelParamsRequest { Type = GlobalChannelParamsType.Packagelength | GlobalChannelParamsType.Simbaudrate, PackageLength = 64, SimBaudRate = true });
+            Assert.Equal(0, set.State);
+            var got = (await lan.GetGlobalChannelParamsAsync(new Empty())).Data.Unpack<SetGlobalChannelParamsRpcModel>();
+            Assert.Equal((64, true, false), (got.PackageLength, got.SimBaudRate, got.KeepAlive));
+        }
+
+        [Fact]
+        public async Task StoredPortsAreListedByPageWithStatusAndCountersReset()
+        {
+            await StorePorts("COM41", "COM40");
+            var page = (await lan.QueryVsPortsByPageAsync(new QueryVsPortsByPageRequest { PageIndex = 1, PageSize = 1 })).Data.Unpack<QueryVsPortsByPageRequestResult>();
+            Assert.True(page.TotalCount >= 2);
+            var all = (await lan.QueryVsPortsByPageAsync(new QueryVsPortsByPageRequest { PageIndex = 1, PageSize = 100 })).Data.Unpack<QueryVsPortsByPageRequestResult>();
+            var ours = all.Data.Where(d => d.PortName == "COM40" || d.PortName == "COM41").ToList();
+            Assert.Equal(new[] { "COM40", "COM41" }, ours.Select(d => d.PortName));
+            Assert.All(ours, d => Assert.Equal((int)SerialStatus.Stop, d.SerialStatus));
+
+            Service.Host.Resolve<BytesCounterManager>().AddNetReceived("COM40", 7);
+            Assert.Equal(0, (await lan.ResetCounterAsync(new ResetCounterRequest { Names = new[] { "COM40" }.ToRpcList() })).State);
+            Assert.Equal((0L, 0L), Service.Host.Resolve<BytesCounterManager>().GetCounter("COM40"));
+        }
+
+        [Fact]
+        public async Task UnknownOrTakenNamesComeBackAsTheirErrorStates()
+        {
+            await StorePorts("COM45");
+            Assert.Equal(21004, (await lan.DeleteVsPortChannelByNamesAsync(new DeleteVsPortChannelByNamesRequest { Names = new[] { "COM99" }.ToRpcList() })).State);
+            var edit = new EditVsPortChannelRequest { VsPortName = "COM98" };
+            edit.SocketParams.Add(0, new VsPortChannelParams { Type = TerminalType.TcpServer, Param = Any.Pack(new TcpServer2VsPortChannelRequest { BindPort = 1 }) });
+            Assert.Equal(21004, (await lan.EditVsPortChannelAsync(edit)).State);
+            var add = new VsPortChannelRequest { VsPortName = "COM45" };
+            add.SocketParams.Add(0, new VsPortChannelParams { Type = TerminalType.TcpServer, Param = Any.Pack(new TcpServer2VsPortChannelRequest { BindPort = 1 }) });
+            Assert.Equal(21001, (await lan.AddVsPortChannelAsync(add)).State);
+        }
+
+        [Fact]
+        public async Task ReloadLangReadsTheConfigFileAgain()
+        {
+            var config = Service.Host.Resolve<Common.Configurations.ConfigHelper>();
+            var path = Path.Combine(Path.GetTempPath(), "lanrabex-reload-config.json");
+            File.WriteAllText(path, "{\"lang\":\"en\"}");
+            config.AddJsonFileConfig<Common.Configurations.InternalConfig>("config", path);
+            Assert.Equal("en", (await config.GetJsonFileConfigAsync<Common.Configurations.InternalConfig>("config")).Lang);
+            File.WriteAllText(path, "{\"lang\":\"zh-CN\"}");
+            Assert.Equal(0, (await operation.InvokeAsync(new CommandRequest { Name = "reload lang" })).State);
+            Assert.Equal("zh-CN", (await config.GetJsonFileConfigAsync<Common.Configurations.InternalConfig>("config")).Lang);
+            Assert.Equal(20001, (await operation.InvokeAsync(new CommandRequest { Name = "simple" })).State);
+        }
+
+        [Fact]
+        public async Task EventStreamRelaysCountersAndStatusChanges()
+        {
+            using var call = new EventStream.EventStreamClient(Service.Channel).Subscribe(new Empty());
+            var events = call.ResponseStream;
+            await Task.Delay(200);
+            Service.Host.Resolve<IoChannelStatusManager>().SetNetStatus("COM47", IoChannelStatus.Connected);
+            bool status = false, counters = false;
+            while (!(status && counters) && await events.MoveNext(new System.Threading.CancellationTokenSource(5000).Token))
+            {
+                var e = events.Current;
+                status |= e.EventType == 1 && e.OriginalData.Unpack<IoChannelChangedOriginalData>().NewData.NetStatus == (int)IoChannelStatus.Connected;
+                counters |= e.EventType == 2;
+            }
+            Assert.True(status && counters);
+        }
+    }
+}
