@@ -63,6 +63,7 @@ namespace ServiceCore.DependencyInjection
                 b.RegisterType<LanDeviceCommandService>().SingleInstance();
                 b.RegisterType<EventStreamService>().SingleInstance();
                 b.RegisterType<StatusService>().SingleInstance();
+                b.RegisterType<UserCommandService>().SingleInstance();
             });
             return host;
         }
@@ -109,6 +110,8 @@ namespace ServiceCore.DependencyInjection
                 b.RegisterType<UserManager>().As<IUserManager>().SingleInstance();
                 b.RegisterType<CertAPI>().SingleInstance();
                 b.RegisterType<CCLoginAPI>().SingleInstance();
+                b.RegisterType<LoginHelper>().SingleInstance();
+                b.RegisterType<LoginHelper2>().SingleInstance();
             });
             return host;
         }

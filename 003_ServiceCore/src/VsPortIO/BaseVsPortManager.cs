@@ -29,7 +29,7 @@ namespace ServiceCore.VsPortIO
         }
 
         internal readonly ConcurrentDictionary<string, VsPort> ports = new ConcurrentDictionary<string, VsPort>();
-        private readonly BaseLiteDbStoreage store;
+        private protected readonly BaseLiteDbStoreage store;
         private System.Windows.Forms.Panel panel;
 
         private protected readonly ISimpleLogger logger;
@@ -61,7 +61,7 @@ namespace ServiceCore.VsPortIO
         /// Lists the stored ports and starts each one; a port that fails to start stays listed
         /// and is tried again by Recover.
         /// </summary>
-        public async Task Start()
+        public virtual async Task Start()
         {
             foreach (var model in await store.GetVsPorts())
             {
@@ -76,7 +76,7 @@ namespace ServiceCore.VsPortIO
         /// <summary>
         /// Starts again every listed port that is not running.
         /// </summary>
-        public async Task Recover()
+        public virtual async Task Recover()
         {
             foreach (var port in ports.Values.Where(p => !p.Running).ToList())
             {

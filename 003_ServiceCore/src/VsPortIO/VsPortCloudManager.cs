@@ -3,6 +3,7 @@ using Common.Abstractions;
 using Common.Models;
 using Prism.Events;
 using ServiceCore.Abstractions;
+using ServiceCore.Authorization;
 using ServiceCore.DataStoreage;
 using ServiceCore.VsPortIO.Handlers;
 using System;
@@ -19,12 +20,49 @@ namespace ServiceCore.VsPortIO
     {
         private readonly IDeviceManager deviceManager;
         private readonly IMqttManager mqttManager;
+        private readonly IUserManager userManager;
+        private readonly Lazy<LoginHelper2> loginHelper;
 
-        internal VsPortCloudManager(ISimpleLogger logger, [KeyFilter("cloud")] IDBStoreage store, GlobalSettingManager globalSettingManager, HandlerContextPool hcPool, IoChannelStatusManager ioChannelStatusManager, BytesCounterManager bytesCounterManager, IEventAggregator eventAggregator, IDispatcher dispatcher, IDeviceManager deviceManager, IMqttManager mqttManager)
+        internal VsPortCloudManager(ISimpleLogger logger, [KeyFilter("cloud")] IDBStoreage store, GlobalSettingManager globalSettingManager, HandlerContextPool hcPool, IoChannelStatusManager ioChannelStatusManager, BytesCounterManager bytesCounterManager, IEventAggregator eventAggregator, IDispatcher dispatcher, IDeviceManager deviceManager, IMqttManager mqttManager, IUserManager userManager, Lazy<LoginHelper2> loginHelper)
             : base(logger, store, globalSettingManager, hcPool, ioChannelStatusManager, bytesCounterManager, eventAggregator, dispatcher)
         {
             this.deviceManager = deviceManager ?? throw new ArgumentNullException(nameof(deviceManager));
             this.mqttManager = mqttManager ?? throw new ArgumentNullException(nameof(mqttManager));
+            this.userManager = userManager ?? throw new ArgumentNullException(nameof(userManager));
+            this.loginHelper = loginHelper;
+        }
+
+        /// <summary>
+        /// At the service's start in cloud mode the remembered user logs in first (a refused
+        /// login ends the start); then that user's ports start.
+        /// </summary>
+        public override async Task Start()
+        {
+            await loginHelper.Value.AutoLoginUser();
+            await Recover();
+        }
+
+        /// <summary>
+        /// Opens the signed-in user's store, lists its ports and starts every one not running.
+        /// </summary>
+        public override async Task Recover()
+        {
+            if (userManager.CurrentUser == null)
+            {
+                return;
+            }
+            store.LoadCurrentDbFile();
+            await base.Start();
+            await base.Recover();
+        }
+
+        /// <summary>
+        /// After a logout: stops and forgets the ports and lets go of the user's store.
+        /// </summary>
+        public void Clear()
+        {
+            RemoveAllVirtualPort();
+            store.CloseCurrentDbFile();
         }
 
         private protected override IHandler CreateNetHandler(VsPortModel model, ChannelParams globalParams)

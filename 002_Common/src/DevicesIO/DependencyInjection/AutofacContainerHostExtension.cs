@@ -29,6 +29,7 @@ namespace Common.DevicesIO.DependencyInjection
                     configure(c, option);
                     return option;
                 }).SingleInstance();
+                containerBuilder.RegisterType<Common.Mqtt.MqttManager>().As<IMqttManager>().SingleInstance();
             });
             return autofacContainerHost;
         }
