@@ -7,7 +7,6 @@ using MQTTnet;
 using MQTTnet.Client;
 using System;
 using System.Collections.Concurrent;
-using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,15 +17,6 @@ namespace Tests
 {
     public class MqttClientWrapperTests
     {
-        private static async Task<V5.Server.MqttServer> Broker(int port)
-        {
-            var options = new V5.Server.MqttServerOptionsBuilder().WithDefaultEndpoint().WithDefaultEndpointPort(port)
-                .WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointBoundIPV6Address(IPAddress.None).Build();
-            var server = new V5.Server.MqttServerFactory().CreateMqttServer(options);
-            await server.StartAsync();
-            return server;
-        }
-
         /// <summary>Publishes text from a v5 client until the wrapper hands it over (up to 20 s).</summary>
         private static async Task PublishUntilReceived(int port, string topic, BlockingCollection<byte[]> got, string text)
         {
@@ -49,7 +39,7 @@ namespace Tests
         public async Task ReceivesOnItsSubscriptionAndResubscribesAfterBrokerRestart()
         {
             var port = TestHost.FreePort();
-            var broker = await Broker(port);
+            var broker = await TestHost.Broker(port);
             var host = TestHost.Container();
             var wrapper = new MqttClientWrapper("mqtt", new Uri($"mqtt://127.0.0.1:{port}"), "ann", "p:pw", "lanrabex-test",
                 host.Resolve<ISimpleLogger>(), CancellationToken.None, host.Resolve<ConfigHelper>(), null);
@@ -65,7 +55,7 @@ namespace Tests
 
                 await broker.StopAsync(new V5.Server.MqttServerStopOptions());
                 broker.Dispose();
-                broker = await Broker(port);
+                broker = await TestHost.Broker(port);
                 await PublishUntilReceived(port, topic, got, "after restart");
                 Assert.True(wrapper.IsAvailable);
             }

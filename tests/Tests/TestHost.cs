@@ -1,3 +1,4 @@
+extern alias MQTTnet5;
 using Common.Configurations;
 using Common.DependencyInjection;
 using Common.DevicesIO.DependencyInjection;
@@ -21,6 +22,16 @@ namespace Tests
             var port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             return port;
+        }
+
+        /// <summary>An MQTT broker on 127.0.0.1 only.</summary>
+        public static async Task<MQTTnet5::MQTTnet.Server.MqttServer> Broker(int port)
+        {
+            var options = new MQTTnet5::MQTTnet.Server.MqttServerOptionsBuilder().WithDefaultEndpoint().WithDefaultEndpointPort(port)
+                .WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointBoundIPV6Address(IPAddress.None).Build();
+            var server = new MQTTnet5::MQTTnet.Server.MqttServerFactory().CreateMqttServer(options);
+            await server.StartAsync();
+            return server;
         }
 
         /// <summary>The container as the programs build it: RegisterDefault, then CloudAPI's registration.</summary>

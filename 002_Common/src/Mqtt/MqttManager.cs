@@ -183,7 +183,9 @@ namespace Common.Mqtt
                 var user = userManager.CurrentUser ?? throw new InvalidOperationException("No user is signed in.");
                 var url = GlobalConstant.ENV_LANRABEX_MQTT_URL ?? (await configHelper.GetJsonFileConfigAsync<MqttConfig>("mqtt"))?.Url;
                 logger.AddSensitive(url);
-                var w = new MqttClientWrapper(LOG_GROUP, new Uri(url), user.Account, null, $"{AppTag}_{user.Uid}", logger, CancellationToken.None, configHelper, userManager);
+                // A certificate login keeps no password: it signs in with its token.
+                var cert = user.LoggedType == LoggedType.Cert;
+                var w = new MqttClientWrapper(LOG_GROUP, new Uri(url), user.Account, cert ? "t:" + user.UToken : null, $"{AppTag}_{user.Uid}", logger, CancellationToken.None, configHelper, cert ? null : userManager);
                 w.OnReceived += (s, e) =>
                 {
                     foreach (var subscriber in subscribers.Where(kv => kv.Key.topic == e.ApplicationMessage.Topic).ToList())

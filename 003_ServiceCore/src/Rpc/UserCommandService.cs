@@ -91,6 +91,8 @@ namespace ServiceCore.Rpc
         public override Task<CurrentUserResult> AutoLoginGetCurrentUser(Empty request, ServerCallContext context)
         {
             var u = userManager.CurrentUser;
+            // Only a cloud-configuration login keeps its password.
+            var withPassword = u?.LoggedType == LoggedType.CloudConfiguration;
             return Task.FromResult(u == null ? new CurrentUserResult() : new CurrentUserResult
             {
                 HasUser = true,
@@ -100,8 +102,8 @@ namespace ServiceCore.Rpc
                 UToken = u.UToken ?? string.Empty,
                 Tel = u.Tel ?? string.Empty,
                 Email = u.Email ?? string.Empty,
-                Password = u.Password ?? string.Empty,
-                RawPassword = u.RawPassword ?? string.Empty
+                Password = (withPassword ? u.Password : null) ?? string.Empty,
+                RawPassword = (withPassword ? u.RawPassword : null) ?? string.Empty
             });
         }
 

@@ -1,0 +1,125 @@
+extern alias MQTTnet5;
+using Common;
+using Common.Abstractions;
+using Common.Authorization;
+using Common.Configurations;
+using Common.Rpc.Grpc.Device;
+using Common.Rpc.Grpc.Event;
+using Common.Rpc.Grpc.User;
+using Google.Protobuf.WellKnownTypes;
+using Grpc.Core;
+using ServiceCore.DataStoreage;
+using ServiceCore.VsPortIO;
+using ServiceCore.VsPortIO.Handlers;
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Xunit;
+using V5 = MQTTnet5::MQTTnet;
+
+namespace Tests
+{
+    /// <summary>
+    /// Cloud login, the remembered login and a cloud channel, through the service with a cloud
+    /// API and an MQTT broker of the test's on 127.0.0.1.
+    /// </summary>
+    public class CloudUserTests : IAsyncLifetime
+    {
+        private readonly UserCommand.UserCommandClient user = new UserCommand.UserCommandClient(Service.Channel);
+        private readonly int brokerPort = TestHost.FreePort();
+        private readonly BlockingCollection<string> brokerLogins = new BlockingCollection<string>();
+        private readonly Cloud cloud = new Cloud(path => path switch
+        {
+            "/api/Login/loginByPasswordToMp" => (200, """{"status":0,"info":"ok","data":{"uid":77,"account":"ann","utoken":"tok7"}}"""),
+            "/fenrinixCloud/V6/device/getDeviceSnList" => (200, """{"status":0,"data":["D7"]}"""),
+            "/fenrinixCloud/vn/transGroup/getTransGroupList" => (200, """{"status":0,"data":{"total":0,"list":[]}}"""),
+            _ => (200, """{"status":0,"data":[]}""")
+        });
+        private V5.Server.MqttServer broker;
+
+        public async Task InitializeAsync()
+        {
+            broker = await TestHost.Broker(brokerPort);
+            broker.ClientConnectedAsync += e => { brokerLogins.Add(e.UserName); return Task.CompletedTask; };
+            Service.Host.Resolve<ConfigHelper>()
+                .Set("urls", new UrlsConfig { CertAPI = cloud.Url, CloudAPI = cloud.Url })
+                .Set("mqtt", new MqttConfig { Url = $"mqtt://127.0.0.1:{brokerPort}" });
+        }
+
+        public async Task DisposeAsync()
+        {
+            await user.LogoutAsync(new Empty());
+            await broker.StopAsync(new V5.Server.MqttServerStopOptions());
+            broker.Dispose();
+            cloud.Dispose();
+        }
+
+        private Task<LoginByPasswordToMpResult> Login() => user.LoginByPasswordToMpAsync(new LoginByPasswordToMpRequest { Username = "ann@x.org", Password = "pw" }).ResponseAsync;
+
+        [Fact]
+        public async Task PasswordLoginConnectsMqttAndLogoutForgetsTheUser()
+        {
+            var result = await Login();
+            Assert.Equal((77L, "ann", "tok7"), (result.Uid, result.Account, result.Utoken));
+            Assert.True(brokerLogins.TryTake(out var mqttUser, 10000));
+            Assert.Equal("ann", mqttUser);
+            var current = await user.AutoLoginGetCurrentUserAsync(new Empty());
+            Assert.Equal((true, 77L), (current.HasUser, current.Uid));
+
+            await user.LogoutAsync(new Empty());
+            Assert.False((await user.AutoLoginGetCurrentUserAsync(new Empty())).HasUser);
+        }
+
+        [Fact]
+        public async Task WrongPasswordComesBackAsTheCloudsText()
+        {
+            using var refusing = new Cloud(path => (200, """{"status":1,"info":"Password is error"}"""));
+            Service.Host.Resolve<ConfigHelper>().Set("urls", new UrlsConfig { CertAPI = refusing.Url, CloudAPI = refusing.Url });
+            var ex = await Assert.ThrowsAsync<RpcException>(Login);
+            Assert.Equal("Password is error", ex.Status.Detail);
+            Assert.False((await user.AutoLoginGetCurrentUserAsync(new Empty())).HasUser);
+        }
+
+        [Fact]
+        public async Task RememberedLoginIsSavedLoadedAndRemoved()
+        {
+            await user.AutoLoginSaveUserAsync(new AutoLoginSaveUserRequest { User = new AutoLoginLoadUser { Auto = true, Remember = true, LoginType = LoginType.UserName, Account = "ann", Pwd = "pw" } });
+            var saved = (await user.AutoLoginLoadUsersAsync(new Empty())).Users.Single();
+            Assert.Equal(("ann", true, LoginType.UserName, "pw"), (saved.Key, saved.Value.Auto, saved.Value.LoginType, saved.Value.Pwd));
+            await user.AutoLoginRemoveUserAsync(new AutoLoginRemoveUserRequest());
+            Assert.Empty((await user.AutoLoginLoadUsersAsync(new Empty())).Users);
+        }
+
+        [Fact]
+        public async Task CloudChannelPublishesSerialBytesAndWritesTheDevicesReplyBack()
+        {
+            await Login();
+            var kit = new ServiceTestKit();
+            var param = new ChannelParamsModel { DeviceId = "D7", RemoteType = RemoteType.UnSerialDevice };
+            var counter = new BytesCounterHandler(kit.Logger, kit.HcPool, kit.Counters, kit.EventAggregator);
+            counter.AddNext(new MqttClientHandler(param, kit.Logger, kit.HcPool, kit.IoStatus, Service.Host.Resolve<IDeviceManager>(), Service.Host.Resolve<IMqttManager>(), kit.EventAggregator, 1));
+            var context = new StartContext(new StartParams("COM60"));
+            await counter.Start(context);
+            context.ThrowIfError();
+
+            // The test's device: watches everything and answers on the topic the channel listens to.
+            using var device = new V5.MqttClientFactory().CreateMqttClient();
+            var seen = new BlockingCollection<(string topic, string text)>();
+            device.ApplicationMessageReceivedAsync += e => { seen.Add((e.ApplicationMessage.Topic, Encoding.ASCII.GetString(e.ApplicationMessage.Payload))); return Task.CompletedTask; };
+            await device.ConnectAsync(new V5.MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", brokerPort).Build());
+            await device.SubscribeAsync(new V5.MqttClientSubscribeOptionsBuilder().WithTopicFilter("/at/D7/#").Build());
+
+            var c = kit.HcPool.GetNextContext();
+            c.VsPortData = Encoding.ASCII.GetBytes("serial");
+            await counter.ExecNext(c);
+            Assert.True(seen.TryTake(out var sent, 10000));
+            Assert.Equal(("/at/D7/0/1/d2a", "serial"), sent);
+
+            await device.PublishAsync(new V5.MqttApplicationMessageBuilder().WithTopic("/at/D7/0/1/a2d").WithPayload(Encoding.ASCII.GetBytes("hdreply")).Build());
+            Assert.Equal("reply", kit.Next<MonitoringOriginalData>(3, m => m.Direction == 1).Bytes.ToStringUtf8());
+            await counter.Stop();
+        }
+    }
+}
