@@ -27,6 +27,8 @@ namespace ServiceCore.Rpc
             serviceEvent.Subscribe(OnEvent, ThreadOption.PublisherThread, true);
             try
             {
+                // Tells the client that its stream is registered (RpcClientManager.EventRegisted).
+                await context.WriteResponseHeadersAsync(new Metadata());
                 await foreach (var e in channel.Reader.ReadAllAsync(context.CancellationToken))
                 {
                     await responseStream.WriteAsync(new ServiceEventData { EventType = e.EventType, OriginalData = e.OriginalData });

@@ -30,10 +30,15 @@ namespace UICore.Rpc
         private readonly ServiceEvent serviceEvent;
         private readonly ServiceStatusChangeEvent statusChangeEvent;
         private readonly Channel channel;
+        private readonly RpcCommandClient commandClient;
+        private readonly RpcLanDeviceClient lanDeviceClient;
+        private readonly RpcCloudDeviceClient cloudDeviceClient;
+        private readonly RpcUserClient userClient;
         private readonly CancellationTokenSource cts = new CancellationTokenSource();
         private CancellationTokenSource pingDelayCts = new CancellationTokenSource();
         private volatile bool available;
         private volatile bool eventRegisted;
+        private Task relay = Task.CompletedTask;
 
         public RpcClientManager(ISimpleLogger logger, IEventAggregator eventAggregator, ConfigHelper configHelper)
         {
@@ -52,6 +57,11 @@ namespace UICore.Rpc
             // Read on the pool, so that no UI synchronization context is waited on here.
             var config = Task.Run(() => configHelper.GetJsonFileConfigAsync<RpcPortConfig>("rpcport")).GetAwaiter().GetResult() ?? new RpcPortConfig();
             channel = new Channel(config.Host, config.Port, ChannelCredentials.Insecure);
+            var callInvoker = channel.CreateCallInvoker();
+            commandClient = new RpcCommandClient(callInvoker);
+            lanDeviceClient = new RpcLanDeviceClient(callInvoker);
+            cloudDeviceClient = new RpcCloudDeviceClient(callInvoker);
+            userClient = new RpcUserClient(callInvoker);
             _ = Task.Run(PingLoop);
         }
 
@@ -61,7 +71,7 @@ namespace UICore.Rpc
         public bool Available => available;
 
         /// <summary>
-        /// The service's event stream is open.
+        /// The service has registered this client's event stream.
         /// </summary>
         public bool EventRegisted => eventRegisted;
 
@@ -70,13 +80,13 @@ namespace UICore.Rpc
         /// </summary>
         public void SkipCurrentPingLoop() => pingDelayCts.Cancel();
 
-        public RpcCommandClient GetClient() => new RpcCommandClient(channel.CreateCallInvoker());
+        public RpcCommandClient GetClient() => commandClient;
 
-        public RpcLanDeviceClient GetLanDeviceCommandClient() => new RpcLanDeviceClient(channel.CreateCallInvoker());
+        public RpcLanDeviceClient GetLanDeviceCommandClient() => lanDeviceClient;
 
-        public RpcCloudDeviceClient GetCloudDeviceCommandClient() => new RpcCloudDeviceClient(channel.CreateCallInvoker());
+        public RpcCloudDeviceClient GetCloudDeviceCommandClient() => cloudDeviceClient;
 
-        public RpcUserClient GetUserCommandClient() => new RpcUserClient(channel.CreateCallInvoker());
+        public RpcUserClient GetUserCommandClient() => userClient;
 
         private async Task PingLoop()
         {
@@ -96,10 +106,9 @@ namespace UICore.Rpc
                 }
 
                 SetAvailable(answered);
-                if (answered && !eventRegisted)
+                if (answered && relay.IsCompleted)
                 {
-                    eventRegisted = true;
-                    _ = Task.Run(RelayEvents);
+                    relay = Task.Run(RelayEvents);
                 }
 
                 using var delay = CancellationTokenSource.CreateLinkedTokenSource(cts.Token, pingDelayCts.Token);
@@ -119,13 +128,15 @@ namespace UICore.Rpc
 
         /// <summary>
         /// Publishes each event of the stream until it ends; then the next answered ping opens a
-        /// new one.
+        /// new one. The service sends the response headers once it has registered the stream.
         /// </summary>
         private async Task RelayEvents()
         {
             try
             {
                 using var call = new EventStream.EventStreamClient(channel).Subscribe(new Empty(), cancellationToken: cts.Token);
+                await call.ResponseHeadersAsync;
+                eventRegisted = true;
                 logger.Information("event stream opened", LOG_GROUP);
                 while (await call.ResponseStream.MoveNext(cts.Token))
                 {
