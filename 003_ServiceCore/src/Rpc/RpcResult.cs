@@ -36,7 +36,7 @@ namespace ServiceCore.Rpc
             return (IMessage)null;
         });
 
-        private static int StateOf(Exception ex) => ex switch
+        internal static int StateOf(Exception ex) => ex switch
         {
             VirtualPortExistException => GlobalConstant.RPC_COMMAND_FAILS_PORT_EXIST,
             KeyNotFoundException => GlobalConstant.RPC_COMMAND_FAILS_DEVICE_NOTFOUND,

@@ -26,6 +26,11 @@ namespace ServiceCore.VsPortIO
             public VsPortModel Model;
             public StandardIoChannel Channel;
             public bool Running;
+            /// <summary>
+            /// A port of an AddSingleVsPortChannel session: listed while the session lasts, never
+            /// stored, and started with its virtual port alone (the session links its cloud end).
+            /// </summary>
+            public bool Session;
         }
 
         internal readonly ConcurrentDictionary<string, VsPort> ports = new ConcurrentDictionary<string, VsPort>();
@@ -100,13 +105,13 @@ namespace ServiceCore.VsPortIO
 
         public string[] GetVirtualPortNames() => ports.Keys.OrderBy(i => i, new NumericStringComparer()).ToArray();
 
-        internal async Task AddVsPort(VsPortModel model)
+        internal async Task AddVsPort(VsPortModel model, bool session = false)
         {
             if (ports.ContainsKey(model.PortName) || SerialPort.GetPortNames().Contains(model.PortName))
             {
                 throw new VirtualPortExistException(model.PortName);
             }
-            var port = new VsPort { Model = model };
+            var port = new VsPort { Model = model, Session = session };
             if (!ports.TryAdd(model.PortName, port))
             {
                 throw new VirtualPortExistException(model.PortName);
@@ -120,7 +125,10 @@ namespace ServiceCore.VsPortIO
                 ports.TryRemove(model.PortName, out _);
                 throw;
             }
-            await store.AddVsPort(model);
+            if (!session)
+            {
+                await store.AddVsPort(model);
+            }
         }
 
         internal async Task EditVsPort(string name, VsPortModel model)
@@ -147,7 +155,7 @@ namespace ServiceCore.VsPortIO
                 await StopPort(port);
                 ioChannelStatusManager.Remove(port.Model.PortName);
             }
-            await store.DeleteVsPorts(found.Select(p => p.Model.PortName));
+            await store.DeleteVsPorts(found.Where(p => !p.Session).Select(p => p.Model.PortName));
             bytesCounterManager.Clear(found.Select(p => p.Model.PortName).ToArray());
         }
 
@@ -195,7 +203,7 @@ namespace ServiceCore.VsPortIO
             return ioChannelStatusManager.Fill(rpc);
         }
 
-        private VsPort GetPort(string name) => ports.TryGetValue(name, out var port) ? port : throw new KeyNotFoundException($"{name} not found.");
+        private protected VsPort GetPort(string name) => ports.TryGetValue(name, out var port) ? port : throw new KeyNotFoundException($"{name} not found.");
 
         private async Task StartPort(VsPort port)
         {
@@ -203,8 +211,10 @@ namespace ServiceCore.VsPortIO
             var vsPortParams = port.Model.ToVsPortParams();
             var creator = new VsPortCreator(port.Model.PortName, name => Task.FromResult(new VirtualSerialPort(logger, name, panel ??= new System.Windows.Forms.Panel(), vsPortParams, global)));
             var channel = new StandardIoChannel(creator, vsPortParams, global, logger, hcPool, ioChannelStatusManager, eventAggregator, dispatcher);
-            channel.AddHandler(new BytesCounterHandler(logger, hcPool, bytesCounterManager, eventAggregator));
-            channel.AddHandler(CreateNetHandler(port.Model, global));
+            if (!port.Session)
+            {
+                AddHandlers(channel, port.Model, global);
+            }
             port.Channel = channel;
             try
             {
@@ -216,6 +226,15 @@ namespace ServiceCore.VsPortIO
                 await channel.Stop();
                 throw;
             }
+        }
+
+        /// <summary>
+        /// The handlers after the virtual port: the byte counter, then the network end.
+        /// </summary>
+        private protected void AddHandlers(StandardIoChannel channel, VsPortModel model, ChannelParams global)
+        {
+            channel.AddHandler(new BytesCounterHandler(logger, hcPool, bytesCounterManager, eventAggregator));
+            channel.AddHandler(CreateNetHandler(model, global));
         }
 
         private async Task TryStartPort(VsPort port)

@@ -93,8 +93,9 @@ namespace ServiceCore.VsPortIO
             {
                 try
                 {
-                    // Only the list, tail and count are reset and no links change. The header
-                    // keeps its old next link until AddHandler or RebuildHandlersLink relinks it.
+                    // The list, tail and count are reset and the header lets go of the old
+                    // handlers, so what the port reads goes nowhere until AddHandler links anew.
+                    this.header.AddNext(null);
                     this.handlers.Clear();
                     this.tail = this.header;
                     this.handlerCount = 0;

@@ -83,6 +83,30 @@ namespace ServiceCore.VsPortIO
         }
 
         /// <summary>
+        /// Links a session port to its device: the counter and the MQTT end join the channel after
+        /// the virtual port and start. remote, when given, replaces the device end the port was
+        /// opened with.
+        /// </summary>
+        internal async Task LinkSessionPort(string name, ChannelParamsModel remote)
+        {
+            var port = GetPort(name);
+            await UnlinkSessionPort(name);
+            port.Model.Params = remote ?? port.Model.Params;
+            AddHandlers(port.Channel, port.Model, globalSettingManager.GetGlobalChannelParams());
+            await port.Channel.StartExcludePort();
+        }
+
+        /// <summary>
+        /// Stops and drops the session port's handlers after its virtual port, which stays.
+        /// </summary>
+        internal async Task UnlinkSessionPort(string name)
+        {
+            var channel = GetPort(name).Channel;
+            await channel.StopExcludePort();
+            channel.ClearHandler();
+        }
+
+        /// <summary>
         /// Asks the cloud which devices of the ports are online and reports each port's device
         /// status.
         /// </summary>
