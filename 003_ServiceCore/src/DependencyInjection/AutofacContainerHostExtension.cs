@@ -61,6 +61,7 @@ namespace ServiceCore.DependencyInjection
                 b.RegisterType<InvokeCommandExecutor>().SingleInstance();
                 b.RegisterType<OperationService>().SingleInstance();
                 b.RegisterType<LanDeviceCommandService>().SingleInstance();
+                b.RegisterType<CloudDeviceCommandService>().SingleInstance();
                 b.RegisterType<EventStreamService>().SingleInstance();
                 b.RegisterType<StatusService>().SingleInstance();
                 b.RegisterType<UserCommandService>().SingleInstance();

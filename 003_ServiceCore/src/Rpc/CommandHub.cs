@@ -20,7 +20,7 @@ namespace ServiceCore.Rpc
         private readonly ServerServiceDefinition[] services;
         private Server server;
 
-        public CommandHub(ISimpleLogger logger, ConfigHelper configHelper, OperationService operation, LanDeviceCommandService lanDeviceCommand, UserCommandService userCommand, EventStreamService eventStream, StatusService status)
+        public CommandHub(ISimpleLogger logger, ConfigHelper configHelper, OperationService operation, LanDeviceCommandService lanDeviceCommand, CloudDeviceCommandService cloudDeviceCommand, UserCommandService userCommand, EventStreamService eventStream, StatusService status)
         {
             this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
             this.configHelper = configHelper ?? throw new ArgumentNullException(nameof(configHelper));
@@ -28,6 +28,7 @@ namespace ServiceCore.Rpc
             {
                 Operation.BindService(operation),
                 LanDeviceCommand.BindService(lanDeviceCommand),
+                CloudDeviceCommand.BindService(cloudDeviceCommand),
                 Common.Rpc.Grpc.User.UserCommand.BindService(userCommand),
                 EventStream.BindService(eventStream),
                 Common.Rpc.Grpc.Status.ServiceStatus.BindService(status)
