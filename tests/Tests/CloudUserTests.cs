@@ -33,6 +33,8 @@ namespace Tests
         private readonly Cloud cloud = new Cloud(path => path switch
         {
             "/api/Login/loginByPasswordToMp" => (200, """{"status":0,"info":"ok","data":{"uid":77,"account":"ann","utoken":"tok7"}}"""),
+            "/fenrinixCloud/user/login" => (200, """{"status":0,"data":{"uid":78,"account":"bob","token":"cc1"}}"""),
+            "/fenrinixCloud/user/refreshToken" => (200, """{"status":0,"data":"cc2"}"""),
             "/fenrinixCloud/V6/device/getDeviceSnList" => (200, """{"status":0,"data":["D7"]}"""),
             "/fenrinixCloud/vn/transGroup/getTransGroupList" => (200, """{"status":0,"data":{"total":0,"list":[]}}"""),
             _ => (200, """{"status":0,"data":[]}""")
@@ -80,6 +82,27 @@ namespace Tests
             var ex = await Assert.ThrowsAsync<RpcException>(Login);
             Assert.Equal("Password is error", ex.Status.Detail);
             Assert.False((await user.AutoLoginGetCurrentUserAsync(new Empty())).HasUser);
+        }
+
+        [Fact]
+        public async Task TokenRefreshSendsTheNewTokenOrTheErrorText()
+        {
+            var reply = await user.LoginByPasswordAsync(new LoginByPasswordRequest { PhoneNum = "555", Pwd = "pw" });
+            Assert.Equal((78L, "cc1"), (reply.Uid, reply.Token));
+            var events = new BlockingCollection<Common.Events.ServiceEventArgs>();
+            Service.Host.Resolve<Prism.Events.IEventAggregator>().GetEvent<Common.Events.ServiceEvent>().Subscribe(events.Add, Prism.Events.ThreadOption.PublisherThread, true, e => e.EventType == 0xC || e.EventType == 6);
+            var userManager = (ServiceCore.Authorization.UserManager)Service.Host.Resolve<IUserManager>();
+
+            await userManager.RefreshToken();
+            Assert.True(events.TryTake(out var updated, 5000));
+            Assert.Equal((0xC, "cc2"), (updated.EventType, updated.OriginalData.Unpack<UpdateTokenData>().Token));
+            Assert.Equal("cc2", userManager.CurrentUser.UToken);
+
+            using var refusing = new Cloud(path => (200, """{"status":1,"info":"token expired"}"""));
+            Service.Host.Resolve<ConfigHelper>().Set("urls", new UrlsConfig { CertAPI = refusing.Url, CloudAPI = refusing.Url });
+            await userManager.RefreshToken();
+            Assert.True(events.TryTake(out var failed, 5000));
+            Assert.Equal((6, "token expired"), (failed.EventType, failed.OriginalData.Unpack<ErrorInfoData>().ErrorInfo));
         }
 
         [Fact]
