@@ -1,0 +1,16 @@
+using MahApps.Metro.Controls;
+
+namespace UICore.Views
+{
+	/// <summary>
+	/// Language and proxy settings; everything is bound to its view model, whose confirm command
+	/// gets the window to close it.
+	/// </summary>
+	public partial class SettingByLoginWindow : MetroWindow
+	{
+		public SettingByLoginWindow()
+		{
+			InitializeComponent();
+		}
+	}
+}
