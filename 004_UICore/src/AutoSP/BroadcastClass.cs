@@ -32,9 +32,12 @@ namespace UICore.AutoSP
 
         private readonly Encoding encoding = null;
 
+        private readonly IPAddress broadcastIP;
+
         public BroadcastClass(string adapterName, IPAddress bindAddress, int bindPort, IPAddress subMask, string searchPro,
-            int deviceType, CancellationToken token, Func<DiscoveredDevice, Task> func, ISimpleLogger logger, Encoding encoding = null)
+            int deviceType, CancellationToken token, Func<DiscoveredDevice, Task> func, ISimpleLogger logger, IPAddress broadcastIP, Encoding encoding = null)
         {
+            this.broadcastIP = broadcastIP;
             this.searchPro = searchPro;
             this.deviceType = deviceType;
             this.bindAddress = bindAddress;
@@ -192,7 +195,7 @@ namespace UICore.AutoSP
                 string[] split = searchPro.Split(':');
                 if (split.Length == 2)
                 {
-                    IPEndPoint ipep = new IPEndPoint(IPAddress.Broadcast, int.Parse(split[1]));
+                    IPEndPoint ipep = new IPEndPoint(broadcastIP, int.Parse(split[1]));
                     if (CommanMethod.IsHexadecimal(split[0]) == true)
                     {
                         socket.SendTo(CommanMethod.HexStrTobyte(split[0]), ipep);

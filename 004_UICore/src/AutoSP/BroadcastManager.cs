@@ -2,12 +2,14 @@ using Common.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using UICore.Abstractions;
 using UICore.AutoSP.Devices;
+using UICore.AutoSP.Helper;
 
 namespace UICore.AutoSP
 {
@@ -39,11 +41,14 @@ namespace UICore.AutoSP
             logHelper.Debug("begin broadcast", "DefaultDebug");
 
             // Each IPv4 address that is in the Preferred state gets its own BroadcastClass, so one
-            // adapter with two addresses is searched twice, once from each address.
-            foreach (var (f1, f2) in BroadcastAllNetwork())
+            // adapter with two addresses is searched twice, once from each address. A directed
+            // "BroadcastIP" setting is searched only from the addresses on its segment.
+            IPAddress target = GetBroadcastIP();
+            foreach (var (f1, f2) in BroadcastAllNetwork().Where(a => target.Equals(IPAddress.Broadcast)
+                || AdaptersHelper.judgeNetSegment(a.address.Address.ToString(), a.address.IPv4Mask.ToString(), target.ToString(), a.address.IPv4Mask.ToString())))
             {
                 var b = new BroadcastClass(f1.Name, f2.Address, LocalPort, f2.IPv4Mask, searchPro,
-                    deviceType, token, CreateDiscoveredFunc(func), logHelper);
+                    deviceType, token, CreateDiscoveredFunc(func), logHelper, target);
                 broadcastClasses.Add(b);
             }
             // The sends and receives run on their own tasks. This fixed one-second sleep blocks
@@ -68,6 +73,12 @@ namespace UICore.AutoSP
             return config?.LocalPort ?? DEFAULT_BROADCAST_LOCAL_PORT;
         }
 
+        private IPAddress GetBroadcastIP()
+        {
+            string ip = configHelper.GetJsonFileConfigAsync<Configurations.SearchConfig>("search").Result?.BroadcastIP;
+            return IPAddress.TryParse(ip, out IPAddress address) ? address : IPAddress.Broadcast;
+        }
+
         private Func<DiscoveredDevice, Task> CreateDiscoveredFunc(Func<DiscoveredDevice, Task> func)
         {
             return delegate (DiscoveredDevice d)
@@ -87,8 +98,9 @@ namespace UICore.AutoSP
             {
                 var properties = adapter.GetIPProperties();
                 foreach (UnicastIPAddressInformation address in properties.UnicastAddresses)
+                    // Only Windows reports the DAD state; elsewhere reading it throws.
                     if (address.Address.AddressFamily == AddressFamily.InterNetwork
-                        && address.DuplicateAddressDetectionState == DuplicateAddressDetectionState.Preferred)
+                        && (!OperatingSystem.IsWindows() || address.DuplicateAddressDetectionState == DuplicateAddressDetectionState.Preferred))
                     {
                         yield return (adapter, address);
                     }

@@ -93,9 +93,7 @@ namespace UICore.AutoSP
 
         public void Send(byte[] send, int bufIndex, int bugLength, int devPort)
         {
-            // The reference comparison is true only for the IPAddress.Broadcast instance itself,
-            // so an equal parsed address does not turn the broadcast option on.
-            if (ip == IPAddress.Broadcast)
+            if (ip.Equals(IPAddress.Broadcast))
             {
                 socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
             }

@@ -10,5 +10,10 @@ namespace UICore.Configurations
         public string M4search { get; set; }
         public string WIFIsearch { get; set; }
         public int LocalPort { get; set; }
+        /// <summary>
+        /// Where the search probes and the network-protocol commands go; unset, the limited
+        /// broadcast 255.255.255.255.
+        /// </summary>
+        public string BroadcastIP { get; set; }
     }
 }
