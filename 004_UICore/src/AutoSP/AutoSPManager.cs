@@ -263,7 +263,7 @@ namespace UICore.AutoSP
                     if (item.NetFlag == 0)
                     {
                         udpSocketDeviceManager.DeleteConnector(item);
-                        IPAddress SrcIPAddress = IPAddress.Broadcast;
+                        IPAddress SrcIPAddress = GetBroadcastIP();
                         udpSocketDeviceManager.AddNewConnector(item, SrcIPAddress);//创建广播连接
                         // Port 1500 with a 10 s timeout and the admin credentials carries the
                         // network-protocol commands. Query type QueryPortsParams reads both
@@ -370,7 +370,7 @@ namespace UICore.AutoSP
                             DeleteIpAddressToInterface(item.LocalTempIp.ToString());
                             item.LocalTempIp = null;
                             udpSocketDeviceManager
-                            .AddNewConnector(item, IPAddress.Broadcast);
+                            .AddNewConnector(item, GetBroadcastIP());
                         }
                         else
                         {
@@ -428,12 +428,14 @@ namespace UICore.AutoSP
                     // reset.
                     if (item.socketInfos.Count != 0)
                     {
+                        // The ports the service already has for this MAC, each flagged with its socket name.
+                        var existing = (await rpcClientManager.GetLanDeviceCommandClient().QueryVsPortsByMacAsync(new QueryVsPortsByMacRequest { Mac = item.MAC })).Data;
                         //在分组中遍历
                         foreach (AutoSpPortViewModel data in devSocketInfo)
                         {
-                            // Rows marked as already existing are left as they are and do not use
-                            // up a COM name.
-                            if (!data.CreateResult.Contains("已存在"))
+                            // Rows whose socket (the text after the last '-' of DevName) already
+                            // has a port are left as they are and do not use up a COM name.
+                            if (!existing.Any(p => string.Equals(p.AutoCreatSPFlag, data.DevName.Split('-').Last(), StringComparison.OrdinalIgnoreCase)))
                             {
                                 data.DevIp = item.IP.ToString();
                                 // flag advances once per row that is not skipped, so each row gets
@@ -1373,7 +1375,7 @@ TimeSpan.FromMilliseconds(3 * 1000),
                     udpSocketDeviceManager
                         .DeleteConnector(devs);
                     udpSocketDeviceManager
-                        .AddNewConnector(devs, IPAddress.Broadcast);
+                        .AddNewConnector(devs, GetBroadcastIP());
                     NetCmdResult cmdRes = await udpSocketDeviceManager
                         .SendSocketNetCmds(devs.Id,
                         1500,
@@ -1442,7 +1444,7 @@ TimeSpan.FromMilliseconds(3 * 1000),
                 udpSocketDeviceManager
                         .DeleteConnector(devs);
                 udpSocketDeviceManager
-                        .AddNewConnector(devs, IPAddress.Broadcast);
+                        .AddNewConnector(devs, GetBroadcastIP());
                 NetCmdResult cmdResult1 = await udpSocketDeviceManager
     .SendSocketNetCmds(devs.Id,
     1500,
@@ -1802,6 +1804,11 @@ TimeSpan.FromMilliseconds(3 * 1000),
         private string GetWIFIsearch()
         {
             return configHelper.GetJsonFileConfigAsync<SearchConfig>("search").Result?.WIFIsearch ?? DEFAULT_WIFI_SEARCH;
+        }
+        private IPAddress GetBroadcastIP()
+        {
+            // The same "BroadcastIP" setting as the search; unset, the limited broadcast.
+            return IPAddress.TryParse(configHelper.GetJsonFileConfigAsync<SearchConfig>("search").Result?.BroadcastIP, out IPAddress ip) ? ip : IPAddress.Broadcast;
         }
         #endregion
 
