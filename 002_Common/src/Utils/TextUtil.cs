@@ -19,7 +19,8 @@ namespace Common.Utils
         }
 
         /// <summary>
-        /// Normalises a MAC written with or without ':' or '-' to twelve upper-case hex digits;
+        /// Normalises a MAC written with or without ':', '-' or ' ' (as ByteArrayUtil.ToHexStr writes
+        /// it) to twelve upper-case hex digits;
         /// false when it is no MAC.
         /// </summary>
         public static bool TryWashingMacString(string mac, out string normalized)
@@ -32,7 +33,7 @@ namespace Common.Utils
             var digits = new StringBuilder();
             foreach (var c in mac.Trim())
             {
-                if (c != ':' && c != '-')
+                if (c != ':' && c != '-' && c != ' ')
                 {
                     digits.Append(c);
                 }

@@ -168,7 +168,8 @@ namespace UICore.AutoSP
                 byte[] recv = await SendWaitRecv(cmds, 0, cmds.Length,
                     devid, devport, timeout, repeatTimes).ConfigureAwait(false);
 
-                string str_recv = CommanMethod.ByteToHexStr(recv);
+                // ByteToHexStr ends with a space; without it the status byte ends the text.
+                string str_recv = CommanMethod.ByteToHexStr(recv).TrimEnd();
                 if (TryParseNetResult(str_recv, NetCommandResultType.All, out var result, out var exception))
                 {
                     return result;
