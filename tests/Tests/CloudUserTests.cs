@@ -28,34 +28,14 @@ namespace Tests
     public class CloudUserTests : IAsyncLifetime
     {
         private readonly UserCommand.UserCommandClient user = new UserCommand.UserCommandClient(Service.Channel);
-        private readonly int brokerPort = TestHost.FreePort();
-        private readonly BlockingCollection<string> brokerLogins = new BlockingCollection<string>();
-        private readonly Cloud cloud = new Cloud(path => path switch
-        {
-            "/api/Login/loginByPasswordToMp" => (200, """{"status":0,"info":"ok","data":{"uid":77,"account":"ann","utoken":"tok7"}}"""),
-            "/fenrinixCloud/user/login" => (200, """{"status":0,"data":{"uid":78,"account":"bob","token":"cc1"}}"""),
-            "/fenrinixCloud/user/refreshToken" => (200, """{"status":0,"data":"cc2"}"""),
-            "/fenrinixCloud/V6/device/getDeviceSnList" => (200, """{"status":0,"data":["D7"]}"""),
-            "/fenrinixCloud/vn/transGroup/getTransGroupList" => (200, """{"status":0,"data":{"total":0,"list":[]}}"""),
-            _ => (200, """{"status":0,"data":[]}""")
-        });
-        private V5.Server.MqttServer broker;
+        private readonly CloudEnv env = new CloudEnv();
 
-        public async Task InitializeAsync()
-        {
-            broker = await TestHost.Broker(brokerPort);
-            broker.ClientConnectedAsync += e => { brokerLogins.Add(e.UserName); return Task.CompletedTask; };
-            Service.Host.Resolve<ConfigHelper>()
-                .Set("urls", new UrlsConfig { CertAPI = cloud.Url, CloudAPI = cloud.Url })
-                .Set("mqtt", new MqttConfig { Url = $"mqtt://127.0.0.1:{brokerPort}" });
-        }
+        public Task InitializeAsync() => env.Start();
 
         public async Task DisposeAsync()
         {
             await user.LogoutAsync(new Empty());
-            await broker.StopAsync(new V5.Server.MqttServerStopOptions());
-            broker.Dispose();
-            cloud.Dispose();
+            await env.DisposeAsync();
         }
 
         private Task<LoginByPasswordToMpResult> Login() => user.LoginByPasswordToMpAsync(new LoginByPasswordToMpRequest { Username = "ann@x.org", Password = "pw" }).ResponseAsync;
@@ -65,7 +45,7 @@ namespace Tests
         {
             var result = await Login();
             Assert.Equal((77L, "ann", "tok7"), (result.Uid, result.Account, result.Utoken));
-            Assert.True(brokerLogins.TryTake(out var mqttUser, 10000));
+            Assert.True(env.BrokerLogins.TryTake(out var mqttUser, 10000));
             Assert.Equal("ann", mqttUser);
             var current = await user.AutoLoginGetCurrentUserAsync(new Empty());
             Assert.Equal((true, 77L), (current.HasUser, current.Uid));
@@ -131,7 +111,7 @@ namespace Tests
             using var device = new V5.MqttClientFactory().CreateMqttClient();
             var seen = new BlockingCollection<(string topic, string text)>();
             device.ApplicationMessageReceivedAsync += e => { seen.Add((e.ApplicationMessage.Topic, Encoding.ASCII.GetString(e.ApplicationMessage.Payload))); return Task.CompletedTask; };
-            await device.ConnectAsync(new V5.MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", brokerPort).Build());
+            await device.ConnectAsync(new V5.MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", env.BrokerPort).Build());
             await device.SubscribeAsync(new V5.MqttClientSubscribeOptionsBuilder().WithTopicFilter("/at/D7/#").Build());
 
             var c = kit.HcPool.GetNextContext();

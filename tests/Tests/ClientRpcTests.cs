@@ -1,0 +1,96 @@
+using Common.Abstractions;
+using Common.Authorization;
+using Common.Configurations;
+using Common.Events;
+using Common.Models;
+using Common.Rpc.Grpc.Device;
+using Google.Protobuf.WellKnownTypes;
+using Prism.Events;
+using ServiceCore.VsPortIO;
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading.Tasks;
+using UICore.Authorization;
+using UICore.CloudAPIs;
+using UICore.Rpc;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The client's own RPC classes against the service on 127.0.0.1.
+    /// </summary>
+    public class ClientRpcTests : IDisposable
+    {
+        private readonly ServiceTestKit kit = new ServiceTestKit();
+        private readonly RpcClientManager client;
+
+        public ClientRpcTests()
+        {
+            client = Connect(Service.Channel.ResolvedTarget.Split(':').Last());
+        }
+
+        private RpcClientManager Connect(string port)
+        {
+            var config = new ConfigHelper().Set("rpcport", new RpcPortConfig { Port = int.Parse(port) });
+            return new RpcClientManager(kit.Logger, kit.EventAggregator, config);
+        }
+
+        private static async Task<bool> Becomes(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                await Task.Delay(100);
+            }
+            return condition();
+        }
+
+        public void Dispose() => client.Dispose();
+
+        [Fact]
+        public async Task LanClientSetsAndReadsGlobalParamsAndListsPorts()
+        {
+            Assert.True(await Becomes(() => client.Available));
+            Assert.Equal(0, (await client.GetLanDeviceCommandClient().SetGlobalChannelParams(new SetGlobalChannelParamsRequest { Type = GlobalChannelParamsType.Packagetime, PackageTime = 25 })).State);
+            Assert.Equal(25, (await client.GetLanDeviceCommandClient().GetGlobalChannelParams(new Empty())).PackageTime);
+            var page = await client.GetLanDeviceCommandClient().QueryVsPortsByPageAsync(new QueryVsPortsByPageRequest { PageIndex = 1, PageSize = 100 });
+            Assert.Equal(page.TotalCount, page.Data.Count);
+        }
+
+        [Fact]
+        public async Task ClientRepublishesTheServiceEvents()
+        {
+            var events = new BlockingCollection<ServiceEventArgs>();
+            kit.EventAggregator.GetEvent<ServiceEvent>().Subscribe(events.Add, ThreadOption.PublisherThread, true, e => e.EventType == 1);
+            Assert.True(await Becomes(() => client.EventRegisted));
+            Service.Host.Resolve<IoChannelStatusManager>().SetNetStatus("COM70", IoChannelStatus.Connecting);
+            Assert.True(events.TryTake(out var e, 5000));
+            Assert.Equal("COM70", e.OriginalData.Unpack<Common.Rpc.Grpc.Event.IoChannelChangedOriginalData>().PortNames.List.Single());
+        }
+
+        [Fact]
+        public async Task NothingListeningIsReportedUnavailable()
+        {
+            using var nowhere = Connect(TestHost.FreePort().ToString());
+            nowhere.SkipCurrentPingLoop();
+            await Task.Delay(1000);
+            Assert.False(nowhere.Available);
+        }
+
+        [Fact]
+        public async Task PasswordLoginAndCloudDeviceListGoThroughTheService()
+        {
+            await using var env = new CloudEnv();
+            await env.Start();
+            var login = new RpcLoginHelper(new RpcCertAPI(client), new RpcCCLoginAPI(client), kit.Logger);
+            var user = await login.LoginAsync(LoginType.EmailOrPhone, "ann@x.org", "pw");
+            Assert.Equal((77L, "tok7"), (user.Uid, user.UToken));
+            Assert.Equal(77L, Service.Host.Resolve<IUserManager>().CurrentUser.Uid);
+
+            var devices = await new RpcCloudAPI(client).GetAllDeviceListAsync(user.UToken, false, null);
+            Assert.Equal("D7", devices.List.Single().Devid);
+            await client.GetUserCommandClient().LogoutAsync();
+        }
+    }
+}
