@@ -1093,7 +1093,12 @@ namespace UICore.ViewModels
 
         private void Serial2GroupInfo(object e)
         {
-            // Requires Serial2GroupSelectedIndex to point at a row of the current group list.
+            // Needs a selected row of the current group list; the button is there without one.
+            if (serial2GroupList == null || Serial2GroupSelectedIndex < 0 || Serial2GroupSelectedIndex >= serial2GroupList.Count)
+            {
+                return;
+            }
+
             var transGroup = serial2GroupList[Serial2GroupSelectedIndex];
 
             var res = Application.Current.OpenNewWindowDialog<TransGroupInfoWindow, TransGroupInfoViewModel>("DIALOG2_SHOW", out var win, owner,
