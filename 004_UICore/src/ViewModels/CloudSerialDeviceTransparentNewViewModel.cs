@@ -493,8 +493,11 @@ namespace UICore.ViewModels
         }
         private void Monitoring(object obj)
         {
-            // This assumes DataSelectedIndex points to a row. With nothing selected, an index of
-            // -1 or past the end throws.
+            if (!HasSelectedRow)
+            {
+                return;
+            }
+
             var item = DataList[DataSelectedIndex];
             ApplicationExtensions.OpenNewWindow<DataMonitoringWindow, DataMonitoringWindowViewModel>(
                  Application.Current, null, new Autofac.Core.Parameter[]
@@ -651,6 +654,11 @@ namespace UICore.ViewModels
 
         void ResetCounter(object obj)
         {
+            if (!HasSelectedRow)
+            {
+                return;
+            }
+
             Application.Current.ShowNotMainProgressDialogTask(async () =>
             {
                 var list = new ListOfStrings();
@@ -664,14 +672,31 @@ namespace UICore.ViewModels
             }, owner, null, "CloudSerialDeviceTransparentNewWindow_CreateRootDialog", null, null, null, true, true, false);
         }
 
+        /// <summary>
+        /// The row commands act on DataList[DataSelectedIndex]. The grid's selection is -1 when
+        /// nothing is selected, and again each time DataList is replaced (the reader loop does that
+        /// on every channel reply), and a right click outside the rows clears it.
+        /// </summary>
+        private bool HasSelectedRow => dataList != null && dataSelectedIndex >= 0 && dataSelectedIndex < dataList.Count;
+
         void BtnExit(object obj)
         {
+            if (!HasSelectedRow)
+            {
+                return;
+            }
+
             var index = DataList[DataSelectedIndex].SerialPortIndex;
             Stop(index);
         }
 
         void BtnRestart(object obj)
         {
+            if (!HasSelectedRow)
+            {
+                return;
+            }
+
             var index = DataList[DataSelectedIndex].SerialPortIndex;
             Start(index);
         }
@@ -682,6 +707,11 @@ namespace UICore.ViewModels
         /// </summary>
         void SelectionChanged(object obj)
         {
+            if (!HasSelectedRow)
+            {
+                return;
+            }
+
             var index = DataList[DataSelectedIndex].DengrossStatus;
             switch (index)
             {
