@@ -90,7 +90,26 @@ namespace Tests
 
             var devices = await new RpcCloudAPI(client).GetAllDeviceListAsync(user.UToken, false, null);
             Assert.Equal("D7", devices.List.Single().Devid);
-            await client.GetUserCommandClient().LogoutAsync();
+
+            var users = new RpcUserManager(kit.Logger, client, kit.EventAggregator);
+            users.AddLoggedUser(user);
+            users.Logout();
+            Assert.Null(users.CurrentUser);
+            Assert.Null(Service.Host.Resolve<IUserManager>().CurrentUser);
+        }
+
+        [Fact]
+        public async Task BackupAndRestoreGoThroughTheService()
+        {
+            var manager = new UICore.Utils.RPCLiteDBImOrExManager(client);
+            var archive = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"lanrabex-{Guid.NewGuid():N}.lanrabex5db");
+            manager.BackupSpInfo(archive);
+            Assert.True(await Becomes(() => System.IO.File.Exists(archive) && new System.IO.FileInfo(archive).Length > 0));
+            await Task.Delay(500);
+            await manager.RestoreSpInfo(archive);
+            // A file that is no archive of the service is refused.
+            System.IO.File.WriteAllText(archive, "no archive");
+            await Assert.ThrowsAnyAsync<Exception>(() => manager.RestoreSpInfo(archive));
         }
     }
 }
