@@ -143,7 +143,8 @@ namespace Common.Mqtt
 
         private async Task<byte[]> Request(byte[] message, string devId, MqttFunc mqttFunc, MqttDirection mqttDirection, TimeSpan timeout)
         {
-            var replyTopic = CreateTopic(devId, 0, mqttFunc, mqttDirection == MqttDirection.Down ? MqttDirection.Up : MqttDirection.Down, AppTag);
+            var replyDirection = mqttDirection == MqttDirection.Down ? MqttDirection.Up : MqttDirection.Down;
+            var replyTopic = CreateTopic(devId, 0, mqttFunc, replyDirection, AppTag);
             var reply = new TaskCompletionSource<byte[]>(TaskCreationOptions.RunContinuationsAsynchronously);
             var key = $"request_{Guid.NewGuid():N}";
             await Subscribe(key, replyTopic, r => reply.TrySetResult(r));
@@ -154,7 +155,7 @@ namespace Common.Mqtt
             }
             finally
             {
-                await UnSubscribeTopic(key, devId, 0, mqttFunc, mqttDirection == MqttDirection.Down ? MqttDirection.Up : MqttDirection.Down, AppTag);
+                await UnSubscribeTopic(key, devId, 0, mqttFunc, replyDirection, AppTag);
             }
         }
 

@@ -16,7 +16,13 @@ namespace ServiceCore.DataStoreage
         protected const string VSPORTS = "vsports";
 
         protected readonly object locker = new object();
+        private readonly Common.Abstractions.IEnvOption<Configurations.InternalOption> envOption;
         private LiteDatabase database;
+
+        protected BaseLiteDbStoreage(Common.Abstractions.IEnvOption<Configurations.InternalOption> envOption)
+        {
+            this.envOption = envOption;
+        }
 
         /// <summary>
         /// The file the store opens now; null when there is none (no cloud user).
@@ -75,6 +81,6 @@ namespace ServiceCore.DataStoreage
             return Task.FromResult<IEnumerable<VsPortModel>>(db.GetCollection<VsPortModel>(VSPORTS).FindAll().ToList());
         }
 
-        protected static string InDataBaseDir(Common.Abstractions.IEnvOption<Configurations.InternalOption> envOption, string name) => Path.Combine(envOption.Get().DataBaseDir, name);
+        protected string InDataBaseDir(string name) => Path.Combine(envOption.Get().DataBaseDir, name);
     }
 }

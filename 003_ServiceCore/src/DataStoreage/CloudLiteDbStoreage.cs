@@ -8,15 +8,13 @@ namespace ServiceCore.DataStoreage
     /// </summary>
     public class CloudLiteDbStoreage : BaseLiteDbStoreage
     {
-        private readonly IEnvOption<InternalOption> envOption;
         private readonly IUserManager userManager;
 
-        public CloudLiteDbStoreage(IEnvOption<InternalOption> envOption, IUserManager userManager)
+        public CloudLiteDbStoreage(IEnvOption<InternalOption> envOption, IUserManager userManager) : base(envOption)
         {
-            this.envOption = envOption;
             this.userManager = userManager;
         }
 
-        protected override string CurrentDbFile => userManager.CurrentUser == null ? null : InDataBaseDir(envOption, $"{userManager.CurrentUser.Uid}.db");
+        protected override string CurrentDbFile => userManager.CurrentUser == null ? null : InDataBaseDir($"{userManager.CurrentUser.Uid}.db");
     }
 }

@@ -12,14 +12,11 @@ namespace ServiceCore.DataStoreage
         private const string GLOBAL = "global";
         private const int ID = 1;
 
-        private readonly IEnvOption<InternalOption> envOption;
-
-        public GlobalLiteDbStoreage(IEnvOption<InternalOption> envOption)
+        public GlobalLiteDbStoreage(IEnvOption<InternalOption> envOption) : base(envOption)
         {
-            this.envOption = envOption;
         }
 
-        protected override string CurrentDbFile => InDataBaseDir(envOption, "global.db");
+        protected override string CurrentDbFile => InDataBaseDir("global.db");
 
         public Task<ChannelParams> GetGlobalChannelParams() => Task.FromResult(Use(db => db.GetCollection<ChannelParams>(GLOBAL).FindById(ID) ?? new ChannelParams()));
 

@@ -8,13 +8,10 @@ namespace ServiceCore.DataStoreage
     /// </summary>
     public class LiteDbStoreage : BaseLiteDbStoreage
     {
-        private readonly IEnvOption<InternalOption> envOption;
-
-        public LiteDbStoreage(IEnvOption<InternalOption> envOption)
+        public LiteDbStoreage(IEnvOption<InternalOption> envOption) : base(envOption)
         {
-            this.envOption = envOption;
         }
 
-        protected override string CurrentDbFile => InDataBaseDir(envOption, "locals.db");
+        protected override string CurrentDbFile => InDataBaseDir("locals.db");
     }
 }

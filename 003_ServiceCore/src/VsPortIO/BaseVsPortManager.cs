@@ -103,11 +103,11 @@ namespace ServiceCore.VsPortIO
             }
         }
 
-        public string[] GetVirtualPortNames() => ports.Keys.OrderBy(i => i, new NumericStringComparer()).ToArray();
+        public string[] GetVirtualPortNames() => Ordered(_ => true).Select(p => p.Model.PortName).ToArray();
 
         internal async Task AddVsPort(VsPortModel model, bool session = false)
         {
-            if (ports.ContainsKey(model.PortName) || SerialPort.GetPortNames().Contains(model.PortName))
+            if (IsTaken(model.PortName))
             {
                 throw new VirtualPortExistException(model.PortName);
             }
@@ -134,7 +134,7 @@ namespace ServiceCore.VsPortIO
         internal async Task EditVsPort(string name, VsPortModel model)
         {
             var port = GetPort(name);
-            if (name != model.PortName && (ports.ContainsKey(model.PortName) || SerialPort.GetPortNames().Contains(model.PortName)))
+            if (name != model.PortName && IsTaken(model.PortName))
             {
                 throw new VirtualPortExistException(model.PortName);
             }
@@ -166,11 +166,18 @@ namespace ServiceCore.VsPortIO
         /// </summary>
         internal (long totalCount, List<VsPortRpcModel> data) QueryByPage(int pageIndex, int pageSize)
         {
-            var all = ports.Values.OrderBy(p => p.Model.PortName, new NumericStringComparer()).ToList();
+            var all = Ordered(_ => true).ToList();
             return (all.Count, all.Skip(Math.Max(pageIndex - 1, 0) * pageSize).Take(pageSize).Select(ToRpc).ToList());
         }
 
-        internal List<VsPortRpcModel> Query(Func<VsPortModel, bool> predicate) => ports.Values.Where(p => predicate(p.Model)).OrderBy(p => p.Model.PortName, new NumericStringComparer()).Select(ToRpc).ToList();
+        internal List<VsPortRpcModel> Query(Func<VsPortModel, bool> predicate) => Ordered(predicate).Select(ToRpc).ToList();
+
+        private IEnumerable<VsPort> Ordered(Func<VsPortModel, bool> predicate) => ports.Values.Where(p => predicate(p.Model)).OrderBy(p => p.Model.PortName, new NumericStringComparer());
+
+        /// <summary>
+        /// A name is taken by a listed port or by a serial port of this machine.
+        /// </summary>
+        private bool IsTaken(string name) => ports.ContainsKey(name) || SerialPort.GetPortNames().Contains(name);
 
         internal void ChangeGlobalChannelParams(ChannelParams globalParams)
         {
