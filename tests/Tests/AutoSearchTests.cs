@@ -122,6 +122,32 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public async Task ASettingsReplyGivesTheRemoteAndLocalPortsByName()
+        {
+            // The 130-byte reply: basic block, then the port block at 67 with the remote port at
+            // 12-13, the local port at 14-15 (little-endian) and the remote host from 16.
+            var settings = new byte[130];
+            (settings[67 + 12], settings[67 + 13], settings[67 + 14], settings[67 + 15]) = (0x01, 0x02, 0x22, 0x11);
+            Encoding.ASCII.GetBytes("127.0.0.1").CopyTo(settings, 67 + 16);
+            using var dev = new UdpDevice(0, d => settings);
+            var host = Client(0, 0);
+            try
+            {
+                var udp = host.Resolve<IUdpSocketDeviceManager>();
+                var device = new DiscoveredDevice(IPAddress.Loopback, "0A0B0C0D0E04", "Net4", "", 1, IPAddress.Loopback, TestHost.FreePort(), IPAddress.Parse("255.0.0.0"));
+                udp.AddNewConnector(device);
+                // sendFlag 2: the bare frame of sendFlag 0 cannot be built here (see above).
+                var reply = await udp.SendSocketNetCmds(device.Id, dev.Port, TimeSpan.FromSeconds(3), 1, device.MAC, NetCmdSetBasicType.SetPortsParams, "admin", "admin", 2, new byte[63]);
+                Assert.Equal((NetCommandResultType.Query, 513, 0x1122, "127.0.0.1"), (reply.Type, reply.PortParams.RemotePort, reply.PortParams.LocalPort, reply.PortParams.RemoteIP.ToString()));
+                udp.Clear();
+            }
+            finally
+            {
+                await host.StopAsync();
+            }
+        }
+
         /// <summary>
         /// The client container's RegisterPubSubEvent, RegisterGrpc, RegisterBroadcast,
         /// RegisterUdpSocketManager and RegisterAutoSPManager (the classes are internal to UICore,

@@ -454,7 +454,7 @@ namespace UICore.AutoSP
                                         // PC: UDP, HTTP client, none, or TCP server under DHCP.
                                         // The device is therefore switched to TCP client toward
                                         // LocalIP.
-                                        if ((DHCPMode && socketInfo.SocketProtol == "TCPS") || socketInfo.SocketProtol.Contains("UDP") || socketInfo.SocketProtol == "HTTPC" || socketInfo.SocketProtol == "NONE")
+                                        if ((DHCPMode && socketInfo.SocketProtol == "TCPS") || socketInfo.SocketProtol.Contains("UDP") || socketInfo.SocketProtol == "HTPC" || socketInfo.SocketProtol == "NONE")
                                         {
                                             // The PC's address is written in reversed byte order
                                             // into bytes 16..19 of the port block. This makes the
@@ -484,10 +484,8 @@ namespace UICore.AutoSP
                                                 }
                                                 else//TCPC模式，以上位机（IP）为服务器
                                                 {
-                                                    // Only the local record changes here. DevNetType is
-                                                    // left as it is, so the virtual port below is chosen
-                                                    // from the row's own type.
                                                     socketInfo.SocketProtol = "TCPC";
+                                                    data.DevNetType = TerminalType.TcpClient;
                                                     socketInfo.SocketIP = item.LocalIP.ToString();
                                                 }
                                             }
@@ -553,9 +551,7 @@ namespace UICore.AutoSP
                                             socketInfo = socketInfo2;
                                             if (data.DevName.Contains(socketInfo.SocketName))
                                             {
-                                                // The same rule as the network-protocol branch,
-                                                // except the HTTP client check here compares against
-                                                // "HTPC", the spelling DevParamsQuerySet stores.
+                                                // The same rule as the network-protocol branch.
                                                 if ((DHCPMode && socketInfo.SocketProtol == "TCPS") || socketInfo.SocketProtol.Contains("UDP") || socketInfo.SocketProtol == "HTPC" || socketInfo.SocketProtol == "NONE")
                                                 {
                                                     modyFlag = true;//设备IP地址模式，会识别为不可用端口，需要修改可用端口

@@ -255,7 +255,7 @@ namespace UICore.AutoSP
                         int timeout = destinationArray2[51];
                         cmdresult = new NetCmdResult(NetCommandResultType.Query, null,
                             new BaseParams(strMode, strIP, strMask, strEnableDHCP),
-                            new PortParams(remotePort, localPort, IPAddress.Parse(str_ip), timeout), result);
+                            new PortParams(localPort, remotePort, IPAddress.Parse(str_ip), timeout), result);
                     }
                     break;
                 default:
