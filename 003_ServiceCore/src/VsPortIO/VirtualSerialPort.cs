@@ -371,9 +371,10 @@ namespace ServiceCore.VsPortIO
                     MemoryStream memoryStream = null;
                     // A packet is emitted only once it holds data and one limit is reached:
                     // packageLength bytes, packageTime ms since the first byte, or more than 1 MiB
-                    // buffered. With packageLength 100 and two 80-byte chunks, the first packet
-                    // takes 80 plus 20 and the remaining 60 start the next packet.
-                    while (!(length > 0 && ((packageLength > 0 && length >= packageLength) || (packageTime > 0 && DateTime.Now - startTime >= TimeSpan.FromMilliseconds(packageTime)) || (memoryStream?.Position ?? 0) > (1 * 1024 * 1024))))
+                    // buffered, or when the loop is to end (what it holds goes out first). With
+                    // packageLength 100 and two 80-byte chunks, the first packet takes 80 plus 20
+                    // and the remaining 60 start the next packet.
+                    while (axVSPortAx != null && (packageTime > 0 || packageLength > 0) && !(length > 0 && ((packageLength > 0 && length >= packageLength) || (packageTime > 0 && DateTime.Now - startTime >= TimeSpan.FromMilliseconds(packageTime)) || (memoryStream?.Position ?? 0) > (1 * 1024 * 1024))))
                     {
                         // While nothing has arrived, the timer keeps restarting, so packageTime is
                         // measured from roughly the first byte of a packet, not from the end of
