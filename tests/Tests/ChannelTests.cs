@@ -2,9 +2,11 @@ using Common.Models;
 using Common.Rpc.Grpc.Device;
 using Common.Rpc.Grpc.Event;
 using ServiceCore.DataStoreage;
+using ServiceCore.Events;
 using ServiceCore.VsPortIO;
 using ServiceCore.VsPortIO.Handlers;
 using System;
+using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -66,6 +68,34 @@ namespace Tests
 
             await chain.Stop();
             listener.Stop();
+        }
+
+        [Fact]
+        public async Task BaudRateChangeGoesOnlyToItsPortsRemote()
+        {
+            var remotes = new TcpClient[2];
+            var chains = new BaseHandler[2];
+            for (var i = 0; i < 2; i++)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var param = new ChannelParamsModel { RemoteHost = "127.0.0.1", RemotePort = ((IPEndPoint)listener.LocalEndpoint).Port, KeepAlive = KeepAliveType.Disable };
+                chains[i] = await StartChain($"COM8{5 + i}", new TcpClientHandler(param, global, kit.Logger, kit.SaeaManager, kit.HcPool, kit.IoStatus, kit.EventAggregator));
+                remotes[i] = await ServiceTestKit.Within(listener.AcceptTcpClientAsync());
+                kit.Next<IoChannelChangedOriginalData>(1, d => d.PortNames.List.Contains($"COM8{5 + i}") && d.NewData.NetStatus == (int)IoChannelStatus.Connected);
+                listener.Stop();
+            }
+
+            kit.EventAggregator.GetEvent<SyncBaudRateEvent>().Publish(new SyncBaudRateEventArgs("COM85", 9600, Parity.None, 8, StopBits.One));
+            await ServiceTestKit.Within(remotes[0].GetStream().ReadAtLeastAsync(new byte[8], 8).AsTask());
+            await Task.Delay(300);
+            Assert.Equal(0, remotes[1].Available);
+
+            for (var i = 0; i < 2; i++)
+            {
+                await chains[i].Stop();
+                remotes[i].Dispose();
+            }
         }
 
         [Fact]

@@ -177,7 +177,7 @@ namespace ServiceCore.VsPortIO.Handlers
                 this.renewalTimer = Task.Factory.StartNew(RenewalTimer, TaskCreationOptions.LongRunning);
                 this.logger.Verbose("VP: start RenewalTimer.", this.log_group);
 
-                this.syncBaudRateEvent.Subscribe(this.OnSyncBaudRate, Prism.Events.ThreadOption.BackgroundThread);
+                this.syncBaudRateEvent.Subscribe(this.OnSyncBaudRate, Prism.Events.ThreadOption.BackgroundThread, false, e => e.PortName == this.comPort);
 
                 this.mqttManager.SubscribeTopic(
                   $"{this.param.DeviceId}_MqttClientHandler_t_device_{this.serialPortIndex}",

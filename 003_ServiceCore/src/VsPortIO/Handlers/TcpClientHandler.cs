@@ -27,6 +27,7 @@ namespace ServiceCore.VsPortIO.Handlers
         private readonly IoChannelStatusManager ioChannelStatusManager;
 
         private long? serverHandle;
+        private string comPort;
 
         private SyncBaudRateEvent syncBaudRateEvent;
 
@@ -96,8 +97,9 @@ namespace ServiceCore.VsPortIO.Handlers
             }
 
             this.serverHandle = serverHandle;
+            this.comPort = context.StartParams.ComPort;
 
-            this.syncBaudRateEvent.Subscribe(this.OnSyncBaudRate, Prism.Events.ThreadOption.BackgroundThread);
+            this.syncBaudRateEvent.Subscribe(this.OnSyncBaudRate, Prism.Events.ThreadOption.BackgroundThread, false, e => e.PortName == this.comPort);
 
             return Task.CompletedTask;
         }
