@@ -121,7 +121,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task UdpChannelSendsToRemoteAndReceivesOnBindPort()
+        public async Task UdpChannelSendsToRemoteAndKeepsReceivingOnBindPort()
         {
             using var remote = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             var bindPort = TestHost.FreePort();
@@ -132,6 +132,9 @@ namespace Tests
             var got = await ServiceTestKit.Within(remote.ReceiveAsync());
             Assert.Equal("ping", Encoding.ASCII.GetString(got.Buffer));
 
+            // An empty datagram fails the receive, as a connection reset does on Windows; the port
+            // keeps receiving.
+            await remote.SendAsync(Array.Empty<byte>(), new IPEndPoint(IPAddress.Loopback, bindPort));
             await remote.SendAsync(Encoding.ASCII.GetBytes("pong"), new IPEndPoint(IPAddress.Loopback, bindPort));
             Assert.Equal("pong", ReceivedByPort("COM23"));
 

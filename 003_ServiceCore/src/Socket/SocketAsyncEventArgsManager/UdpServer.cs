@@ -94,7 +94,9 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager
                 }
                 catch (System.Exception)
                 {
-                    break;
+                    // A failed receive (ProcessReceive has returned its args) is not the end: a
+                    // datagram to a closed remote port makes Windows report a reset here.
+                    continue;
                 }
 
                 saeaPool.Return(readEventArgs, IO_Completed, SaeaGetFlag.RecvForm);
