@@ -3,11 +3,15 @@ using Common;
 using Common.Abstractions;
 using Common.Authorization;
 using Common.Configurations;
+using Common.Events;
+using Common.Models;
+using Common.Mqtt;
 using Common.Rpc.Grpc.Device;
 using Common.Rpc.Grpc.Event;
 using Common.Rpc.Grpc.User;
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
+using Prism.Events;
 using ServiceCore.DataStoreage;
 using ServiceCore.VsPortIO;
 using ServiceCore.VsPortIO.Handlers;
@@ -52,6 +56,22 @@ namespace Tests
 
             await user.LogoutAsync(new Empty());
             Assert.False((await user.AutoLoginGetCurrentUserAsync(new Empty())).HasUser);
+        }
+
+        [Fact]
+        public async Task ADevicesHeartbeatIsSentToTheClientsAsDeviceChanged()
+        {
+            var events = new BlockingCollection<ServiceEventArgs>();
+            Service.Host.Resolve<IEventAggregator>().GetEvent<ServiceEvent>().Subscribe(events.Add, ThreadOption.PublisherThread, true, e => e.EventType == ServiceEventType.DeviceChanged);
+            await Login();
+            using var device = new V5.MqttClientFactory().CreateMqttClient();
+            await device.ConnectAsync(new V5.MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", env.BrokerPort).Build());
+            var heart = MqttUtil.CreateTopic("D7", MqttFunc.Heart, MqttDirection.Up, Service.Host.Resolve<IMqttManager>().AppTag);
+            await device.PublishAsync(new V5.MqttApplicationMessageBuilder().WithTopic(heart).WithPayload("{}").Build());
+
+            Assert.True(events.TryTake(out var e, 10000));
+            var data = e.OriginalData.Unpack<IoChannelChangedOriginalData>();
+            Assert.Equal(("D7", (int)IoChannelChangedOriginalDataType.DeviceStatus, (int)DeviceStatus.Online), (data.PortNames.List.Single(), data.Type, data.NewData.DeviceStatus));
         }
 
         [Fact]

@@ -20,6 +20,7 @@ namespace ServiceCore.VsPortIO
         public IoChannelStatusManager(IEventAggregator eventAggregator)
         {
             this.serviceEvent = eventAggregator.GetEvent<ServiceEvent>();
+            eventAggregator.GetEvent<DeviceStatusChangedEvent>().Subscribe(OnDeviceStatusChanged);
         }
 
         public void SetSerialStatus(string port, SerialStatus serialStatus) => Change(port, IoChannelChangedOriginalDataType.SerialStatus, s => s.SerialStatus = (int)serialStatus);
@@ -55,6 +56,16 @@ namespace ServiceCore.VsPortIO
             }
             return model;
         }
+
+        /// <summary>
+        /// A cloud device's status goes out as service event 0xB, with the device id in PortNames.
+        /// </summary>
+        private void OnDeviceStatusChanged(DeviceStatusChangedEventArgs e) => serviceEvent.Publish(new ServiceEventArgs(ServiceEventArgs.STATUS_CHANGED_EVENT2_TYPE, new IoChannelChangedOriginalData
+        {
+            PortNames = new[] { e.Sn }.ToRpcList(),
+            Type = (int)IoChannelChangedOriginalDataType.DeviceStatus,
+            NewData = new VsPortRpcModel { DeviceStatus = (int)e.Status }
+        }));
 
         private void Change(string port, IoChannelChangedOriginalDataType type, System.Action<VsPortRpcModel> change)
         {
