@@ -29,8 +29,8 @@ namespace Tests
 
         private static void AssertSent(Cloud cloud, string path, string field, JToken value)
         {
-            Assert.True(cloud.Requests.TryDequeue(out var r));
-            Assert.Equal(path, r.Path);
+            // A device status load that an earlier login left pending may come in between.
+            var r = Assert.Single(cloud.Requests, q => q.Path == path);
             Assert.Equal("tok1", r.Headers["token"]);
             Assert.Equal("NDI=", r.Headers["traceId"]);
             Assert.True(JToken.DeepEquals(value, JObject.Parse(r.Body)[field]), r.Body);

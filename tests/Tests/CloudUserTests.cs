@@ -59,6 +59,23 @@ namespace Tests
         }
 
         [Fact]
+        public async Task TheFirstMqttConnectReachesTheStatusLoadAttachedAfterIt()
+        {
+            await Login();
+            // LoginHelper attaches its device status load once the login has connected MQTT.
+            var heard = false;
+            EventHandler<EventArgs> onConnected = (s, e) => heard = true;
+            Service.Host.Resolve<IMqttManager>().OnConnected += onConnected;
+            Service.Host.Resolve<IMqttManager>().OnConnected -= onConnected;
+            Assert.True(heard);
+            for (var i = 0; i < 60 && !env.Cloud.Requests.Any(r => r.Path == "/fenrinixCloud/V6/device/getDeviceNosForOnline"); i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Contains(env.Cloud.Requests, r => r.Path == "/fenrinixCloud/V6/device/getDeviceNosForOnline");
+        }
+
+        [Fact]
         public async Task ADevicesHeartbeatIsSentToTheClientsAsDeviceChanged()
         {
             var events = new BlockingCollection<ServiceEventArgs>();

@@ -36,6 +36,7 @@ namespace Common.Mqtt
         private readonly ConcurrentDictionary<(string key, string topic), Action<byte[]>> subscribers = new ConcurrentDictionary<(string, string), Action<byte[]>>();
         private readonly SemaphoreSlim connectLock = new SemaphoreSlim(1, 1);
         private MqttClientWrapper wrapper;
+        private EventHandler<EventArgs> onConnected;
 
         public MqttManager(ISimpleLogger logger, ConfigHelper configHelper, IUserManager userManager, MqttManagerOption option, IEventAggregator eventAggregator)
         {
@@ -49,7 +50,22 @@ namespace Common.Mqtt
 
         public string AppTag => option.AppTag;
 
-        public event EventHandler<EventArgs> OnConnected;
+        /// <summary>
+        /// A handler attached while connected hears that connection at once: RegisterDevices
+        /// connects before its caller can attach one.
+        /// </summary>
+        public event EventHandler<EventArgs> OnConnected
+        {
+            add
+            {
+                onConnected += value;
+                if (wrapper?.IsAvailable == true)
+                {
+                    value(this, EventArgs.Empty);
+                }
+            }
+            remove => onConnected -= value;
+        }
 
         public void Clear()
         {
@@ -197,7 +213,7 @@ namespace Common.Mqtt
                 w.OnConnected += (s, e) =>
                 {
                     connectStatusChanged.Publish(new MqttConnectStatusChangedEventArgs(MqttConnectedStatus.Connected));
-                    OnConnected?.Invoke(this, EventArgs.Empty);
+                    onConnected?.Invoke(this, EventArgs.Empty);
                 };
                 w.OnDisconnected += (s, e) => connectStatusChanged.Publish(new MqttConnectStatusChangedEventArgs(MqttConnectedStatus.Disconnected));
                 await w.Start();
