@@ -3,8 +3,11 @@ using Common.Authorization;
 using Common.Configurations;
 using Common.Events;
 using Common.Models;
+using Common.Rpc.Grpc.Command;
+using Common.Rpc.Grpc.Common;
 using Common.Rpc.Grpc.Device;
 using Google.Protobuf.WellKnownTypes;
+using Grpc.Core;
 using Prism.Events;
 using ServiceCore.VsPortIO;
 using System;
@@ -14,6 +17,7 @@ using System.Threading.Tasks;
 using UICore.Authorization;
 using UICore.CloudAPIs;
 using UICore.Rpc;
+using UICore.VsPortIO;
 using Xunit;
 
 namespace Tests
@@ -110,6 +114,39 @@ namespace Tests
             // A file that is no archive of the service is refused.
             System.IO.File.WriteAllText(archive, "no archive");
             await Assert.ThrowsAnyAsync<Exception>(() => manager.RestoreSpInfo(archive));
+        }
+
+        /// <summary>
+        /// The service's answers to a session whose port is made and whose link then fails (the
+        /// service itself cannot make the port here: that needs the Windows driver).
+        /// </summary>
+        private class LinkFailingSession : CloudDeviceCommand.CloudDeviceCommandBase
+        {
+            public override async Task AddSingleVsPortChannel(IAsyncStreamReader<AddSingleVsPortChannelRequest> requests, IServerStreamWriter<CommandResult> answers, ServerCallContext context)
+            {
+                await requests.MoveNext();
+                foreach (var state in new[] { (int)AddVsPortChannelState.Created, (int)AddVsPortChannelState.CreatSuccess, 21002 })
+                {
+                    await answers.WriteAsync(new CommandResult { State = state });
+                }
+                while (await requests.MoveNext())
+                {
+                }
+            }
+        }
+
+        [Fact]
+        public async Task AFailedLinkReachesTheSessionsReader()
+        {
+            var port = TestHost.FreePort();
+            var server = new Server { Services = { CloudDeviceCommand.BindService(new LinkFailingSession()) }, Ports = { new ServerPort("127.0.0.1", port, ServerCredentials.Insecure) } };
+            server.Start();
+            using (var session = Connect(port.ToString()))
+            {
+                var (_, _, reader) = await new RpcVsPortCloudManager(session, kit.Logger).AddSerialDeviceChannel("COM62", "D7", 0, RemoteType.SerialDevice);
+                Assert.Equal(SingleChannelRequest.Types.Type.Error, (await reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(10))).Type);
+            }
+            await server.KillAsync();
         }
     }
 }

@@ -1,6 +1,7 @@
 using Common.Abstractions;
 using Common.Exceptions;
 using Common.Rpc.Grpc.Command;
+using Common.Rpc.Grpc.Common;
 using Common.Rpc.Grpc.Device;
 using Common.Utils;
 using Google.Protobuf.WellKnownTypes;
@@ -74,7 +75,7 @@ namespace UICore.VsPortIO
         /// <summary>
         /// Returns once the platform reports CreatSuccess. serverRespone completes when the service
         /// stops or the ping loop ends, and the reader carries Link, LinkAndOpenPort, Change and
-        /// PortChange events.
+        /// PortChange events, and Error for an error State after the open.
         /// </summary>
         public async Task<(SingleChannelWriter requestWriter, TaskCompletionSource<int> serverRespone, ChannelReader<SingleChannelArgs> callback)> AddSerialDeviceChannel(
             string vsPortName, string sn, int serialPortIndex, Common.Rpc.Grpc.Device.RemoteType remoteType = default(Common.Rpc.Grpc.Device.RemoteType))
@@ -155,7 +156,11 @@ namespace UICore.VsPortIO
                      else
                      {
                          logger.Verbose($"channel created", LOG_GROUP);
-                         channelCreated.TrySetException(new RpcInvokeExtensionException(e.State, e.Error));
+                         if (!channelCreated.TrySetException(new RpcInvokeExtensionException(e.State, e.Error)))
+                         {
+                             // An error after the open (a failed link) goes to the reader.
+                             channel.Writer.WriteAsync(new SingleChannelArgs(SingleChannelRequest.Types.Type.Error));
+                         }
                      }
                  }
                  catch (Exception ex)
