@@ -1,4 +1,3 @@
-using Common.Abstractions;
 using Common.Authorization;
 using Common.Configurations;
 using Common.Events;
@@ -90,7 +89,9 @@ namespace Tests
             var login = new RpcLoginHelper(new RpcCertAPI(client), new RpcCCLoginAPI(client), kit.Logger);
             var user = await login.LoginAsync(LoginType.EmailOrPhone, "ann@x.org", "pw");
             Assert.Equal((77L, "tok7"), (user.Uid, user.UToken));
-            Assert.Equal(77L, Service.Host.Resolve<IUserManager>().CurrentUser.Uid);
+            Assert.Equal(77L, (await client.GetUserCommandClient().AutoLoginGetCurrentUserAsync()).Uid);
+            Assert.True(env.BrokerLogins.TryTake(out var mqttUser, 10000));
+            Assert.Equal("ann", mqttUser);
 
             var devices = await new RpcCloudAPI(client).GetAllDeviceListAsync(user.UToken, false, null);
             Assert.Equal("D7", devices.List.Single().Devid);
@@ -99,21 +100,7 @@ namespace Tests
             users.AddLoggedUser(user);
             users.Logout();
             Assert.Null(users.CurrentUser);
-            Assert.Null(Service.Host.Resolve<IUserManager>().CurrentUser);
-        }
-
-        [Fact]
-        public async Task BackupAndRestoreGoThroughTheService()
-        {
-            var manager = new UICore.Utils.RPCLiteDBImOrExManager(client);
-            var archive = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"lanrabex-{Guid.NewGuid():N}.lanrabex5db");
-            manager.BackupSpInfo(archive);
-            Assert.True(await Becomes(() => System.IO.File.Exists(archive) && new System.IO.FileInfo(archive).Length > 0));
-            await Task.Delay(500);
-            await manager.RestoreSpInfo(archive);
-            // A file that is no archive of the service is refused.
-            System.IO.File.WriteAllText(archive, "no archive");
-            await Assert.ThrowsAnyAsync<Exception>(() => manager.RestoreSpInfo(archive));
+            Assert.Null(await client.GetUserCommandClient().AutoLoginGetCurrentUserAsync());
         }
 
         /// <summary>

@@ -45,20 +45,6 @@ namespace Tests
         private Task<LoginByPasswordToMpResult> Login() => user.LoginByPasswordToMpAsync(new LoginByPasswordToMpRequest { Username = "ann@x.org", Password = "pw" }).ResponseAsync;
 
         [Fact]
-        public async Task PasswordLoginConnectsMqttAndLogoutForgetsTheUser()
-        {
-            var result = await Login();
-            Assert.Equal((77L, "ann", "tok7"), (result.Uid, result.Account, result.Utoken));
-            Assert.True(env.BrokerLogins.TryTake(out var mqttUser, 10000));
-            Assert.Equal("ann", mqttUser);
-            var current = await user.AutoLoginGetCurrentUserAsync(new Empty());
-            Assert.Equal((true, 77L), (current.HasUser, current.Uid));
-
-            await user.LogoutAsync(new Empty());
-            Assert.False((await user.AutoLoginGetCurrentUserAsync(new Empty())).HasUser);
-        }
-
-        [Fact]
         public async Task TheFirstMqttConnectReachesTheStatusLoadAttachedAfterIt()
         {
             await Login();

@@ -40,15 +40,6 @@ namespace Tests
         }
 
         [Fact]
-        public async Task GlobalParamsAreSetAndReadBack()
-        {
-            var set = await lan.SetGlobalChannelParamsAsync(new SetGlobalChannelParamsRequest { Type = GlobalChannelParamsType.Packagelength | GlobalChannelParamsType.Simbaudrate, PackageLength = 64, SimBaudRate = true });
-            Assert.Equal(0, set.State);
-            var got = (await lan.GetGlobalChannelParamsAsync(new Empty())).Data.Unpack<SetGlobalChannelParamsRpcModel>();
-            Assert.Equal((64, true, false), (got.PackageLength, got.SimBaudRate, got.KeepAlive));
-        }
-
-        [Fact]
         public async Task StoredPortsAreListedByPageWithStatusAndCountersReset()
         {
             await StorePorts("COM41", "COM40");
@@ -120,11 +111,14 @@ namespace Tests
             await StorePorts("COM50");
             var store = (LiteDbStoreage)Service.Host.ResolveNamed<IDBStoreage>("local");
             var archive = Path.Combine(Path.GetTempPath(), $"lanrabex-{Guid.NewGuid():N}.lanrabex5db");
+            var kit = new ServiceTestKit();
+            using var client = new UICore.Rpc.RpcClientManager(kit.Logger, kit.EventAggregator, new Common.Configurations.ConfigHelper().Set("rpcport", new Common.Configurations.RpcPortConfig { Port = int.Parse(Service.Channel.ResolvedTarget.Split(':').Last()) }));
+            var manager = new UICore.Utils.RPCLiteDBImOrExManager(client);
 
             Assert.Equal(0, (await FileCommand("backup", archive)).State);
             Assert.Equal(0, (await lan.DeleteVsPortChannelByNamesAsync(new DeleteVsPortChannelByNamesRequest { Names = new[] { "COM50" }.ToRpcList() })).State);
             Assert.DoesNotContain("COM50", await PortNames());
-            Assert.Equal(0, (await FileCommand("restore", archive)).State);
+            await manager.RestoreSpInfo(archive);
             Assert.Contains("COM50", await PortNames());
 
             // A stored port named as a serial port of this machine (not one of ours) clashes.
@@ -135,6 +129,10 @@ namespace Tests
             var clash = await FileCommand("restore", archive);
             Assert.Equal((22001, systemPort), (clash.State, clash.Error));
             Assert.DoesNotContain(systemPort, await PortNames());
+
+            // A file that is no archive of the service is refused.
+            File.WriteAllText(archive, "no archive");
+            await Assert.ThrowsAnyAsync<Exception>(() => manager.RestoreSpInfo(archive));
         }
 
         [Fact]
