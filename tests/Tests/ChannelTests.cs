@@ -2,9 +2,11 @@ using Common.Models;
 using Common.Rpc.Grpc.Device;
 using Common.Rpc.Grpc.Event;
 using ServiceCore.DataStoreage;
+using ServiceCore.Events;
 using ServiceCore.VsPortIO;
 using ServiceCore.VsPortIO.Handlers;
 using System;
+using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -69,6 +71,34 @@ namespace Tests
         }
 
         [Fact]
+        public async Task BaudRateChangeGoesOnlyToItsPortsRemote()
+        {
+            var remotes = new TcpClient[2];
+            var chains = new BaseHandler[2];
+            for (var i = 0; i < 2; i++)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var param = new ChannelParamsModel { RemoteHost = "127.0.0.1", RemotePort = ((IPEndPoint)listener.LocalEndpoint).Port, KeepAlive = KeepAliveType.Disable };
+                chains[i] = await StartChain($"COM8{5 + i}", new TcpClientHandler(param, global, kit.Logger, kit.SaeaManager, kit.HcPool, kit.IoStatus, kit.EventAggregator));
+                remotes[i] = await ServiceTestKit.Within(listener.AcceptTcpClientAsync());
+                kit.Next<IoChannelChangedOriginalData>(1, d => d.PortNames.List.Contains($"COM8{5 + i}") && d.NewData.NetStatus == (int)IoChannelStatus.Connected);
+                listener.Stop();
+            }
+
+            kit.EventAggregator.GetEvent<SyncBaudRateEvent>().Publish(new SyncBaudRateEventArgs("COM85", 9600, Parity.None, 8, StopBits.One));
+            await ServiceTestKit.Within(remotes[0].GetStream().ReadAtLeastAsync(new byte[8], 8).AsTask());
+            await Task.Delay(300);
+            Assert.Equal(0, remotes[1].Available);
+
+            for (var i = 0; i < 2; i++)
+            {
+                await chains[i].Stop();
+                remotes[i].Dispose();
+            }
+        }
+
+        [Fact]
         public async Task TcpServerChannelReportsClientsAndBridges()
         {
             var port = TestHost.FreePort();
@@ -91,7 +121,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task UdpChannelSendsToRemoteAndReceivesOnBindPort()
+        public async Task UdpChannelSendsToRemoteAndKeepsReceivingOnBindPort()
         {
             using var remote = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             var bindPort = TestHost.FreePort();
@@ -102,6 +132,9 @@ namespace Tests
             var got = await ServiceTestKit.Within(remote.ReceiveAsync());
             Assert.Equal("ping", Encoding.ASCII.GetString(got.Buffer));
 
+            // An empty datagram fails the receive, as a connection reset does on Windows; the port
+            // keeps receiving.
+            await remote.SendAsync(Array.Empty<byte>(), new IPEndPoint(IPAddress.Loopback, bindPort));
             await remote.SendAsync(Encoding.ASCII.GetBytes("pong"), new IPEndPoint(IPAddress.Loopback, bindPort));
             Assert.Equal("pong", ReceivedByPort("COM23"));
 

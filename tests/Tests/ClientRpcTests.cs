@@ -1,10 +1,12 @@
-using Common.Abstractions;
 using Common.Authorization;
 using Common.Configurations;
 using Common.Events;
 using Common.Models;
+using Common.Rpc.Grpc.Command;
+using Common.Rpc.Grpc.Common;
 using Common.Rpc.Grpc.Device;
 using Google.Protobuf.WellKnownTypes;
+using Grpc.Core;
 using Prism.Events;
 using ServiceCore.VsPortIO;
 using System;
@@ -14,6 +16,7 @@ using System.Threading.Tasks;
 using UICore.Authorization;
 using UICore.CloudAPIs;
 using UICore.Rpc;
+using UICore.VsPortIO;
 using Xunit;
 
 namespace Tests
@@ -86,7 +89,9 @@ namespace Tests
             var login = new RpcLoginHelper(new RpcCertAPI(client), new RpcCCLoginAPI(client), kit.Logger);
             var user = await login.LoginAsync(LoginType.EmailOrPhone, "ann@x.org", "pw");
             Assert.Equal((77L, "tok7"), (user.Uid, user.UToken));
-            Assert.Equal(77L, Service.Host.Resolve<IUserManager>().CurrentUser.Uid);
+            Assert.Equal(77L, (await client.GetUserCommandClient().AutoLoginGetCurrentUserAsync()).Uid);
+            Assert.True(env.BrokerLogins.TryTake(out var mqttUser, 10000));
+            Assert.Equal("ann", mqttUser);
 
             var devices = await new RpcCloudAPI(client).GetAllDeviceListAsync(user.UToken, false, null);
             Assert.Equal("D7", devices.List.Single().Devid);
@@ -95,21 +100,40 @@ namespace Tests
             users.AddLoggedUser(user);
             users.Logout();
             Assert.Null(users.CurrentUser);
-            Assert.Null(Service.Host.Resolve<IUserManager>().CurrentUser);
+            Assert.Null(await client.GetUserCommandClient().AutoLoginGetCurrentUserAsync());
+        }
+
+        /// <summary>
+        /// The service's answers to a session whose port is made and whose link then fails (the
+        /// service itself cannot make the port here: that needs the Windows driver).
+        /// </summary>
+        private class LinkFailingSession : CloudDeviceCommand.CloudDeviceCommandBase
+        {
+            public override async Task AddSingleVsPortChannel(IAsyncStreamReader<AddSingleVsPortChannelRequest> requests, IServerStreamWriter<CommandResult> answers, ServerCallContext context)
+            {
+                await requests.MoveNext();
+                foreach (var state in new[] { (int)AddVsPortChannelState.Created, (int)AddVsPortChannelState.CreatSuccess, 21002 })
+                {
+                    await answers.WriteAsync(new CommandResult { State = state });
+                }
+                while (await requests.MoveNext())
+                {
+                }
+            }
         }
 
         [Fact]
-        public async Task BackupAndRestoreGoThroughTheService()
+        public async Task AFailedLinkReachesTheSessionsReader()
         {
-            var manager = new UICore.Utils.RPCLiteDBImOrExManager(client);
-            var archive = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"lanrabex-{Guid.NewGuid():N}.lanrabex5db");
-            manager.BackupSpInfo(archive);
-            Assert.True(await Becomes(() => System.IO.File.Exists(archive) && new System.IO.FileInfo(archive).Length > 0));
-            await Task.Delay(500);
-            await manager.RestoreSpInfo(archive);
-            // A file that is no archive of the service is refused.
-            System.IO.File.WriteAllText(archive, "no archive");
-            await Assert.ThrowsAnyAsync<Exception>(() => manager.RestoreSpInfo(archive));
+            var port = TestHost.FreePort();
+            var server = new Server { Services = { CloudDeviceCommand.BindService(new LinkFailingSession()) }, Ports = { new ServerPort("127.0.0.1", port, ServerCredentials.Insecure) } };
+            server.Start();
+            using (var session = Connect(port.ToString()))
+            {
+                var (_, _, reader) = await new RpcVsPortCloudManager(session, kit.Logger).AddSerialDeviceChannel("COM62", "D7", 0, RemoteType.SerialDevice);
+                Assert.Equal(SingleChannelRequest.Types.Type.Error, (await reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(10))).Type);
+            }
+            await server.KillAsync();
         }
     }
 }

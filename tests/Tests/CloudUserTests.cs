@@ -3,11 +3,15 @@ using Common;
 using Common.Abstractions;
 using Common.Authorization;
 using Common.Configurations;
+using Common.Events;
+using Common.Models;
+using Common.Mqtt;
 using Common.Rpc.Grpc.Device;
 using Common.Rpc.Grpc.Event;
 using Common.Rpc.Grpc.User;
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
+using Prism.Events;
 using ServiceCore.DataStoreage;
 using ServiceCore.VsPortIO;
 using ServiceCore.VsPortIO.Handlers;
@@ -41,17 +45,36 @@ namespace Tests
         private Task<LoginByPasswordToMpResult> Login() => user.LoginByPasswordToMpAsync(new LoginByPasswordToMpRequest { Username = "ann@x.org", Password = "pw" }).ResponseAsync;
 
         [Fact]
-        public async Task PasswordLoginConnectsMqttAndLogoutForgetsTheUser()
+        public async Task TheFirstMqttConnectReachesTheStatusLoadAttachedAfterIt()
         {
-            var result = await Login();
-            Assert.Equal((77L, "ann", "tok7"), (result.Uid, result.Account, result.Utoken));
-            Assert.True(env.BrokerLogins.TryTake(out var mqttUser, 10000));
-            Assert.Equal("ann", mqttUser);
-            var current = await user.AutoLoginGetCurrentUserAsync(new Empty());
-            Assert.Equal((true, 77L), (current.HasUser, current.Uid));
+            await Login();
+            // LoginHelper attaches its device status load once the login has connected MQTT.
+            var heard = false;
+            EventHandler<EventArgs> onConnected = (s, e) => heard = true;
+            Service.Host.Resolve<IMqttManager>().OnConnected += onConnected;
+            Service.Host.Resolve<IMqttManager>().OnConnected -= onConnected;
+            Assert.True(heard);
+            for (var i = 0; i < 60 && !env.Cloud.Requests.Any(r => r.Path == "/fenrinixCloud/V6/device/getDeviceNosForOnline"); i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Contains(env.Cloud.Requests, r => r.Path == "/fenrinixCloud/V6/device/getDeviceNosForOnline");
+        }
 
-            await user.LogoutAsync(new Empty());
-            Assert.False((await user.AutoLoginGetCurrentUserAsync(new Empty())).HasUser);
+        [Fact]
+        public async Task ADevicesHeartbeatIsSentToTheClientsAsDeviceChanged()
+        {
+            var events = new BlockingCollection<ServiceEventArgs>();
+            Service.Host.Resolve<IEventAggregator>().GetEvent<ServiceEvent>().Subscribe(events.Add, ThreadOption.PublisherThread, true, e => e.EventType == ServiceEventType.DeviceChanged);
+            await Login();
+            using var device = new V5.MqttClientFactory().CreateMqttClient();
+            await device.ConnectAsync(new V5.MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", env.BrokerPort).Build());
+            var heart = MqttUtil.CreateTopic("D7", MqttFunc.Heart, MqttDirection.Up, Service.Host.Resolve<IMqttManager>().AppTag);
+            await device.PublishAsync(new V5.MqttApplicationMessageBuilder().WithTopic(heart).WithPayload("{}").Build());
+
+            Assert.True(events.TryTake(out var e, 10000));
+            var data = e.OriginalData.Unpack<IoChannelChangedOriginalData>();
+            Assert.Equal(("D7", (int)IoChannelChangedOriginalDataType.DeviceStatus, (int)DeviceStatus.Online), (data.PortNames.List.Single(), data.Type, data.NewData.DeviceStatus));
         }
 
         [Fact]
