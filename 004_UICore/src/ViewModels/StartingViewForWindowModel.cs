@@ -193,7 +193,9 @@ namespace UICore.ViewModels
 
         /// <summary>
         /// Polls once a second until the client reports registered events, for about 30 seconds in
-        /// all.
+        /// all. A mode switch stops the service (switch_mode), so a missing or stopped service is
+        /// started, as StartingViewModel does; it is checked on every poll because the service
+        /// stops a moment after the switch and its status is read every few seconds.
         /// </summary>
         private void WaitConnectService()
         {
@@ -211,6 +213,10 @@ namespace UICore.ViewModels
                 if (cancellationTokenSource.IsCancellationRequested)
                 {
                     throw new Exception("can not connected to lanrabex service.");
+                }
+                if (serviceManager.Status == ServiceStatus.NotFound || serviceManager.Status == ServiceStatus.Stopped)
+                {
+                    serviceManager.Start();
                 }
                 System.Threading.Thread.Sleep(1000);
             }
