@@ -108,8 +108,8 @@ namespace UICore
                     },
                     errAction: (ex, err) =>
                     {
-                        // The switch is reset only when the logout fails, so the user can try
-                        // again. On success it stays set.
+                        // The switch is reset when the logout fails, so the user can try again;
+                        // on success the next login resets it (RpcUserManager.AddLoggedUser).
                         GlobalHelper.Default.CloseSwitch("Logout_Flag");
                     });
             }

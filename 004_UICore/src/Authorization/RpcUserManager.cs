@@ -41,6 +41,8 @@ namespace UICore.Authorization
         {
             logger.Information("Add Logged User " + user.Account, LOG_GROUP);
             this.currentUser = user;
+            // A login ends the logout that CloudMainWindow began, so the next logout can run.
+            GlobalHelper.Default.CloseSwitch("Logout_Flag");
             return true;
         }
 
