@@ -42,6 +42,15 @@ namespace Tests
         }
 
         [Fact]
+        public async Task WrongPasswordComesAsTheErrorTheClientLocalizes()
+        {
+            using var refusing = new Cloud(path => (200, """{"status":1,"info":"Password is error"}"""));
+            Service.Host.Resolve<ConfigHelper>().Set("urls", new UrlsConfig { CertAPI = refusing.Url, CloudAPI = refusing.Url });
+            var ex = await Assert.ThrowsAsync<RpcInvokeExtensionException>(() => login.LoginAsync(LoginType.EmailOrPhone, "ann@x.org", "bad"));
+            Assert.Equal("Password is error", ex.ErrorMessage);
+        }
+
+        [Fact]
         public async Task ALoginLetsTheNextLogoutRun()
         {
             var users = new RpcUserManager(kit.Logger, client, kit.EventAggregator);

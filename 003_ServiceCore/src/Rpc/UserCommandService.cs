@@ -12,7 +12,8 @@ namespace ServiceCore.Rpc
 {
     /// <summary>
     /// The client's logins, logout and remembered login. A refused call ends with the
-    /// service's error text as the status detail.
+    /// service's error text as the status detail and the error's State (as a device command
+    /// gives it) in the "state" trailer.
     /// </summary>
     internal class UserCommandService : UserCommand.UserCommandBase
     {
@@ -116,7 +117,7 @@ namespace ServiceCore.Rpc
             catch (Exception ex)
             {
                 logger.Warning(ex.Message, nameof(UserCommandService), ex);
-                throw new RpcException(new Status(StatusCode.Unknown, ex.Message));
+                throw new RpcException(new Status(StatusCode.Unknown, ex.Message), new Metadata { { "state", RpcResult.StateOf(ex).ToString() } });
             }
         }
     }

@@ -1,4 +1,5 @@
 using Common.Abstractions;
+using Common.Exceptions;
 using Common.Models.APIResult;
 using Common.Rpc.Grpc.Command;
 using Common.Rpc.Grpc.Device;
@@ -146,6 +147,8 @@ namespace UICore.Rpc
 
     /// <summary>
     /// Cloud login, logout and the remembered users; these rpcs return their replies directly.
+    /// An error the service reports (its "state" trailer) comes as RpcInvokeExtensionException, as
+    /// from a device command, so that its text is localized; a transport fault stays RpcException.
     /// </summary>
     public class RpcUserClient
     {
@@ -153,21 +156,33 @@ namespace UICore.Rpc
 
         internal RpcUserClient(CallInvoker callInvoker) => user = new UserCommand.UserCommandClient(callInvoker);
 
-        public AsyncUnaryCall<LoginByPasswordToMpResult> LoginByPasswordToMpAsync(LoginByPasswordToMpRequest request) => user.LoginByPasswordToMpAsync(request);
+        public Task<LoginByPasswordToMpResult> LoginByPasswordToMpAsync(LoginByPasswordToMpRequest request) => Reply(user.LoginByPasswordToMpAsync(request));
 
-        public AsyncUnaryCall<LoginByVercodeToMpResult> LoginByVercodeToMpAsync(LoginByVercodeToMpRequest request) => user.LoginByVercodeToMpAsync(request);
+        public Task<LoginByVercodeToMpResult> LoginByVercodeToMpAsync(LoginByVercodeToMpRequest request) => Reply(user.LoginByVercodeToMpAsync(request));
 
-        public AsyncUnaryCall<SendVerificationCodeResult> SendVerificationCodeAsync(SendVerificationCodeRequest request) => user.SendVerificationCodeAsync(request);
+        public Task<SendVerificationCodeResult> SendVerificationCodeAsync(SendVerificationCodeRequest request) => Reply(user.SendVerificationCodeAsync(request));
 
-        public AsyncUnaryCall<LoginByPasswordReply> LoginByPasswordAsync(LoginByPasswordRequest request) => user.LoginByPasswordAsync(request);
+        public Task<LoginByPasswordReply> LoginByPasswordAsync(LoginByPasswordRequest request) => Reply(user.LoginByPasswordAsync(request));
 
-        public AsyncUnaryCall<Empty> LogoutAsync() => user.LogoutAsync(new Empty());
+        public Task<Empty> LogoutAsync() => Reply(user.LogoutAsync(new Empty()));
 
-        public AsyncUnaryCall<AutoLoginLoadUsersResult> AutoLoginLoadUsersAsync() => user.AutoLoginLoadUsersAsync(new Empty());
+        public Task<AutoLoginLoadUsersResult> AutoLoginLoadUsersAsync() => Reply(user.AutoLoginLoadUsersAsync(new Empty()));
 
-        public AsyncUnaryCall<Empty> AutoLoginSaveUserAsync(AutoLoginSaveUserRequest request) => user.AutoLoginSaveUserAsync(request);
+        public Task<Empty> AutoLoginSaveUserAsync(AutoLoginSaveUserRequest request) => Reply(user.AutoLoginSaveUserAsync(request));
 
-        public AsyncUnaryCall<Empty> AutoLoginRemoveUserAsync(AutoLoginRemoveUserRequest request) => user.AutoLoginRemoveUserAsync(request);
+        public Task<Empty> AutoLoginRemoveUserAsync(AutoLoginRemoveUserRequest request) => Reply(user.AutoLoginRemoveUserAsync(request));
+
+        private static async Task<T> Reply<T>(AsyncUnaryCall<T> call)
+        {
+            try
+            {
+                return await call.ResponseAsync.ConfigureAwait(false);
+            }
+            catch (RpcException ex) when (int.TryParse(ex.Trailers.GetValue("state"), out var state))
+            {
+                throw new RpcInvokeExtensionException(state, ex.Status.Detail);
+            }
+        }
 
         /// <summary>
         /// The user the service holds, as the login result class of its kind, so that
