@@ -1,10 +1,13 @@
 using Common.Abstractions;
 using Common.Configurations;
+using Prism.Events;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
+using UICore.Events;
+using UICore.Utils;
 using UICore.ViewModels;
 using UICore.Views;
 using UICore.Wpf;
@@ -23,6 +26,9 @@ namespace UICore
         private readonly IRpcModeManager modeManager;
         private readonly IUserManager userManager;
         private readonly ConfigHelper configHelper;
+        private readonly ISimpleLogger logger;
+        private readonly ServiceManager serviceManager;
+        private readonly UpdateCheckedEvent updateEvent;
 
         public CloudMainWindow()
         {
@@ -36,7 +42,10 @@ namespace UICore
         public CloudMainWindow(
             IRpcModeManager modeManager,
             IUserManager userManager,
-            ConfigHelper configHelper
+            ConfigHelper configHelper,
+            ISimpleLogger logger,
+            IEventAggregator eventAggregator,
+            ServiceManager serviceManager
             ) : this()
         {
             this.modeManager = modeManager ?? throw new ArgumentNullException(nameof(modeManager));
@@ -44,6 +53,11 @@ namespace UICore
                                throw new ArgumentNullException(nameof(userManager));
             this.configHelper = configHelper ??
                                throw new ArgumentNullException(nameof(configHelper));
+            this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            this.serviceManager = serviceManager ?? throw new ArgumentNullException(nameof(serviceManager));
+            // Update notices as MainWindow shows them; OnClosed unsubscribes.
+            updateEvent = eventAggregator.GetEvent<UpdateCheckedEvent>();
+            updateEvent.Subscribe(ShowUpdate, ThreadOption.UIThread, false);
             this.Icon = BitmapFrame.Create(
                 new Uri(@"pack://application:,,,/UICore;component/Wpf/Resources/logo.png",
                     UriKind.RelativeOrAbsolute));
@@ -52,6 +66,15 @@ namespace UICore
             this.Title = this.Title + " V" + GlobalHelper.GetCurrentVersion();
 
         }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            updateEvent?.Unsubscribe(ShowUpdate);
+            base.OnClosed(e);
+        }
+
+        private void ShowUpdate(UpdateCheckedEventArgs e) =>
+            MainWindow.ShowUpdate(e, logger, serviceManager, badged_Config, badged_Config_Tooltip, badged_Config_TooltipL, badged_Config_TooltipR, menuIcon_Version);
         #region 修改
 
         /// <summary>

@@ -118,7 +118,14 @@ namespace UICore
             e.Handled = true;
         }
 
-        private void ShowUpdate(UpdateCheckedEventArgs e)
+        private void ShowUpdate(UpdateCheckedEventArgs e) =>
+            ShowUpdate(e, logger, serviceManager, badged_Config, badged_Config_Tooltip, badged_Config_TooltipL, badged_Config_TooltipR, menuIcon_Version);
+
+        /// <summary>
+        /// Shared with CloudMainWindow, which has the same badge, tooltip and version menu icon.
+        /// </summary>
+        internal static void ShowUpdate(UpdateCheckedEventArgs e, ISimpleLogger logger, ServiceManager serviceManager, Badged badged_Config,
+            UIElement badged_Config_Tooltip, TextBlock badged_Config_TooltipL, TextBlock badged_Config_TooltipR, UIElement menuIcon_Version)
         {
             logger.Information($"Find a newer version {e.Version}.It's a {e.Advice} version.");
             switch (e.Advice)
