@@ -57,8 +57,8 @@ namespace ServiceCore
 
 
         /// <summary>
-        /// Runs after the constructor has built the container and before Start. The rpc, urls and
-        /// mqtt configs are added before any component is resolved. Failure is logged and returned
+        /// Runs after the constructor has built the container and before Start. The rpc, urls, mqtt
+        /// and (optional) proxy configs are added before any component is resolved. Failure is logged and returned
         /// as false.
         /// </summary>
         public bool Init()
@@ -67,6 +67,7 @@ namespace ServiceCore
             configHelper.AddJsonFileConfig<RpcPortConfig>("rpcport", "rpcport.json");
             configHelper.AddJsonFileConfig<UrlsConfig>("urls", "urls.json");
             configHelper.AddJsonFileConfig<MqttConfig>("mqtt", "mqtt.json");
+            configHelper.AddJsonFileConfig<ProxyConfig>("proxy", "proxy.json", true);
             try
             {
                 this.InitComponents();

@@ -205,11 +205,13 @@ namespace UICore
                 .AddJsonFileConfig<RpcPortConfig>("rpcport", Path.Combine("..", "vcomservice", "Config", "rpcport.json"), true);
             this.AutofacContainerHost.Resolve<ConfigHelper>()
                 .AddJsonFileConfig<Common.AutoUpdate.Configurations.UpdateConfig>("update", Path.Combine("..", "vcomservice", "Config", "update.json"), true);
+            this.AutofacContainerHost.Resolve<ConfigHelper>()
+                .AddJsonFileConfig<ProxyConfig>("proxy", Path.Combine("..", "vcomservice", "Config", "proxy.json"), true);
             // 加载升级模块，提前加载是为了修改rpc配置后，rpcManager初始化时使用的是最新的rpc配置
             this.AutofacContainerHost.Resolve<UpdateManager>();
 
-            // The remaining files load after UpdateManager is resolved. Only the rpcport and
-            // update configs need to be present before it.
+            // The remaining files load after UpdateManager is resolved. Only the rpcport, update
+            // and proxy configs need to be present before it.
             this.AutofacContainerHost.Resolve<ConfigHelper>()
                 .AddJsonFileConfig<SearchConfig>("search", "search.json", true);
 

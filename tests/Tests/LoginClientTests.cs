@@ -60,5 +60,23 @@ namespace Tests
             users.AddLoggedUser(await login.LoginAsync(LoginType.EmailOrPhone, "ann@x.org", "pw"));
             Assert.True(UICore.GlobalHelper.Default.SetSwitch("Logout_Flag"));
         }
+
+        [Fact]
+        public async Task CloudCallsGoThroughTheProxySetting()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var cloud = $"127.0.0.1:{TestHost.FreePort()}";
+            var config = Service.Host.Resolve<ConfigHelper>();
+            config.Set("urls", new UrlsConfig { CertAPI = "http://" + cloud });
+            config.Set("proxy", new ProxyConfig { ProxyEnable = true, Http = $"http://{proxy.LocalEndpoint}" });
+            var call = login.LoginAsync(LoginType.EmailOrPhone, "ann@x.org", "pw");
+            using (var asked = await proxy.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10)))
+            {
+                Assert.Contains(cloud, await new StreamReader(asked.GetStream()).ReadLineAsync());
+            }
+            proxy.Stop();
+            await Assert.ThrowsAnyAsync<Exception>(() => call);
+        }
     }
 }

@@ -43,7 +43,9 @@ namespace Common.Configurations
             }
             if (!entry.Loaded)
             {
-                await Load(entry);
+                // Not resumed on the caller's context: the client's view models wait for this on
+                // the UI thread (GetAwaiter().GetResult()).
+                await Load(entry).ConfigureAwait(false);
             }
             return (T)entry.Value;
         }
@@ -94,7 +96,7 @@ namespace Common.Configurations
             }
             else
             {
-                entry.Value = JsonConvert.DeserializeObject(await File.ReadAllTextAsync(entry.Path), entry.Type);
+                entry.Value = JsonConvert.DeserializeObject(await File.ReadAllTextAsync(entry.Path).ConfigureAwait(false), entry.Type);
             }
             entry.Loaded = true;
         }
