@@ -40,21 +40,12 @@ namespace Tests
             return new RpcClientManager(kit.Logger, kit.EventAggregator, config);
         }
 
-        private static async Task<bool> Becomes(Func<bool> condition)
-        {
-            for (var i = 0; i < 100 && !condition(); i++)
-            {
-                await Task.Delay(100);
-            }
-            return condition();
-        }
-
         public void Dispose() => client.Dispose();
 
         [Fact]
         public async Task LanClientSetsAndReadsGlobalParamsAndListsPorts()
         {
-            Assert.True(await Becomes(() => client.Available));
+            Assert.True(await TestHost.Becomes(() => client.Available));
             Assert.Equal(0, (await client.GetLanDeviceCommandClient().SetGlobalChannelParams(new SetGlobalChannelParamsRequest { Type = GlobalChannelParamsType.Packagetime, PackageTime = 25 })).State);
             Assert.Equal(25, (await client.GetLanDeviceCommandClient().GetGlobalChannelParams(new Empty())).PackageTime);
             var page = await client.GetLanDeviceCommandClient().QueryVsPortsByPageAsync(new QueryVsPortsByPageRequest { PageIndex = 1, PageSize = 100 });
@@ -66,7 +57,7 @@ namespace Tests
         {
             var events = new BlockingCollection<ServiceEventArgs>();
             kit.EventAggregator.GetEvent<ServiceEvent>().Subscribe(events.Add, ThreadOption.PublisherThread, true, e => e.EventType == 1);
-            Assert.True(await Becomes(() => client.EventRegisted));
+            Assert.True(await TestHost.Becomes(() => client.EventRegisted));
             Service.Host.Resolve<IoChannelStatusManager>().SetNetStatus("COM70", IoChannelStatus.Connecting);
             Assert.True(events.TryTake(out var e, 5000));
             Assert.Equal("COM70", e.OriginalData.Unpack<Common.Rpc.Grpc.Event.IoChannelChangedOriginalData>().PortNames.List.Single());

@@ -57,7 +57,8 @@ namespace Tests
                 broker.Dispose();
                 broker = await TestHost.Broker(port);
                 await PublishUntilReceived(port, topic, got, "after restart");
-                Assert.True(wrapper.IsAvailable);
+                // The resubscribe runs inside the connect; the wrapper marks itself available after it.
+                Assert.True(await TestHost.Becomes(() => wrapper.IsAvailable));
             }
             finally
             {

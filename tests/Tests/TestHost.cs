@@ -24,6 +24,16 @@ namespace Tests
             return port;
         }
 
+        /// <summary>Whether condition holds within 10 s.</summary>
+        public static async Task<bool> Becomes(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                await Task.Delay(100);
+            }
+            return condition();
+        }
+
         /// <summary>An MQTT broker on 127.0.0.1 only.</summary>
         public static async Task<MQTTnet5::MQTTnet.Server.MqttServer> Broker(int port)
         {
