@@ -5,6 +5,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using UICore.Events;
 using UICore.Utils;
@@ -75,6 +76,15 @@ namespace UICore
 
         private void ShowUpdate(UpdateCheckedEventArgs e) =>
             MainWindow.ShowUpdate(e, logger, serviceManager, badged_Config, badged_Config_Tooltip, badged_Config_TooltipL, badged_Config_TooltipR, menuIcon_Version);
+
+        /// <summary>
+        /// Right-clicking a row selects it before the row menu opens, so the menu acts on that row.
+        /// </summary>
+        private void dgData_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var grid = (DataGrid)sender;
+            grid.SelectedItem = CloudSerialDeviceTransparentNewWindow.GetElementFromPoint(grid, e.GetPosition(grid));
+        }
         #region 修改
 
         /// <summary>

@@ -9,6 +9,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using UICore.Views;
@@ -189,6 +190,15 @@ namespace UICore
         {
             // The version dialog shares the settings view model.
             Application.Current.OpenNewWindowDialog<VersionWindow, SettingWindowViewModel>("DIALOG1_SHOW", out var result, this, null, null);
+        }
+
+        /// <summary>
+        /// Right-clicking a row selects it before the row menu opens, so the menu acts on that row.
+        /// </summary>
+        private void dgData_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var grid = (DataGrid)sender;
+            grid.SelectedItem = CloudSerialDeviceTransparentNewWindow.GetElementFromPoint(grid, e.GetPosition(grid));
         }
     }
 }

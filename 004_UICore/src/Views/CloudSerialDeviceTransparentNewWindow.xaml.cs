@@ -25,7 +25,7 @@ namespace UICore.Views
             dgData.SelectedItem = item;
         }
 
-        object? GetElementFromPoint(System.Windows.Controls.ItemsControl itemsControl, Point point)
+        internal static object? GetElementFromPoint(System.Windows.Controls.ItemsControl itemsControl, Point point)
         {
             // Walks up the visual tree from the hit element until a row container is found or the
             // control itself is reached.
