@@ -108,8 +108,8 @@ namespace Common.Models.APIResult {
         /// </summary>
         public static GetAllProjectsResult MergeGroupToList(this GetAllProjectsResult api)
         {
-            // Only top-level groups are pushed, so children are not flattened in; the stack
-            // reverses their order, e.g. A,B,C becomes C,B,A.
+            // Flattens each group tree depth-first, parents before children; groups are pushed
+            // in reverse so they are popped in source order.
             Group[] _MegrgeGroup(Project g)
             {
                 if (g == null)
@@ -120,12 +120,13 @@ namespace Common.Models.APIResult {
                 var list    = new List<Group>();
                 var q       = new Stack<Group>();
 
-                g.GroupList.ForEach(i => q.Push(i)).Count();
+                g.GroupList.Reverse().ForEach(i => q.Push(i)).Count();
 
                 while (q.Any())
                 {
                     var item = q.Pop();
                     list.Add(item);
+                    item.Childrens.Reverse().ForEach(i => q.Push(i)).Count();
                 }
 
                 return list.ToArray();
