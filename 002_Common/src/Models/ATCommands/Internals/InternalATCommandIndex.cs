@@ -30,7 +30,7 @@ namespace Common.Models.ATCommands.Internals
                     }
                 })
                 .SelectMany(a => a.GetTypes()
-                                  .Where(t => t.IsSubclassOf(typeof(ATCommandInfo)))
+                                  .Where(t => t.IsSubclassOf(typeof(ATCommandInfo)) && !t.IsAbstract)
                                   .Select(t => (ATCommandInfo)Activator.CreateInstance(t)))
                 .ToLookup(i => i.Target);
         }
