@@ -19,10 +19,11 @@ namespace Common.Utils
         {
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                // Guid.Parse gets the whole wmic output. Any text around the UUID makes it throw
-                // FormatException. The exit code and error output are ignored.
-                return Guid.Parse(ProcessExtensions.Output($"{AppContext.BaseDirectory}\\bin\\wmic.exe",
-                    "csproduct get uuid", out var code, out var error));
+                // Guid.Parse gets the last non-empty line of the wmic output, after the header line.
+                // The exit code and error output are ignored.
+                var lines = ProcessExtensions.Output($"{AppContext.BaseDirectory}\\bin\\wmic.exe",
+                    "csproduct get uuid", out var code, out var error).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                return Guid.Parse(lines[lines.Length - 1].Trim());
             }
             else
             {
