@@ -16,14 +16,14 @@ namespace Common.Utils
 			if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
 			{
 				// Process.Start can return null when the shell reuses an existing process. A null
-				// here would fail only if wait is true.
+				// here means there is no process to wait for.
 				using (var process = Process.Start(new ProcessStartInfo(file)
 				{
 					UseShellExecute = true,
 					CreateNoWindow = false
 				}))
 				{
-					if (wait)
+					if (wait && process != null)
 					{
 						process.WaitForExit();
 						return process.ExitCode;
@@ -58,7 +58,7 @@ namespace Common.Utils
 					CreateNoWindow = false
 				}))
 				{
-					if (wait)
+					if (wait && process != null)
 					{
 						process.WaitForExit();
 						return process.ExitCode;
