@@ -122,6 +122,7 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager
                 // HandleReConnectTask logs as a warning.
                 connectCts?.TrySetCanceled();
                 if (!stopFlag && option.reConnect) {
+                    saeaPool.Return(e, IO_Completed, SaeaGetFlag.Connect);
                     onStatusChanged?.Invoke(new TcpClientStatusChanged(TcpClientStatusChanged.TcpClientStatus.ReConnecting));
                     System.Threading.Interlocked.Exchange(ref state, 3);
                     System.Threading.Tasks.Task.Run(ReConnect).ContinueWith(HandleReConnectTask);
