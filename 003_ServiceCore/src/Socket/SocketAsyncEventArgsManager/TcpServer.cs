@@ -82,7 +82,9 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager {
                                 ProcessReceive(readEventArgs);
                             }
 
-                            await ((AsyncUserToken)readEventArgs.UserToken).ReceiveTCS.Task;
+                            if (await ((AsyncUserToken)readEventArgs.UserToken).ReceiveTCS.Task < 0) {
+                                break;
+                            }
                         }
                     });
                 }
@@ -97,7 +99,12 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager {
             closeFlag = true;
             foreach (var saea in clients.Values) {
                 if (saea.UserToken is AsyncUserToken userToken) {
-                    userToken.Socket.Shutdown(SocketShutdown.Both);
+                    try {
+                        userToken.Socket.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (System.Exception) {
+                        // throws if client process has already closed
+                    }
                 }
             }
 
@@ -171,7 +178,8 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager {
 
             _ = clients.TryAdd(curHandle, readEventArgs);
 
-            // The accept operation itself is not returned to the pool here.
+            // The accept operation is returned to the pool once its socket has been taken.
+            saeaPool.Return(e, Accept_Completed, SaeaGetFlag.Accept);
             _ = acceptCts?.TrySetResult(readEventArgs);
         }
 
@@ -186,6 +194,7 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager {
                 token.ReceiveTCS.TrySetResult(0);
             }
             else {
+                token.ReceiveTCS.TrySetResult(-1);
                 CloseClientSocket(e);
             }
         }
