@@ -104,7 +104,7 @@ namespace ServiceCore.Socket.SocketAsyncEventArgsManager
         private void ProcessReceive(SocketAsyncEventArgs e) {
             var token = e.UserToken as AsyncUserToken;
 
-            if (e.BytesTransferred > 0 && e.SocketError == SocketError.Success) {
+            if (e.SocketError == SocketError.Success) {
                 _ = receiver.TryWrite(new UdpClientData(handle, token.Memory, e.BytesTransferred, bufferManager));
                 bufferManager.SetBuffer(e);
                 token.ReceiveTCS.TrySetResult(0);
