@@ -14,6 +14,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Common.Utils;
 using System.IO.Compression;
+using System.Runtime.ExceptionServices;
 
 namespace ServiceCore.Utils
 {
@@ -417,13 +418,21 @@ namespace ServiceCore.Utils
             Func<Task> afterExtract
             )
         {
+            Exception copyError = null;
             try
             {
                 dbStoreage.CloseCurrentDbFile();
                 await beforeExtract();
-                // Copy failures are logged rather than thrown, so afterExtract still runs against
+                // Copy failures are logged and rethrown once afterExtract has run against
                 // the old file.
-                this.SafeCopyFile(srcPath, tarPath, true);
+                try
+                {
+                    this.SafeCopyFile(srcPath, tarPath, true);
+                }
+                catch (Exception ex)
+                {
+                    copyError = ex;
+                }
             }
             catch (Exception)
             {
@@ -434,6 +443,10 @@ namespace ServiceCore.Utils
                 dbStoreage.LoadCurrentDbFile();
             }
             await afterExtract();
+            if (copyError != null)
+            {
+                ExceptionDispatchInfo.Capture(copyError).Throw();
+            }
         }
 
         private void SafeCopyFile(string srcPath, string tarPath, bool isCover)
@@ -445,6 +458,7 @@ namespace ServiceCore.Utils
             catch (Exception ex)
             {
                 logger.Error("COPY_FILE_EXCEPTION:", ex);
+                throw;
             }
         }
     }
