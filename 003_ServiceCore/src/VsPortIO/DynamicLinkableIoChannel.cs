@@ -118,6 +118,10 @@ namespace ServiceCore.VsPortIO
                 }
                 prev = handler;
             }
+            if (prev != null)
+            {
+                prev.AddNext(null);
+            }
             this.tail = prev;
         }
 
