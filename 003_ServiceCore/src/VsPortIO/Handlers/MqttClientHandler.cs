@@ -233,22 +233,27 @@ namespace ServiceCore.VsPortIO.Handlers
 
                 this.logger.Verbose($"VP: send vs SendCloudChangeMode.", this.log_group);
 
-                // If exit is not confirmed within five seconds, the exception skips the
-                // unsubscribe below and the data topic stays subscribed.
-                if (false == await this.mqttManager.PublishA_TExitExclusiveMode(this.param.DeviceId, this.serialPortIndex + 1, TimeSpan.FromSeconds(5)))
+                // If exit is not confirmed within five seconds, the exception is raised after the
+                // data topic below is unsubscribed.
+                try
                 {
-                    throw new DeviceCommunicationException("Transmission_Panel_Change_Mode_Failed");
+                    if (false == await this.mqttManager.PublishA_TExitExclusiveMode(this.param.DeviceId, this.serialPortIndex + 1, TimeSpan.FromSeconds(5)))
+                    {
+                        throw new DeviceCommunicationException("Transmission_Panel_Change_Mode_Failed");
+                    }
+
+                    this.logger.Verbose($"VP: send vs SendCloudChangeMode fin.", this.log_group);
                 }
-
-                this.logger.Verbose($"VP: send vs SendCloudChangeMode fin.", this.log_group);
-
-                await this.mqttManager.UnSubscribeTopic(
-                  $"{this.param.DeviceId}_MqttClientHandler_t_device_{this.serialPortIndex}",
-                  this.param.DeviceId,
-                  this.serialPortIndex,
-                  MqttFunc.A_T,
-                  MqttDirection.App2Device,
-                  null);
+                finally
+                {
+                    await this.mqttManager.UnSubscribeTopic(
+                      $"{this.param.DeviceId}_MqttClientHandler_t_device_{this.serialPortIndex}",
+                      this.param.DeviceId,
+                      this.serialPortIndex,
+                      MqttFunc.A_T,
+                      MqttDirection.App2Device,
+                      null);
+                }
 
                 return;
             }
