@@ -23,17 +23,20 @@ namespace ServiceCore.VsPortIO
         {
             VsPortName = vsPortName;
 
-            // Only the factory constructor checks for null, since Create always calls the factory.
+            // Only the factory constructor checks for null, since Create calls the factory whenever one is set.
             this.func = func ?? throw new ArgumentNullException(nameof(func));
         }
 
         public string VsPortName { get; }
 
         /// <summary>
-        /// Each call invokes the factory again and overwrites the held port.
+        /// Returns the ready port, or invokes the factory again on each call and overwrites the held port.
         /// </summary>
         public async Task<VirtualSerialPort> Create()
         {
+            if (func == null)
+                return port;
+
             port = await func.Invoke(VsPortName);
 
             return port;
