@@ -124,7 +124,10 @@ namespace UICore.AutoSP.Helper
                 adapterInfo.Description = adapter.Description;
 
                 //网口索引
-                adapterInfo.InterfaceIndex = adapter.GetIPProperties().GetIPv4Properties().Index;
+                if (adapter.Supports(NetworkInterfaceComponent.IPv4))
+                {
+                    adapterInfo.InterfaceIndex = adapter.GetIPProperties().GetIPv4Properties().Index;
+                }
 
                 // IPv4地址列表
                 foreach (UnicastIPAddressInformation unicast in adapter.GetIPProperties().UnicastAddresses)
