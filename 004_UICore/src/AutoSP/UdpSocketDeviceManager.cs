@@ -38,8 +38,7 @@ namespace UICore.AutoSP
                 new ConcurrentDictionary<string, Connector>();
 
         /// <summary>
-        /// This rented buffer is what sendNetFormat returns when it fails, so a failed frame is
-        /// sent as these bytes.
+        /// This rented buffer is held for the lifetime of the manager.
         /// </summary>
         private byte[] sendBuf = ArrayPool<byte>.Shared.Rent(1024);
 
@@ -383,7 +382,7 @@ namespace UICore.AutoSP
             catch (System.Exception ex)
             {
                 System.Windows.MessageBox.Show(ex.Message);
-                return sendBuf;
+                throw;
             }
         }
 
@@ -419,7 +418,7 @@ namespace UICore.AutoSP
             catch (System.Exception ex)
             {
                 logger.Error("sendNetFormat:", ex, "DefaultError");
-                return sendBuf;
+                throw;
             }
         }
 
@@ -472,9 +471,10 @@ namespace UICore.AutoSP
                 {
                     // Removing the handler before adding it cannot stop handlers from earlier
                     // calls from staying attached. Each local function is a new delegate, so -=
-                    // does not match them, and old handlers keep receiving packets.
+                    // does not match them; each handler is detached once its wait completes.
                     connector.OnReceived -= recvCallback;
                     connector.OnReceived += recvCallback;
+                    _ = waitTCS.Task.ContinueWith(t => { connector.OnReceived -= recvCallback; }, TaskScheduler.Default);
                 }
                 logger.Verbose($"UDP:SendCore [{ByteArrayUtil.ToHexStr(buf, bufIndex, bufLength)}]", "DefaultVerbose");
                 connector.Send(buf, bufIndex, bufLength, devport);
