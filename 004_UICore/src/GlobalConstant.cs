@@ -45,8 +45,8 @@ namespace UICore
         /// </summary>
         public static readonly string[] DIALOGs = new string[] {
             DIALOG1_SHOW,
-            DIALOG1_SHOW,
             DIALOG2_SHOW,
+            DIALOG3_SHOW,
             DIALOG4_SHOW
         };
     }
