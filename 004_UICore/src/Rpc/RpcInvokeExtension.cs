@@ -99,16 +99,16 @@ namespace UICore.Rpc
         }
 
         /// <summary>
-        /// Because IsCompleted holds for faulted tasks too, a transport failure throws from
-        /// t.Result rather than reaching the callback; only a nonzero State is passed to it.
+        /// A transport failure, a cancellation or a nonzero State is passed to the callback,
+        /// whose result becomes the task's result.
         /// </summary>
         internal static Task<CommandResult> UnWrapError(this AsyncUnaryCall<CommandResult> invokeTask, Func<Exception, CommandResult> error)
         {
             return invokeTask.ResponseAsync.ContinueWith(t =>
             {
-                if (!t.IsCompleted)
+                if (t.IsFaulted || t.IsCanceled)
                 {
-                    return error(t.Exception);
+                    return error((Exception)t.Exception ?? new TaskCanceledException(t));
                 }
 
                 if (t.Result.State != 0)
