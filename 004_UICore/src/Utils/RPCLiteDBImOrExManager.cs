@@ -25,16 +25,19 @@ namespace UICore.Utils
         /// </summary>
         public void BackupSpInfo(string fileName)
         {
-            // The call is not awaited, so this returns before the backup finishes and its result
-            // is not observed here.
-            _ = rpcClientManager.GetClient().InvokeAsync(new CommandRequest()
+            // The call runs on a worker thread and is waited for here, so a failed backup
+            // reaches the caller as an exception.
+            Task.Run(() => rpcClientManager.GetClient().InvokeAsync(new CommandRequest()
             {
                 Name = "FileRestore_Backup",
                 Args = Any.Pack(new SwitchModeArgs
                 {
                     Mode = $"backup,{fileName}"
                 })
-            });
+            }).Error(r =>
+            {
+                throw new RpcInvokeExtensionException(r.State, r.Error);
+            })).GetAwaiter().GetResult();
         }
 
         /// <summary>
