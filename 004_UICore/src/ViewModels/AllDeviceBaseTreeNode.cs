@@ -316,6 +316,11 @@ namespace UICore.ViewModels
                             // Every nested project returns to add mode, whatever its child count.
                             project.Action = 0;
                         }
+                        else if (n is AllDeviceBaseTreeNodeGroup group)
+                        {
+                            vm.AddedGroupsIds.Remove(((Group)group.Tag).Id);
+                            group.Action = 0;
+                        }
                     });
                     vm.SelectedDevices.RemoveRange(i => sns.Contains(i.Sn));
                     this.Action = 0;
@@ -412,6 +417,7 @@ namespace UICore.ViewModels
                         }
                         else if (n is AllDeviceBaseTreeNodeGroup group)
                         {
+                            vm.AddedGroupsIds.Remove(((Group)group.Tag).Id);
                             group.Action = 0;
                         }
                     });
