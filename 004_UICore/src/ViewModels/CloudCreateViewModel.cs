@@ -810,7 +810,7 @@ namespace UICore.ViewModels
         {
             var ownerData = await this.rpcDeviceManager.LoadDevByPage(pageIndex, pageSize, keyword);
 
-            var sns = ownerData.Dev.Select(i => i.Devid).ToArray();
+            var sns = ownerData.Dev.Select(i => i.Sn).ToArray();
             var portData = await this.rpcClientManager.GetCloudDeviceCommandClient().QueryVsPortsBySnAsync(new QueryVsPortsBySnRequest() { Sns = new ListOfStrings().AppendArray(sns) });
 
             // Ports are matched to devices by the DeviceId of their first handler parameter, so
