@@ -485,15 +485,14 @@ namespace UICore.ViewModels
         private Task<(List<CloudVsPortViewModel> List, long Total)> CloudGetDataByPage(int pageIndex, int pageSize)
         {
             // Runs on a pool thread, so callers that await it resume off the UI thread. The query
-            // sends cloudPager.CurrentPageIndex and PageSize, not the pageIndex and pageSize
-            // parameters, so a requested page only loads if the pager already holds those values.
+            // sends the pageIndex and pageSize parameters.
             return Task.Run<(List<CloudVsPortViewModel> List, long Total)>(async () =>
             {
                 // Global channel params are reloaded before each query because every
                 // CloudVsPortViewModel built below is constructed with the current globalParams.
                 await LoadGlobalChannelParams();
 
-                var result = await rpcClientManager.GetCloudDeviceCommandClient().QueryVsPortsByPageAsync(new QueryVsPortsByPageRequest { PageIndex = cloudPager.CurrentPageIndex, PageSize = cloudPager.PageSize }, cancellationToken: cts.Token.CreateDelayToken());
+                var result = await rpcClientManager.GetCloudDeviceCommandClient().QueryVsPortsByPageAsync(new QueryVsPortsByPageRequest { PageIndex = pageIndex, PageSize = pageSize }, cancellationToken: cts.Token.CreateDelayToken());
 
                 long total = result.TotalCount;
                 var list = result.Data.Select(i =>
