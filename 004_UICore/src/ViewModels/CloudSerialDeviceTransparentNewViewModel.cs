@@ -286,10 +286,9 @@ namespace UICore.ViewModels
         /// <returns></returns>
         private async Task RenewalTimer()
         {
-            // Times are in whole Unix seconds, but the period constant is in milliseconds. The
-            // check compares seconds against RENEWAL_PERIOD / 2 = 3000, so a query happens only
-            // after 3000 s have passed. The loop itself wakes every 3000 ms.
-            long timeTick = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            // Times are in Unix milliseconds, matching the period constant. A query happens once
+            // RENEWAL_PERIOD / 2 ms have passed, and the loop itself wakes every RENEWAL_PERIOD / 2 ms.
+            long timeTick = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             int renewal_period = RENEWAL_PERIOD / 2;
             // The loop watches cts, not ctsTimer. It ends when the window closes or a stop cancels
             // cts.
@@ -297,24 +296,27 @@ namespace UICore.ViewModels
             {
                 try
                 {
-                    if (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - timeTick >= renewal_period)
+                    if (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - timeTick >= renewal_period)
                     {
                         var polling = await rpcDeviceManager.GetDevicePollingStatus(deviceViewModel.DeviceId);
-                        // A polling status of 1 means the lease has paused. Only port 0 is stopped
-                        // here, and the timer's own token is cancelled.
+                        // A polling status of 1 means the lease has paused. Every listed port is
+                        // stopped here, and the timer's own token is cancelled.
                         if (polling.PollingStatus == 1)// 设备租户暂停 未续租时
                         {
-                            Stop(0);
+                            foreach (var SerialPortIndex in lisSerialPortIndex)
+                            {
+                                Stop(SerialPortIndex);
+                            }
                             ctsTimer?.Cancel();
                         }
-                        timeTick = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                        timeTick = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                     }
                 }
                 catch (Exception)
                 {
                     // On a failed query the clock is reset, so the next attempt waits a full
                     // period.
-                    timeTick = DateTimeOffset.UtcNow.ToUnixTimeSeconds();// 后台线程异常
+                    timeTick = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();// 后台线程异常
                 }
 
                 await Task.Delay(RENEWAL_PERIOD / 2);
