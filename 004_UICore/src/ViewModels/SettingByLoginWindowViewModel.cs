@@ -56,10 +56,10 @@ public class SettingByLoginWindowViewModel : BaseViewModel
                 DisplayName = "中文",
             },
         };
-        var lang = this.configHelper.GetJsonFileConfigAsync<InternalConfig>("config").GetAwaiter().GetResult().Lang;
-        // First throws when the stored language is not "en" or "zh-CN", so a config with an
-        // unknown or missing lang fails construction.
-        langSelectedIndex = Languages.IndexOf(Languages.First(i => i.Name.Equals(lang)));
+        var lang = this.configHelper.GetJsonFileConfigAsync<InternalConfig>("config").GetAwaiter().GetResult()?.Lang;
+        // When the stored language is not "en" or "zh-CN", or is missing, the first entry is selected.
+        var index = Languages.IndexOf(Languages.FirstOrDefault(i => i.Name.Equals(lang)));
+        langSelectedIndex = index < 0 ? 0 : index;
     }
 
     #region Properties
