@@ -136,10 +136,10 @@ namespace UICore.ViewModels
                                     Application.Current.ShowWindowsMessageBox(startingWindow, string.Format(Application.Current.FindResourceSafe("Main_Update_Force").As<string>(), r.VersionNum), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                     BrowserExtension.OpenBrowser("https://www.vendor.example/Download/924.html");
                                     Environment.ExitCode = 10005;
-                                    // Closing here does not stop this task, so the component
-                                    // checks below still run after the window has been asked to
-                                    // close.
+                                    // Closing here does not stop this task by itself, so the task
+                                    // returns right after asking the window to close.
                                     CloseWithResult(startingWindow, false);
+                                    return;
                                 }
                                 else
                                 {
@@ -148,6 +148,7 @@ namespace UICore.ViewModels
                                         BrowserExtension.OpenBrowser("https://www.vendor.example/Download/924.html");
                                         Environment.ExitCode = 10005;
                                         CloseWithResult(startingWindow, false);
+                                        return;
                                     }
                                 }
                             }
@@ -213,10 +214,17 @@ namespace UICore.ViewModels
                 // skipped without any error.
                 if (GlobalHelper.Default.CheckSwitch("CLOUD_APP_MODE"))
                 {
-                    ILoggedUser user = await rpcClientManager.GetUserCommandClient().AutoLoginGetCurrentUserAsync();
-                    if (user != null)
+                    try
                     {
-                        userManager.AddLoggedUser(user);
+                        ILoggedUser user = await rpcClientManager.GetUserCommandClient().AutoLoginGetCurrentUserAsync();
+                        if (user != null)
+                        {
+                            userManager.AddLoggedUser(user);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.Error("auto login failed!", ex, LOG_GROUP);
                     }
                 }
 
