@@ -134,14 +134,14 @@ namespace UICore.Views
 
         private void treeGroup_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            // SelectedItem can be null when the selection is cleared, and node.Name below would
-            // then throw.
+            // SelectedItem can be null when the selection is cleared; the group text is then
+            // cleared too.
             var node = (sender as TreeView).SelectedItem as AddDeviceTreeNode;
             var vm = (this.DataContext as CloudAddDeviceViewModel);
             vm.SelectedItem = node;
             currentGroupNode = node;
             this.popGroup.IsOpen = false;
-            txtGroup.Text = node.Name.ToString();
+            txtGroup.Text = node?.Name.ToString();
         }
 
 
