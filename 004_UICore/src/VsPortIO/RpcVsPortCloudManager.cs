@@ -175,7 +175,8 @@ namespace UICore.VsPortIO
              {
                  if (t.IsFaulted)
                  {
-                     throw t.Exception;
+                     logger.Error($"{nameof(AddSerialDeviceChannel)} respone failed!", t.Exception, LOG_GROUP);
+                     channelCreated.TrySetException(t.Exception.InnerExceptions);
                  }
                  else
                  {
