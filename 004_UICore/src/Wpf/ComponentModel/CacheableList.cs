@@ -54,7 +54,7 @@ namespace UICore.Wpf.ComponentModel
             }
 
             //缓存集合
-            this.cache = list.ToList();
+            this.cache = list.Distinct(comparer).ToList();
         }
 
         /// <summary>
