@@ -29,7 +29,7 @@ namespace UICore.Wpf.ComponentModel
         public bool Equals(T x, T y)
         {
             //获取属性值比较
-            return keySelector(x).Equals(keySelector(y));
+            return EqualityComparer<TKey>.Default.Equals(keySelector(x), keySelector(y));
         }
 
         /// <summary>
