@@ -39,6 +39,7 @@ namespace UICore.Wpf.ComponentModel
         protected override void ApplySortCore(PropertyDescriptor prop, ListSortDirection direction)
         {
             (Items as List<T>).Sort(GetComparisionDelegate(prop, direction));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
         /// <summary>
