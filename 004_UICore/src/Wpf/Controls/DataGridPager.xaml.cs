@@ -113,9 +113,8 @@ namespace UICore.Wpf.Controls
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // The pager starts with no page buttons; they are built by the next page load or
-            // TotalCount change.
-            panelPages.Children.Clear();
+            // Page buttons are rebuilt from the current TotalCount without raising LoadPage.
+            LoadPageCore(false);
             tbPage.Clear();
         }
 
