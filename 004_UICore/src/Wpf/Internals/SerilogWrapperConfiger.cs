@@ -55,11 +55,11 @@ namespace UICore.Wpf.Internals
         bool StreamPair_Veterans_Media_Filter(LogEvent p)
         {
             // Only scalar values are matched. A group that is not scalar never passes this filter.
-            return p.Properties["group"] is ScalarValue groupKey && VA_TransFilters.Contains(groupKey.Value);
+            return p.Properties.TryGetValue("group", out var group) && group is ScalarValue groupKey && VA_TransFilters.Contains(groupKey.Value);
         }
         bool StreamPair_Virtual_Serial_Filter(LogEvent p)
         {
-            return p.Properties["group"] is ScalarValue groupKey && VS_TransFilters.Contains(groupKey.Value);
+            return p.Properties.TryGetValue("group", out var group) && group is ScalarValue groupKey && VS_TransFilters.Contains(groupKey.Value);
         }
 
     }
