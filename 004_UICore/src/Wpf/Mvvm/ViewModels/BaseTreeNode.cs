@@ -319,7 +319,7 @@ namespace UICore.Wpf.Mvvm.ViewModels
         /// </summary>
         public bool CommandsIsEmpty
         {
-            get { return MenuCommands.Count > 0; }
+            get { return MenuCommands.Count == 0; }
         }
     }
 }
