@@ -56,10 +56,10 @@ public class SettingWindowViewModel : BaseViewModel
             },
         };
         // The language comes from the config read above.
-        var lang = config.Lang;
-        // First throws when the stored language is not in Languages, so an unknown value stops
-        // construction.
-        langSelectedIndex = Languages.IndexOf(Languages.First(i => i.Name.Equals(lang)));
+        var lang = config?.Lang;
+        // When the stored language is not in Languages, or is missing, the first entry is selected.
+        var index = Languages.IndexOf(Languages.FirstOrDefault(i => i.Name.Equals(lang)));
+        langSelectedIndex = index < 0 ? 0 : index;
     }
 
     #region Properties
