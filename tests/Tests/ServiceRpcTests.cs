@@ -115,6 +115,8 @@ namespace Tests
             using var client = new UICore.Rpc.RpcClientManager(kit.Logger, kit.EventAggregator, new Common.Configurations.ConfigHelper().Set("rpcport", new Common.Configurations.RpcPortConfig { Port = int.Parse(Service.Channel.ResolvedTarget.Split(':').Last()) }));
             var manager = new UICore.Utils.RPCLiteDBImOrExManager(client);
 
+            // A backup into a folder that does not exist fails, and the caller hears of it.
+            Assert.ThrowsAny<Exception>(() => manager.BackupSpInfo(Path.Combine(Path.GetTempPath(), $"lanrabex-{Guid.NewGuid():N}", "a.lanrabex5db")));
             Assert.Equal(0, (await FileCommand("backup", archive)).State);
             Assert.Equal(0, (await lan.DeleteVsPortChannelByNamesAsync(new DeleteVsPortChannelByNamesRequest { Names = new[] { "COM50" }.ToRpcList() })).State);
             Assert.DoesNotContain("COM50", await PortNames());
