@@ -166,7 +166,7 @@ namespace ServiceCore.Rpc
         {
             var user = User();
             var r = await cloudAPI.GetAllDeviceListAsync(user.Uid, user.UToken, request.GetTrans, request.ProjectId, request.Keyword ?? string.Empty);
-            return (IMessage)new CloudApi_GetAllDeviceListRequestResult
+            return new CloudApi_GetAllDeviceListRequestResult
             {
                 Total = r.Total,
                 List = { (r.List ?? new List<GetAllDeviceList.ListClass>()).Select(d => new CloudApi_GetAllDeviceList_Device { Devid = d.Devid ?? string.Empty, Name = d.Name ?? string.Empty, GroupId = d.GroupId, GroupName = d.GroupName ?? string.Empty, MacRaw = d.MacRaw, OnlineStatus = d.OnlineStatus }) }
@@ -176,14 +176,14 @@ namespace ServiceCore.Rpc
         public override Task<CommandResult> CloudApi_GetAllProjects(CloudApi_GetAllProjectsRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
         {
             var user = User();
-            return (IMessage)(await cloudAPI.GetAllProjectsAndGroupsAsync(user.Uid, user.UToken, request.QueryGroupListStatus, request.Id, request.Keyword ?? string.Empty)).ToRpc();
+            return (await cloudAPI.GetAllProjectsAndGroupsAsync(user.Uid, user.UToken, request.QueryGroupListStatus, request.Id, request.Keyword ?? string.Empty)).ToRpc();
         });
 
         public override Task<CommandResult> CloudApi_GetDeviceTempl(CloudApi_GetDeviceTemplRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
         {
             var user = User();
             var r = await cloudAPI.GetAllDeviceTempl(user.Uid, user.UToken, request.ProjectId);
-            return (IMessage)new CloudApi_GetDeviceTemplResult { List = { (r.List ?? Array.Empty<TemplateList>()).Select(t => new CloudApi_TemplateList { Id = t.Id, TemplateName = t.TemplateName ?? string.Empty }) } };
+            return new CloudApi_GetDeviceTemplResult { List = { (r.List ?? Array.Empty<TemplateList>()).Select(t => new CloudApi_TemplateList { Id = t.Id, TemplateName = t.TemplateName ?? string.Empty }) } };
         });
 
         public override Task<CommandResult> CloudApi_GetTransGroup(CloudApi_GetTransGroupRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
@@ -192,7 +192,7 @@ namespace ServiceCore.Rpc
             var r = await cloudAPI.GetTransGroup(user.Uid, user.UToken, request.GroupIp, request.PageNo, request.PageSize);
             static IEnumerable<CloudApi_GetTransGroup_PariDeviceIdsInfo> ToRpc(GetTransGroupResultPariDeviceIdsInfo[] list) =>
                 (list ?? Array.Empty<GetTransGroupResultPariDeviceIdsInfo>()).Select(i => new CloudApi_GetTransGroup_PariDeviceIdsInfo { DeviceNo = i.DeviceNo ?? string.Empty, DeviceName = i.DeviceName ?? string.Empty });
-            return (IMessage)new CloudApi_GetTransGroupRequestResult
+            return new CloudApi_GetTransGroupRequestResult
             {
                 Id = r.Id,
                 Name = r.Name ?? string.Empty,
@@ -221,7 +221,7 @@ namespace ServiceCore.Rpc
         public override Task<CommandResult> GetEditDevicePollingStatus(GetEditDevicePollingStatusRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
         {
             var user = User();
-            return (IMessage)new GetEditDevicePollingStatusRequestResult { Result = await deviceManager.GetEditDevicePollingStatus(user.Uid, user.UToken, request.DeviceNo, request.PollingStatus) };
+            return new GetEditDevicePollingStatusRequestResult { Result = await deviceManager.GetEditDevicePollingStatus(user.Uid, user.UToken, request.DeviceNo, request.PollingStatus) };
         });
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace ServiceCore.Rpc
         {
             User();
             var r = await deviceManager.LoadDevByPage(request.PageIndex, request.PageSize, request.Keyword ?? string.Empty);
-            return (IMessage)new LoadDevByPageRequestResult
+            return new LoadDevByPageRequestResult
             {
                 Total = r.Total,
                 Dev = { r.Dev.Select(d => new LoadDevByPageDev { Devid = d.Devid ?? string.Empty, GroupId = d.ProjectId, Sn = d.Sn ?? string.Empty, GroupName = d.ProjectName ?? string.Empty, MacRaw = d.MacRaw, Name = d.Name ?? string.Empty, OnlineStatus = d.OnlineStatus, IsOldDevice = d.IsOldDevice }) }
@@ -239,19 +239,19 @@ namespace ServiceCore.Rpc
         });
 
         public override Task<CommandResult> LoadDevSP(LoadDevSPRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
-            (IMessage)new LoadDevSPRequestResult { SerialPortLimit = (await LoadDevice(request.DeviceId))?.SerialPortLimit ?? 0 });
+            new LoadDevSPRequestResult { SerialPortLimit = (await LoadDevice(request.DeviceId))?.SerialPortLimit ?? 0 });
 
         public override Task<CommandResult> GetDevicePollingStatus(GetDevicePollingStatusRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
         {
             var user = User();
-            return (IMessage)new GetDevicePollingStatusRequestResult { PollingStatus = (await deviceManager.GetDevicePollingStatus(user.Uid, user.UToken, request.DeviceNo))?.PollingStatus ?? 0 };
+            return new GetDevicePollingStatusRequestResult { PollingStatus = (await deviceManager.GetDevicePollingStatus(user.Uid, user.UToken, request.DeviceNo))?.PollingStatus ?? 0 };
         });
 
         public override Task<CommandResult> LoadGroupByPage(LoadGroupByPageRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
         {
             var user = User();
             var r = await cloudAPI.GetTransGroupList(user.Uid, user.UToken, request.PageIndex, request.PageSize, request.Keyword ?? string.Empty);
-            return (IMessage)new LoadGroupByPageRequestResult
+            return new LoadGroupByPageRequestResult
             {
                 Total = r.Total,
                 List = { (r.List ?? Array.Empty<GetTransGroupListResultGroup>()).Select(g => new LoadGroupByPageList { Id = g.Id, Name = g.Name ?? string.Empty, Model = g.Model, VirtualDeviceNo = g.VirtualDeviceNo ?? string.Empty, Status = g.Status, DeviceIdsCount = g.DeviceIdsCount, PariDeviceIdsCount = g.PariDeviceIdsCount }) }
@@ -261,20 +261,20 @@ namespace ServiceCore.Rpc
         public override Task<CommandResult> CheckDeviceTemplateSerialProtocol(CheckDeviceTemplateSerialProtocolRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
         {
             var user = User();
-            return (IMessage)new CheckDeviceTemplateSerialProtocolRequestResult { Result = await cloudAPI.GetDeviceTemplateProtocolType(user.Uid, user.UToken, request.DeviceId) == SERIAL_PROTOCOL_TYPE };
+            return new CheckDeviceTemplateSerialProtocolRequestResult { Result = await cloudAPI.GetDeviceTemplateProtocolType(user.Uid, user.UToken, request.DeviceId) == SERIAL_PROTOCOL_TYPE };
         });
 
         public override Task<CommandResult> CheckIsTransProtocol(CheckIsTransProtocolRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
-            (IMessage)new CheckIsTransProtocolRequestResult { Result = (await LoadDevice(request.DeviceId))?.IsTransProtocol == 1 });
+            new CheckIsTransProtocolRequestResult { Result = (await LoadDevice(request.DeviceId))?.IsTransProtocol == 1 });
 
         public override Task<CommandResult> CheckDeviceHasTemplate(CheckDeviceHasTemplateRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
-            (IMessage)new CheckDeviceHasTemplateRequestResult { Result = (await LoadDevice(request.DeviceId))?.TemplateId != null });
+            new CheckDeviceHasTemplateRequestResult { Result = (await LoadDevice(request.DeviceId))?.TemplateId != null });
 
         /// <summary>
         /// A device counts as registered once the MQTT connection knows it.
         /// </summary>
         public override Task<CommandResult> CheckDeviceRegister(CheckDeviceRegisterRequest request, ServerCallContext context) => RpcResult.Run(logger, async () =>
-            (IMessage)new CheckDeviceRegisterRequestResult { Result = await deviceManager.IsDeviceRegistered(request.DeviceId) });
+            new CheckDeviceRegisterRequestResult { Result = await deviceManager.IsDeviceRegistered(request.DeviceId) });
 
         private ILoggedUser User() => userManager.CurrentUser ?? throw new InvalidOperationException("No user is signed in.");
 

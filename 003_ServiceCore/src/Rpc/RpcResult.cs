@@ -33,7 +33,7 @@ namespace ServiceCore.Rpc
         public static Task<CommandResult> Run(ISimpleLogger logger, Func<Task> command) => Run(logger, async () =>
         {
             await command();
-            return (IMessage)null;
+            return null;
         });
 
         internal static int StateOf(Exception ex) => ex switch

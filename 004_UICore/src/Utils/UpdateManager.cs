@@ -45,7 +45,7 @@ namespace UICore.Utils
                 // The cast needs the service's advice numbers to match UpdateAdvice values.
                 updateChecked.Publish(new UpdateCheckedEventArgs(originData.Version, (UpdateAdvice)originData.Advice));
                 logger.Verbose($"check update {originData.Version} {originData.Advice}");
-            }, ThreadOption.BackgroundThread, true, (e) => e.EventType == (int)ServiceEventType.UpdateChecked);
+            }, ThreadOption.BackgroundThread, true, (e) => e.EventType == ServiceEventType.UpdateChecked);
         }
 
         public async Task<(UpdateResult Result, String Version)> CheckUpdate()

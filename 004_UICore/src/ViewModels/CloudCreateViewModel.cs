@@ -831,7 +831,7 @@ namespace UICore.ViewModels
                 }).ToList();
 
             this.Serial2DeviceList = new Serial2DeviceSortableBindingList(devices);
-            this.serial2DevicePager.TotalCount = (long)ownerData.Total;
+            this.serial2DevicePager.TotalCount = ownerData.Total;
             // The list instance is replaced, so the selection is reset to -1 so that no old index
             // points into the new rows.
             this.Serial2DeviceSelectedIndex = -1;
@@ -1087,7 +1087,7 @@ namespace UICore.ViewModels
                 }).ToList();
 
             this.Serial2GroupList = new Serial2GroupSortableBindingList(devices);
-            this.serial2GroupPager.TotalCount = (long)ownerData.Total;
+            this.serial2GroupPager.TotalCount = ownerData.Total;
             this.Serial2GroupSelectedIndex = -1;
         }
 

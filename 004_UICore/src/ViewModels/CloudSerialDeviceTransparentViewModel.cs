@@ -176,7 +176,7 @@ namespace UICore.ViewModels
                                 {
                                     ctsTimer = new CancellationTokenSource();
                                     //开启续期任务
-                                    renewalTimer = Task.Factory.StartNew((Func<Task>)RenewalTimer, TaskCreationOptions.LongRunning);
+                                    renewalTimer = Task.Factory.StartNew(RenewalTimer, TaskCreationOptions.LongRunning);
 
                                 }
                                 isPausePollingStatus = false;
@@ -354,7 +354,7 @@ namespace UICore.ViewModels
                                 {
                                     ctsTimer = new CancellationTokenSource();
                                     //开启续期任务
-                                    renewalTimer = Task.Factory.StartNew((Func<Task>)RenewalTimer, TaskCreationOptions.LongRunning);
+                                    renewalTimer = Task.Factory.StartNew(RenewalTimer, TaskCreationOptions.LongRunning);
 
                                 }
                                 isPausePollingStatus = false;

@@ -146,14 +146,14 @@ namespace UICore.ViewModels
 
         public long? SerialReceived
         {
-            get => (long?)this.serialReceived.NegativeInt64ToNullable();
+            get => this.serialReceived.NegativeInt64ToNullable();
             // Assigning null throws on the (long) cast. Callers must pass a value.
             set => SetProperty(ref this.serialReceived, (long)value);
         }
 
         public long? NetReceived
         {
-            get => (long?)this.netReceived.NegativeInt64ToNullable();
+            get => this.netReceived.NegativeInt64ToNullable();
             set => SetProperty(ref this.netReceived, (long)value);
         }
 
