@@ -138,7 +138,7 @@ namespace UICore
                         Application.Current.ShowMainWindowsMessageBox(string.Format((string)Application.Current.FindResourceSafe("Main_Update_Force"), e.Version));
                         BrowserExtension.OpenBrowser("https://www.vendor.example/Download/924.html");
                         serviceManager.Uninstall();
-                        Environment.Exit(10005);
+                        Environment.Exit(Common.GlobalConstant.EXITCODE_APP_UPGRADE);
                         break;
                     }
                 // Minor and any unknown advice only show a badge and tooltip; the app keeps

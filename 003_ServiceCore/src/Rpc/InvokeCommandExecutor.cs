@@ -52,7 +52,7 @@ namespace ServiceCore.Rpc
         await this.configHelper.ReloadJsonFile("config");
         return new()
         {
-          State = 0
+          State = GlobalConstant.RPC_COMMAND_OK
         };
       }
       //处理商用/开发者模式的切换
@@ -65,7 +65,7 @@ namespace ServiceCore.Rpc
 
         return new()
         {
-          State = 0
+          State = GlobalConstant.RPC_COMMAND_OK
         };
       }
       else if ("FileRestore_Backup".Equals(request.Name))
@@ -83,7 +83,7 @@ namespace ServiceCore.Rpc
           {
             return new CommandResult
             {
-              State = 22001,
+              State = GlobalConstant.RPC_COMMAND_FAILS_RESTORE_PORT_EXIST,
               Error = ex.Ports
             };
           }
@@ -94,13 +94,13 @@ namespace ServiceCore.Rpc
         }
         return new()
         {
-          State = 0
+          State = GlobalConstant.RPC_COMMAND_OK
         };
       }
       logger.Debug("", "DefaultDebug");
       return new CommandResult
       {
-        State = 20001,
+        State = GlobalConstant.RPC_COMMAND_NOT_SUPPORTED,
       };
     }
   }

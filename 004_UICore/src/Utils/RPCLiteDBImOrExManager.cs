@@ -59,7 +59,7 @@ namespace UICore.Utils
             {
                 // Only state 22001 gets the localized MSG_Restore_Port_Exist text, formatted with
                 // the service error; every other error state becomes RpcInvokeExtensionException.
-                if(r.State == 22001)
+                if(r.State == Common.GlobalConstant.RPC_COMMAND_FAILS_RESTORE_PORT_EXIST)
                 {
                     throw new Exception(string.Format(System.Windows.Application.Current.FindResourceSafe<string>("MSG_Restore_Port_Exist"), r.Error));
                 }

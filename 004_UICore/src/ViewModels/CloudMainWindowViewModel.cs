@@ -61,7 +61,7 @@ namespace UICore.ViewModels
 
             // The pager starts with a page size of 10 and a total of -1 until the first query sets
             // the real count.
-            cloudPager = new PagerViewMode(10) { TotalCount = -1 };
+            cloudPager = new PagerViewMode(GlobalConstant.DEFAULT_PAGE_SIZE) { TotalCount = -1 };
             cts = new CancellationTokenSource();
         }
 

@@ -86,7 +86,7 @@ namespace UICore.ViewModels
                 e => e.EventType == 2);
             // Page size is 10. TotalCount starts at -1 so the pager has a value before the first
             // query returns, and GetDataByPage replaces it with the server's count.
-            pager = new PagerViewMode(10)
+            pager = new PagerViewMode(GlobalConstant.DEFAULT_PAGE_SIZE)
             {
                 TotalCount = -1
             };

@@ -135,7 +135,7 @@ namespace UICore.ViewModels
                                 {
                                     Application.Current.ShowWindowsMessageBox(startingWindow, string.Format(Application.Current.FindResourceSafe("Main_Update_Force").As<string>(), r.VersionNum), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                     BrowserExtension.OpenBrowser("https://www.vendor.example/Download/924.html");
-                                    Environment.ExitCode = 10005;
+                                    Environment.ExitCode = Common.GlobalConstant.EXITCODE_APP_UPGRADE;
                                     // Closing here does not stop this task by itself, so the task
                                     // returns right after asking the window to close.
                                     CloseWithResult(startingWindow, false);
@@ -146,7 +146,7 @@ namespace UICore.ViewModels
                                     if (Application.Current.ShowWindowsConfirm(startingWindow, string.Format(Application.Current.FindResourceSafe("Main_Update_Confirm").As<string>(), r.VersionNum), "") == MessageBoxResult.OK)
                                     {
                                         BrowserExtension.OpenBrowser("https://www.vendor.example/Download/924.html");
-                                        Environment.ExitCode = 10005;
+                                        Environment.ExitCode = Common.GlobalConstant.EXITCODE_APP_UPGRADE;
                                         CloseWithResult(startingWindow, false);
                                         return;
                                     }

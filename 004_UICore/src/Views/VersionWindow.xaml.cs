@@ -135,7 +135,7 @@ namespace UICore.Views
 
                             Common.Utils.BrowserExtension.OpenBrowser("https://downloads.example/Download/924.html");
                             serviceManager.Uninstall();
-                            Environment.Exit(10005);
+                            Environment.Exit(Common.GlobalConstant.EXITCODE_APP_UPGRADE);
                             break;
                         }
                 }

@@ -49,19 +49,19 @@ namespace UICore.Wpf.Utils
                 int state = RpcInvokeExtensionException.State;
                 switch (state)
                 {
-                    case 20002:
+                    case Common.GlobalConstant.RPC_COMMAND_FAILS:
                         message = Application.Current.FindResourceSafe<string>("Msg_Operation_Failed");
                         break;
-                    case 21001:
+                    case Common.GlobalConstant.RPC_COMMAND_FAILS_PORT_EXIST:
                         message = Application.Current.FindResourceSafe<string>("Local_Create_Info_portexist");
                         break;
-                    case 21002:
+                    case Common.GlobalConstant.RPC_COMMAND_FAILS_DEVICE_COMM:
                         message = Application.Current.FindResourceSafe<string>("Msg_Device_Comm_Failed");
                         break;
-                    case 21003:
+                    case Common.GlobalConstant.RPC_COMMAND_FAILS_DEVICE_TIMEOUT:
                         message = Application.Current.FindResourceSafe<string>("Msg_Device_Timeout");
                         break;
-                    case 21004:
+                    case Common.GlobalConstant.RPC_COMMAND_FAILS_DEVICE_NOTFOUND:
                         message = Application.Current.FindResourceSafe<string>("Msg_Device_Notfound");
                         break;
                     default:
