@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Every text key that 004_UICore looks up (scanned from its sources now) is in both language
+    /// Every text key that UICore looks up (scanned from its sources now) is in both language
     /// dictionaries, which ApplicationExtensions.SetLanguage merges; FindResourceSafe throws on a
     /// missing key. Reads files only: no WPF type is loaded.
     /// </summary>
@@ -27,7 +27,7 @@ namespace Tests
         [Fact]
         public void EveryLookedUpKeyIsInBothLanguages()
         {
-            var src = Path.Combine(RepoRoot(), "004_UICore", "src");
+            var src = Path.Combine(RepoRoot(), "UICore", "src");
             var keys = new SortedSet<string>();
             foreach (var file in Directory.EnumerateFiles(src, "*.cs", SearchOption.AllDirectories))
             {
