@@ -239,8 +239,8 @@ namespace UICore.ViewModels
                                 if( ex.Message .Contains("该请求的地址无效")&& i==0)
                                 {
                                     // The retry blocks this worker thread for ten seconds before
-                                    // scanning again from the start; devices already added to
-                                    // TotalList in the aborted pass are not removed.
+                                    // scanning again from the start; ScanDevice empties TotalList, so
+                                    // the aborted pass leaves no rows behind.
                                     System.Threading.Thread.Sleep(10000);
                                     i++;
                                     restart = true;
