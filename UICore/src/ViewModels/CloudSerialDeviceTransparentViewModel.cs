@@ -43,8 +43,8 @@ namespace UICore.ViewModels
         private Task renewalTimer;
         private CancellationTokenSource ctsTimer;
         /// <summary>
-        /// RenewalTimer halves this to 3000 and compares it with elapsed Unix seconds. So the
-        /// polling status is checked once at least 3000 s have passed since the last check, while
+        /// RenewalTimer halves this to 3000 and compares it with elapsed Unix milliseconds. So the
+        /// polling status is checked once at least 3000 ms have passed since the last check, and
         /// the loop itself wakes every 3000 ms.
         /// </summary>
         private const int RENEWAL_PERIOD = 6000; //延长的过期时间
@@ -201,13 +201,13 @@ namespace UICore.ViewModels
         /// </summary>
         private async Task RenewalTimer()
         {
-            var timeTick = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            var timeTick = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             var renewal_period = RENEWAL_PERIOD >> 1;
             while (!cts.IsCancellationRequested)
             {
                 try
                 {
-                    if (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - timeTick >= renewal_period)
+                    if (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - timeTick >= renewal_period)
                     {
                         var rpcDevicePollingStatusNotice = await rpcDeviceManager.GetDevicePollingStatus(deviceViewModel.DeviceId);
                         if (rpcDevicePollingStatusNotice.PollingStatus == 1)
@@ -217,14 +217,14 @@ namespace UICore.ViewModels
                             Stop(null);
                             ctsTimer?.Cancel();
                         }
-                        timeTick = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                        timeTick = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                     }
                 }
                 catch (Exception)
                 {
                     // A failed status query restarts the interval, so the next attempt waits a
                     // full period.
-                    timeTick = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                    timeTick = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 }
                 await Task.Delay(3000);
             }
