@@ -619,8 +619,8 @@ namespace UICore.ViewModels
                     await rpcClientManager.GetLanDeviceCommandClient().QueryVsPortsByPageAsync(
                         new QueryVsPortsByPageRequest()
                         {
-                            PageIndex = pager.CurrentPageIndex,
-                            PageSize = pager.PageSize
+                            PageIndex = pageIndex,
+                            PageSize = pageSize
                         }, cts.Token.CreateDelayToken());
                 long totalCount = vsPortsByPageResult.TotalCount;
                 List<VsPortViewModel> dataList1 =
