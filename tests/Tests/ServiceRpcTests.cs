@@ -123,14 +123,17 @@ namespace Tests
             await manager.RestoreSpInfo(archive);
             Assert.Contains("COM50", await PortNames());
 
-            // A stored port named as a serial port of this machine (not one of ours) clashes.
-            var systemPort = SerialPort.GetPortNames().First();
-            await store.AddVsPort(new VsPortModel { PortName = systemPort, Type = TerminalType.UdpServer, Params = new ChannelParamsModel() });
-            Assert.Equal(0, (await FileCommand("backup", archive)).State);
-            await store.DeleteVsPorts(new[] { systemPort });
-            var clash = await FileCommand("restore", archive);
-            Assert.Equal((22001, systemPort), (clash.State, clash.Error));
-            Assert.DoesNotContain(systemPort, await PortNames());
+            // A stored port named as a serial port of this machine (not one of ours) clashes; a
+            // machine that lists no serial port has no name to clash with.
+            if (SerialPort.GetPortNames().FirstOrDefault() is string systemPort)
+            {
+                await store.AddVsPort(new VsPortModel { PortName = systemPort, Type = TerminalType.UdpServer, Params = new ChannelParamsModel() });
+                Assert.Equal(0, (await FileCommand("backup", archive)).State);
+                await store.DeleteVsPorts(new[] { systemPort });
+                var clash = await FileCommand("restore", archive);
+                Assert.Equal((22001, systemPort), (clash.State, clash.Error));
+                Assert.DoesNotContain(systemPort, await PortNames());
+            }
 
             // A file that is no archive of the service is refused.
             File.WriteAllText(archive, "no archive");
