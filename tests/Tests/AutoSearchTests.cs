@@ -42,8 +42,10 @@ namespace Tests
             new byte[] { 127, 0, 0, 1, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x01, 0x41, 0x1F }.CopyTo(binaryReply, 5);
             Encoding.UTF8.GetBytes("Bin1").CopyTo(binaryReply, 19);
             using var bin = new UdpDevice(0, d => d.SequenceEqual(new byte[] { 0xFF, 0x01, 0x01, 0x02 }) ? binaryReply : null);
+            var refuse = false;
             using var txt = new UdpDevice(AtPort, d => Encoding.UTF8.GetString(d) switch
             {
+                var s when s.StartsWith("AT+SOCKA1=") && refuse => "ERR=-4\r\n\r\n",
                 Keyword => "127.0.0.1,0A0B0C0D0E02,Txt2,8899",
                 "AT+SOCKA1\r\n" => $"+ok=TCPC,127.0.0.1,{remotePort}\r\n\r\n",
                 "AT+WANN\r\n" => "+ok=STATIC,127.0.0.1,255.0.0.0,127.0.0.1\r\n\r\n",
@@ -73,6 +75,13 @@ namespace Tests
                 Assert.Equal((ATCommandResultType.Query, "WANN", "STATIC|127.0.0.1|255.0.0.0|127.0.0.1"), (wann.Type, wann.CmdName, string.Join("|", wann.QueryResults)));
 
                 t.Name = "Txt2-SOCKA1";
+                // A socket command the device refuses fails the row, and no port is made for it.
+                refuse = true;
+                var refused = new AutoSpPortViewModel(t, TerminalType.TcpClient, "");
+                await auto.CreatSerialPort(new List<AutoSpPortViewModel> { refused });
+                Assert.Equal("CreatSP Failed", refused.CreateResult);
+                Assert.Empty(lan.Adds);
+                refuse = false;
                 await auto.CreatSerialPort(new List<AutoSpPortViewModel> { new AutoSpPortViewModel(t, TerminalType.TcpClient, "") });
                 var add = Assert.Single(lan.Adds);
                 Assert.Equal(("0A0B0C0D0E02", "SOCKA1"), (add.Mac, add.AutoCreatSPFlag));
@@ -140,6 +149,10 @@ namespace Tests
                 // sendFlag 2: the bare frame of sendFlag 0 cannot be built here (see above).
                 var reply = await udp.SendSocketNetCmds(device.Id, dev.Port, TimeSpan.FromSeconds(3), 1, device.MAC, NetCmdSetBasicType.SetPortsParams, "admin", "admin", 2, new byte[63]);
                 Assert.Equal((NetCommandResultType.Query, 513, 0x1122, "127.0.0.1"), (reply.Type, reply.PortParams.RemotePort, reply.PortParams.LocalPort, reply.PortParams.RemoteIP.ToString()));
+                // A remote host given by name is no address; the ports are still read.
+                Encoding.ASCII.GetBytes("dev.lan\0\0").CopyTo(settings, 67 + 16);
+                reply = await udp.SendSocketNetCmds(device.Id, dev.Port, TimeSpan.FromSeconds(3), 1, device.MAC, NetCmdSetBasicType.SetPortsParams, "admin", "admin", 2, new byte[63]);
+                Assert.Equal((513, 0x1122, (IPAddress)null), (reply.PortParams.RemotePort, reply.PortParams.LocalPort, reply.PortParams.RemoteIP));
                 udp.Clear();
             }
             finally

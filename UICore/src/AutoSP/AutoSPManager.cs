@@ -443,6 +443,9 @@ namespace UICore.AutoSP
                                 // by GetComs, at most 255 names. This index sits outside the try,
                                 // so an overrun is not caught per row.
                                 string devName = creatCOMs[flag];//数据中存在多个设备，创建多个串口，当存在多个串口时，创建多个测点              
+                                // A failure below leaves its text here, and the row then gets no
+                                // virtual port.
+                                data.CreateResult = "";
                                 try
                                 {
                                     // Network-protocol mode always edits the first socket entry,
@@ -528,7 +531,7 @@ namespace UICore.AutoSP
                                             .SendSocketNetCmds(item.Id,
                                             1500,
                                             TimeSpan.FromMilliseconds(10000),
-                                                1, item.MAC, NetCmdSetBasicType.SetPortsParams, "admin", "admin",
+                                                1, item.MAC, NetCmdSetBasicType.SetBasicParams, "admin", "admin",
                                                 1, ReadBasicBuf);
                                         // This query after the write is sent and its result is not
                                         // checked.
@@ -579,9 +582,9 @@ namespace UICore.AutoSP
                                                                 if (cmdResult == null)
                                                                 {
                                                                     data.CreateResult = "CreatSP Failed";
-                                                                    // continue skips to the next socket entry. It does
-                                                                    // not leave the switch into the virtual port
-                                                                    // creation for this row.
+                                                                    // continue skips to the next socket entry; the
+                                                                    // failed result keeps the row from getting its
+                                                                    // virtual port below.
                                                                     continue;
                                                                 }
                                                                 else
@@ -933,9 +936,8 @@ namespace UICore.AutoSP
                                                                     TimeSpan.FromMilliseconds(3 * 1000),
                                                                         1, $"AT+SOCKB1={"TCPC"},{item.LocalIP.ToString()},{socketInfo.SocketRemotePort.ToString()}\r\n");
                                                                 // In the SOCKB1 and SOCKB2 branches a failure only
-                                                                // marks the row and does not continue. The virtual
-                                                                // port below is still created and overwrites
-                                                                // CreateResult.
+                                                                // marks the row and does not continue; the mark
+                                                                // keeps the virtual port below from being created.
                                                                 if (cmdResult == null)
                                                                 {
                                                                     data.CreateResult = "CreatSP Failed";
@@ -1157,6 +1159,10 @@ namespace UICore.AutoSP
                                     data.CreateResult = "CreatSP Failed";
                                 }
 
+                                if (!string.IsNullOrEmpty(data.CreateResult))
+                                {
+                                    continue;
+                                }
                                 //修改参数后添加虚拟SP
                                 try
                                 {
