@@ -245,8 +245,8 @@ namespace UICore.AutoSP
                         string strEnableDHCP = Convert.ToString(res[52], 2).Substring(0, 1);
                         // The port block is the final 63 bytes, starting at offset 67. Inside it
                         // the remote port sits at 12–13 and the local port at 14–15, both
-                        // little-endian, the remote host takes 30 bytes from 16, and the timeout
-                        // is at 51.
+                        // little-endian, the remote host takes 30 bytes from 16 (null when it is
+                        // a name or empty rather than an address), and the timeout is at 51.
                         byte[] destinationArray2 = res.AsSpan().Slice(67, 63).ToArray();
                         int remotePort = destinationArray2[12] + destinationArray2[13] * 256;
                         int localPort = destinationArray2[14] + destinationArray2[15] * 256;
@@ -254,7 +254,7 @@ namespace UICore.AutoSP
                         int timeout = destinationArray2[51];
                         cmdresult = new NetCmdResult(NetCommandResultType.Query, null,
                             new BaseParams(strMode, strIP, strMask, strEnableDHCP),
-                            new PortParams(localPort, remotePort, IPAddress.Parse(str_ip), timeout), result);
+                            new PortParams(localPort, remotePort, IPAddress.TryParse(str_ip, out var remoteIP) ? remoteIP : null, timeout), result);
                     }
                     break;
                 default:
