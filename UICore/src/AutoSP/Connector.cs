@@ -71,11 +71,11 @@ namespace UICore.AutoSP
                     // Rented arrays may be larger than asked for, so only n bytes are copied out
                     // before the array goes back to the pool.
                     var data = ArrayPool<byte>.Shared.Rent(socket.Available);
-                    int n = socket.ReceiveFrom(data, ref ipep);
                     try
                     {
-                        // Handlers run on the receive loop, and an exception from one is logged
-                        // without stopping the loop.
+                        int n = socket.ReceiveFrom(data, ref ipep);
+                        // Handlers run on the receive loop, and an exception from one or from the
+                        // receive is logged without stopping the loop.
                         OnReceived?.Invoke(this, new UdpRecvEventArgs(ipep, data.AsSpan().Slice(0, n).ToArray()));
                     }
                     catch (Exception e)
