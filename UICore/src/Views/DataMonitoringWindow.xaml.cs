@@ -58,17 +58,15 @@ namespace UICore.Views
         {
             try
             {
-                // This count is read on the background thread the event arrives on, before moving
-                // to the UI thread.
-                if (this.dgData.Items.Count <= 0)
-                {
-                    return;
-                }
-
                 App.Current.Invoke(() =>
                 {
-                    // Scrolls to the newest row; it is read again on the UI thread, since the
-                    // count may have changed.
+                    // The grid belongs to the UI thread, so its count is read there.
+                    if (this.dgData.Items.Count <= 0)
+                    {
+                        return;
+                    }
+
+                    // Scrolls to the newest row.
                     this.dgData.ScrollIntoView(this.dgData.Items[this.dgData.Items.Count - 1]);
                     this.dgData.UpdateLayout();
                 });
