@@ -357,6 +357,7 @@ namespace UICore.Wpf
             ProgressDialog pd = null;
             string errorMessage = null;
             Exception _exception = null;
+            bool loading = false;
 
             try
             {
@@ -376,8 +377,8 @@ namespace UICore.Wpf
                 }
 
                 // Only one task holding "load" runs at a time; a second call returns false without
-                // running func.
-                if (!GlobalHelper.Default.SetSwitch("load")) return false;
+                // running func, and leaves the switch to the task that holds it.
+                if (!(loading = GlobalHelper.Default.SetSwitch("load"))) return false;
 
                 if (showProgress) pd = app.ShowProgressDialog(dialogIdentifier);
                 // The delay applies even when showProgress is false.
@@ -421,17 +422,17 @@ namespace UICore.Wpf
                     app.ShowMainWindowsMessageBox(errorMessage);
                 }
 
-                // Released last; MessageBox.Show blocks, so no new task can take the switch while
-                // the error is on screen.
-                GlobalHelper.Default.CloseSwitch("load");
+                // Released last, and only by the call that took it; MessageBox.Show blocks, so no
+                // new task can take the switch while the error is on screen.
+                if (loading) GlobalHelper.Default.CloseSwitch("load");
             }
         }
 
         /// <summary>
         /// Same flow as ShowProgressDialogTask, but it disables owner instead of the main window,
         /// ignores the DIALOGs switch, returns false on failure and shows errors over owner.
-        /// success runs after cleanup whenever errorMessage is empty, including when otherException
-        /// returned an empty string. Its exceptions are logged, not thrown.
+        /// success runs after cleanup whenever func ran and errorMessage is empty, including when
+        /// otherException returned an empty string. Its exceptions are logged, not thrown.
         /// </summary>
         public static async Task<bool> ShowNotMainProgressDialogTask(this Application app, Func<Task> func,Window owner,
             Func<Task<bool>> beforeFunc = null, object dialogIdentifier = null, Action timeOut = null, Func<Exception, string> otherException = null,
@@ -482,6 +483,7 @@ namespace UICore.Wpf
             ProgressDialog pd = null;
             string errorMessage = null;
             Exception _exception = null;
+            bool loading = false;
 
             try
             {
@@ -496,7 +498,7 @@ namespace UICore.Wpf
                     if (MessageBoxResult.Cancel == app.ShowWindowsConfirm(confirmInfo)) return false;
                 }
 
-                if (!GlobalHelper.Default.SetSwitch("load")) return false;
+                if (!(loading = GlobalHelper.Default.SetSwitch("load"))) return false;
 
                 if (showProgress) pd = ShowOwnerProgressDialog(dialogIdentifier);
                 await Task.Delay(1000).ConfigureAwait(false);
@@ -545,11 +547,11 @@ namespace UICore.Wpf
                     }
                 }
 
-                GlobalHelper.Default.CloseSwitch("load");
+                if (loading) GlobalHelper.Default.CloseSwitch("load");
 
                 try
                 {
-                    if (string.IsNullOrEmpty(errorMessage))
+                    if (loading && string.IsNullOrEmpty(errorMessage))
                     {
                         success?.Invoke();
                     }
