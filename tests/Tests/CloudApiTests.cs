@@ -69,5 +69,17 @@ namespace Tests
             var refused = await Assert.ThrowsAsync<FenrinixApiException>(() => cert.LoginByPasswordToMpAsync("ann", "bad"));
             Assert.Equal("Wrong password", refused.Message);
         }
+
+        [Fact]
+        public async Task ATokenRefreshIsTriedAgainWhenTheServerIsNotYetUp()
+        {
+            var url = $"http://127.0.0.1:{TestHost.FreePort()}";
+            var host = TestHost.Container();
+            var config = host.Resolve<ConfigHelper>().Set("urls", new UrlsConfig { CloudAPI = url });
+            var refresh = new CCLoginAPI(host.Resolve<ISimpleLogger>(), config).RefreshToken(78, "cc1", true);
+            await Task.Delay(1000); // the first call is refused; the next comes 3 s later
+            using var cloud = new Cloud(path => (200, """{"status":0,"data":"cc2"}"""), url);
+            Assert.Equal("cc2", await refresh);
+        }
     }
 }

@@ -65,11 +65,12 @@ namespace Tests
     sealed class Cloud : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
-        public readonly string Url = $"http://127.0.0.1:{TestHost.FreePort()}";
+        public readonly string Url;
         public readonly ConcurrentQueue<(string Path, WebHeaderCollection Headers, string Body)> Requests = new();
 
-        public Cloud(Func<string, (int Status, string Body)> reply)
+        public Cloud(Func<string, (int Status, string Body)> reply, string url = null)
         {
+            Url = url ?? $"http://127.0.0.1:{TestHost.FreePort()}";
             listener.Prefixes.Add(Url + "/");
             listener.Start();
             Task.Run(async () =>

@@ -108,14 +108,16 @@ namespace Common.CloudAPIs
                         return result;
                     }
                 }
-                catch (WebException wex)
+                // RestSharp hands a failed connection or a timeout back as the response's
+                // ErrorException, thrown above; only that is tried again.
+                catch (Exception wex) when (wex == response.ErrorException)
                 {
                     if (repeatTimes > 0)
                     {
                         sb.AppendLine($"call times {times}/{repeatTimes}");
                         if (times < repeatTimes)
                         {
-                            if (WebExceptionStatus.Timeout != wex.Status)
+                            if (response.ResponseStatus != ResponseStatus.TimedOut)
                             {
                                 await Task.Delay(NOT_TIME_OUT_REPEAT_INTERVAL_MS).ConfigureAwait(false);
                             }
@@ -209,14 +211,16 @@ namespace Common.CloudAPIs
                         return result;
                     }
                 }
-                catch (WebException wex)
+                // RestSharp hands a failed connection or a timeout back as the response's
+                // ErrorException, thrown above; only that is tried again.
+                catch (Exception wex) when (wex == response.ErrorException)
                 {
                     if (repeatTimes > 0)
                     {
                         sb.AppendLine($"call times {times}/{repeatTimes}");
                         if (times < repeatTimes)
                         {
-                            if (WebExceptionStatus.Timeout != wex.Status)
+                            if (response.ResponseStatus != ResponseStatus.TimedOut)
                             {
                                 await Task.Delay(NOT_TIME_OUT_REPEAT_INTERVAL_MS).ConfigureAwait(false);
                             }
